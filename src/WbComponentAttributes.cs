@@ -1,0 +1,24 @@
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel.Attributes;
+
+/// <summary>
+/// 组件外观：鼠标按下时激活所属组件。
+/// </summary>
+public class WbComponentAttributes : GH_ComponentAttributes
+{
+    public WbComponentAttributes(UnlockableComponent owner) : base(owner)
+    {
+    }
+
+    public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
+    {
+        ActivateOwner((UnlockableComponent)Owner);
+        return GH_ObjectResponse.Handled;
+    }
+
+    internal static void ActivateOwner(UnlockableComponent owner)
+    {
+        owner.vsl();
+    }
+}
