@@ -13,14 +13,8 @@ using WildBoar;
 
 public static partial class AuthClient2
 {
-    private partial struct AuthPostStateMachine : IAsyncStateMachine
+    private partial struct AuthPostStateMachine
     {
-        [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
-        {
-            Builder.SetStateMachine(stateMachine);
-        }
-
         internal static HttpStatusCode GetStatusCode(HttpResponseMessage a)
         {
             return a.StatusCode;

@@ -23,6 +23,16 @@ namespace WildBoar
 {
     public class CleanDataComponent : WB_Component
     {
+        private const string param_find_data = "FindData";
+        private const string param_except = "ExceptNull";
+        private const string param_custom_regex = "CustomRegex";
+        private const string param_target = "Target";
+        private const string param_conclude = "Conclude";
+        private const string blank_regex = @"^\s*$";
+
+        public CleanDataComponent()
+            : base("清理数据", "CleanData", "Drops null, invalid and blank items from a list", "WildBoar", "List") { }
+
         protected override System.Drawing.Bitmap Icon { get => Resources.清理数据; }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -90,6 +100,12 @@ namespace WildBoar
     }
     public class SplitListMultiComponent : WB_Component
     {
+        private const string condition_list = "ConditionList";
+        private const string split_number = "SplitNumber";
+        private const string split_output_tree = "SplitOutputTree";
+
+        public SplitListMultiComponent()
+            : base("索引拆分列表", "SplitList", "Splits a list at the given indices", "WildBoar", "List") { }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {

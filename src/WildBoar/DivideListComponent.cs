@@ -12,6 +12,9 @@ namespace WildBoar
 {
 	public class DivideListComponent : WB_Component
 	{
+		public DivideListComponent()
+			: base("定数等分列表", "DivideList", "Divides a list into a fixed number of equal lists", "WildBoar", "List") { }
+
 		///<summary>
 		/// register input method
 		///</summary>

@@ -1,12 +1,13 @@
 using System.Linq;
 using Microsoft.VisualBasic;
-using WildBoar.Common;
-using WildBoar.Security;
 
 namespace WildBoar
 {
     public class PartitionListAdvComponent : WB_Component
     {
+        public PartitionListAdvComponent()
+            : base("定距等分列表", "PartitionList", "Partitions a list by a repeating pattern of counts", "WildBoar", "List") { }
+
         protected override void RegisterInputParams(Grasshopper.Kernel.GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddGenericParameter("数据集", "_数据集", "待处理的数据集，可以是任意类型，数量不限", Grasshopper.Kernel.GH_ParamAccess.list);

@@ -17,6 +17,9 @@ namespace WildBoar
     /// </summary>
     public class RemoveDuplicatePoints : WB_Component
     {
+        public RemoveDuplicatePoints()
+            : base("删除重复点", "RemoveDupPts", "Merges points within a distance of an earlier point; outputs one point per group and each group's indices", "WildBoar", "Point") { }
+
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddPointParameter("点集", "点集", "点集", GH_ParamAccess.list);

@@ -1,0 +1,209 @@
+// Stand-in for the host's component base (Grasshopper.Kernel.GH_Component) and its solution
+// step: one SolveInstance call per iteration over the item inputs (the longest list sets the
+// count, shorter ones repeat their last item); list and tree inputs are handed whole.
+// Not the host's code.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel
+{
+    public interface IGH_DataAccess
+    {
+        int Iteration { get; }
+        bool GetData<T>(int index, ref T destination);
+        bool GetDataList<T>(int index, List<T> list);
+        bool SetData(int index, object data);
+        bool SetDataList(int index, IEnumerable data);
+        bool SetDataTree(int index, IGH_Structure tree);
+        bool SetDataTree(int index, IGH_DataTree tree);
+    }
+
+    public class GH_ComponentParamServer
+    {
+        public List<IGH_Param> Input { get; } = new List<IGH_Param>();
+        public List<IGH_Param> Output { get; } = new List<IGH_Param>();
+    }
+
+    public abstract class GH_Component : GH_ActiveObject
+    {
+        protected GH_Component(string name, string nickname, string description, string category, string subCategory)
+            : base(name, nickname, description, category, subCategory)
+        {
+            RegisterInputParams(new GH_InputParamManager(this, Params.Input));
+            RegisterOutputParams(new GH_OutputParamManager(this, Params.Output));
+        }
+
+        public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
+
+        protected abstract void RegisterInputParams(GH_InputParamManager pManager);
+        protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
+        protected abstract void SolveInstance(IGH_DataAccess DA);
+
+        public override void ClearData()
+        {
+            base.ClearData();
+            foreach (IGH_Param p in Params.Output) p.ClearData();
+        }
+
+        public override void CollectData()
+        {
+            foreach (IGH_Param p in Params.Input) p.CollectData();
+        }
+
+        public override void ComputeData() => ComputeData(SolveInstance);
+
+        /// <summary>
+        /// Runs the iterations of one solution with the given solve step. The host passes its own
+        /// SolveInstance; this stand-in lets a test hand in the step a component runs behind it.
+        /// </summary>
+        public void ComputeData(Action<IGH_DataAccess> solve)
+        {
+            ClearData();
+            foreach (IGH_Param p in Params.Input)
+            {
+                if (!p.Optional && p.VolatileData.DataCount == 0)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter " + p.NickName + " failed to collect data");
+                    return;
+                }
+            }
+            int iterations = Params.Input.Where(p => p.Access == GH_ParamAccess.item)
+                .Select(p => p.VolatileData.DataCount).DefaultIfEmpty(1).Max();
+            for (int i = 0; i < iterations; i++)
+                solve(new SolveAccess(this, i, iterations));
+        }
+
+        public abstract class GH_ParamManager
+        {
+            private readonly GH_Component _owner;
+            private readonly List<IGH_Param> _list;
+
+            internal GH_ParamManager(GH_Component owner, List<IGH_Param> list) { _owner = owner; _list = list; }
+
+            public int ParamCount => _list.Count;
+            public IGH_Param this[int index] => _list[index];
+
+            protected int Add<T>(GH_PersistentParam<T> param, string name, string nickname, string description, GH_ParamAccess access, object[] defaults)
+                where T : class, IGH_Goo
+            {
+                param.Name = name; param.NickName = nickname; param.Description = description;
+                param.Access = access;
+                param.Owner = _owner;
+                if (defaults.Length > 0) param.SetPersistentData(defaults);
+                _list.Add(param);
+                return _list.Count - 1;
+            }
+
+            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_GenericObject(), name, nickname, description, access, new object[0]);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Integer(), name, nickname, description, access, new object[0]);
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Number(), name, nickname, description, access, new object[0]);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Boolean(), name, nickname, description, access, new object[0]);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_String(), name, nickname, description, access, new object[0]);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Point(), name, nickname, description, access, new object[0]);
+        }
+
+        public class GH_InputParamManager : GH_ParamManager
+        {
+            internal GH_InputParamManager(GH_Component owner, List<IGH_Param> list) : base(owner, list) { }
+
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int defaultValue) =>
+                Add(new Param_Integer(), name, nickname, description, access, new object[] { defaultValue });
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double defaultValue) =>
+                Add(new Param_Number(), name, nickname, description, access, new object[] { defaultValue });
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool defaultValue) =>
+                Add(new Param_Boolean(), name, nickname, description, access, new object[] { defaultValue });
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue) =>
+                Add(new Param_String(), name, nickname, description, access, new object[] { defaultValue });
+        }
+
+        public class GH_OutputParamManager : GH_ParamManager
+        {
+            internal GH_OutputParamManager(GH_Component owner, List<IGH_Param> list) : base(owner, list) { }
+        }
+
+        /// <summary>What SolveInstance sees of one iteration.</summary>
+        private sealed class SolveAccess : IGH_DataAccess
+        {
+            private readonly GH_Component _owner;
+            private readonly int _count;
+
+            public SolveAccess(GH_Component owner, int iteration, int count) { _owner = owner; Iteration = iteration; _count = count; }
+
+            public int Iteration { get; }
+
+            private List<IGH_Goo> Items(int index) => _owner.Params.Input[index].VolatileData.AllData(false).ToList();
+
+            private static bool Cast<T>(IGH_Goo item, out T value)
+            {
+                value = default(T);
+                if (item == null) return false;
+                if (item is T same) { value = same; return true; }
+                if (item.CastTo(out value)) return true;
+                if (item.ScriptVariable() is T plain) { value = plain; return true; }
+                return false;
+            }
+
+            public bool GetData<T>(int index, ref T destination)
+            {
+                List<IGH_Goo> items = Items(index);
+                if (items.Count == 0) return false;
+                if (!Cast(items[Math.Min(Iteration, items.Count - 1)], out T value)) return false;
+                destination = value;
+                return true;
+            }
+
+            public bool GetDataList<T>(int index, List<T> list)
+            {
+                List<IGH_Goo> items = Items(index);
+                if (items.Count == 0) return false;
+                foreach (IGH_Goo item in items)
+                {
+                    if (item == null) { list.Add(default(T)); continue; }
+                    if (Cast(item, out T value)) list.Add(value);
+                }
+                return true;
+            }
+
+            private void Append(int index, GH_Path path, object item) =>
+                ((ISolvedParam)_owner.Params.Output[index]).AppendVolatile(path, item);
+
+            public bool SetData(int index, object data)
+            {
+                Append(index, new GH_Path(0), data);
+                return true;
+            }
+
+            public bool SetDataList(int index, IEnumerable data)
+            {
+                GH_Path path = _count > 1 ? new GH_Path(0, Iteration) : new GH_Path(0);
+                foreach (object item in data) Append(index, path, item);
+                return true;
+            }
+
+            public bool SetDataTree(int index, IGH_Structure tree)
+            {
+                foreach (GH_Path path in tree.Paths)
+                    foreach (object item in tree.get_Branch(path)) Append(index, path, item);
+                return true;
+            }
+
+            public bool SetDataTree(int index, IGH_DataTree tree)
+            {
+                foreach (GH_Path path in tree.Paths)
+                    foreach (object item in tree.Branch(path)) Append(index, path, item);
+                return true;
+            }
+        }
+    }
+}

@@ -1,0 +1,79 @@
+// Stand-in for the host's document objects (Grasshopper.Kernel): names, ids, runtime messages.
+// Not the host's code.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_ParamAccess { item, list, tree }
+
+    public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
+
+    public enum GH_LoadingInstruction { Proceed, Abort }
+
+    public interface IGH_DocumentObject
+    {
+        Guid ComponentGuid { get; }
+        Guid InstanceGuid { get; }
+        string Name { get; set; }
+        string NickName { get; set; }
+        string Description { get; set; }
+        string Category { get; set; }
+        string SubCategory { get; set; }
+        GH_Document OnPingDocument();
+    }
+
+    public abstract class GH_DocumentObject : IGH_DocumentObject
+    {
+        protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
+        {
+            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+        }
+
+        public abstract Guid ComponentGuid { get; }
+        public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
+        public string Name { get; set; }
+        public string NickName { get; set; }
+        public string Description { get; set; }
+        public string Category { get; set; }
+        public string SubCategory { get; set; }
+
+        protected virtual Bitmap Icon => null;
+        public Bitmap Icon_24x24 => Icon;
+
+        internal GH_Document Document { get; set; }
+        public virtual GH_Document OnPingDocument() => Document;
+    }
+
+    public abstract class GH_ActiveObject : GH_DocumentObject
+    {
+        private readonly List<KeyValuePair<GH_RuntimeMessageLevel, string>> _messages = new List<KeyValuePair<GH_RuntimeMessageLevel, string>>();
+
+        protected GH_ActiveObject(string name, string nickname, string description, string category, string subCategory)
+            : base(name, nickname, description, category, subCategory) { }
+
+        public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text)
+        {
+            _messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
+        }
+
+        public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
+            _messages.Where(m => m.Key == level).Select(m => m.Value).ToList();
+
+        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
+            _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key);
+
+        public void ClearRuntimeMessages() => _messages.Clear();
+
+        public virtual void ClearData() => ClearRuntimeMessages();
+        public abstract void CollectData();
+        public abstract void ComputeData();
+    }
+
+    public abstract class GH_AssemblyPriority
+    {
+        public abstract GH_LoadingInstruction PriorityLoad();
+    }
+}

@@ -1,0 +1,173 @@
+// Stand-in for the host's parameters (Grasshopper.Kernel.Parameters): each holds the data it
+// collected from its sources or, with none, from its own persistent data. Not the host's code.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+
+namespace Grasshopper.Kernel
+{
+    public interface IGH_Param : IGH_DocumentObject
+    {
+        GH_ParamAccess Access { get; set; }
+        bool Optional { get; set; }
+        IList<IGH_Param> Sources { get; }
+        IList<IGH_Param> Recipients { get; }
+        int SourceCount { get; }
+        IGH_Structure VolatileData { get; }
+        void AddSource(IGH_Param source);
+        void CollectData();
+        void ClearData();
+    }
+
+    /// <summary>What the solution needs of a parameter, whatever its data type.</summary>
+    internal interface ISolvedParam
+    {
+        GH_Component Owner { get; }
+        void AppendVolatile(GH_Path path, object item);
+    }
+
+    public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param, ISolvedParam where T : class, IGH_Goo
+    {
+        protected GH_Structure<T> m_data = new GH_Structure<T>();
+        private readonly List<IGH_Param> _sources = new List<IGH_Param>();
+        private readonly List<IGH_Param> _recipients = new List<IGH_Param>();
+
+        protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
+            : base(name, nickname, description, category, subCategory) { Access = access; }
+
+        public GH_ParamAccess Access { get; set; }
+        public bool Optional { get; set; }
+        public IList<IGH_Param> Sources => _sources;
+        public IList<IGH_Param> Recipients => _recipients;
+        public int SourceCount => _sources.Count;
+        public IGH_Structure VolatileData => m_data;
+
+        /// <summary>The component this parameter belongs to; null for a free-standing one.</summary>
+        public GH_Component Owner { get; internal set; }
+
+        public void AddSource(IGH_Param source)
+        {
+            _sources.Add(source);
+            source.Recipients.Add(this);
+        }
+
+        public override void ClearData()
+        {
+            base.ClearData();
+            m_data.Clear();
+        }
+
+        public override void CollectData()
+        {
+            ClearData();
+            if (_sources.Count == 0) { CollectPersistentData(); return; }
+            foreach (IGH_Param source in _sources)
+                foreach (GH_Path path in source.VolatileData.Paths)
+                    foreach (object item in source.VolatileData.get_Branch(path))
+                        AppendVolatile(path, item);
+        }
+
+        public override void ComputeData() { }
+
+        protected virtual void CollectPersistentData() { }
+
+        public void AppendVolatile(GH_Path path, object item) => m_data.Append(Convert(item), path);
+
+        /// <summary>Turns any value into this parameter's data type; null when it can't.</summary>
+        protected virtual T Convert(object item)
+        {
+            if (item == null) return null;
+            if (item is T same) return same;
+            T goo = (T)Activator.CreateInstance(typeof(T));
+            if (goo.CastFrom(item)) return goo;
+            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " +
+                (item is IGH_Goo g ? g.TypeName : item.GetType().Name) + " to " + goo.TypeName);
+            return null;
+        }
+    }
+
+    public abstract class GH_PersistentParam<T> : GH_Param<T> where T : class, IGH_Goo
+    {
+        protected GH_PersistentParam(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
+            : base(name, nickname, description, category, subCategory, access) { }
+
+        public GH_Structure<T> PersistentData { get; } = new GH_Structure<T>();
+
+        /// <summary>Replaces the persistent data with the given values, each cast to this type.</summary>
+        public bool SetPersistentData(params object[] values)
+        {
+            PersistentData.Clear();
+            bool ok = true;
+            foreach (object value in values)
+            {
+                T goo = Convert(value);
+                ok &= goo != null;
+                PersistentData.Append(goo, new GH_Path(0));
+            }
+            return ok;
+        }
+
+        protected override void CollectPersistentData()
+        {
+            foreach (GH_Path path in PersistentData.Paths)
+                m_data.AppendRange(PersistentData.get_Branch(path), path);
+        }
+    }
+}
+
+namespace Grasshopper.Kernel.Parameters
+{
+    public class Param_GenericObject : GH_PersistentParam<IGH_Goo>
+    {
+        public Param_GenericObject() : base("Data", "D", "Generic data", "Params", "Primitive", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("2d22d8b3-79ab-427f-be31-16c52eb51880");
+
+        protected override IGH_Goo Convert(object item)
+        {
+            switch (item)
+            {
+                case null: return null;
+                case IGH_Goo goo: return goo;
+                case string s: return new GH_String(s);
+                case int i: return new GH_Integer(i);
+                case double d: return new GH_Number(d);
+                case bool b: return new GH_Boolean(b);
+                case Point3d p: return new GH_Point(p);
+                default: return new GH_ObjectWrapper(item);
+            }
+        }
+    }
+
+    public class Param_Integer : GH_PersistentParam<GH_Integer>
+    {
+        public Param_Integer() : base("Integer", "Int", "Integer numbers", "Params", "Primitive", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("1814436c-3840-4622-b329-37c21adbe248");
+    }
+
+    public class Param_Number : GH_PersistentParam<GH_Number>
+    {
+        public Param_Number() : base("Number", "Num", "Floating point numbers", "Params", "Primitive", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("74036c8a-fb89-4dfa-86a9-05555a278c10");
+    }
+
+    public class Param_Boolean : GH_PersistentParam<GH_Boolean>
+    {
+        public Param_Boolean() : base("Boolean", "Bool", "Boolean values", "Params", "Primitive", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("d102fcff-5f6a-44c5-aee4-af0b1faff95a");
+    }
+
+    public class Param_String : GH_PersistentParam<GH_String>
+    {
+        public Param_String() : base("Text", "Txt", "Text", "Params", "Primitive", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("c4733230-406f-46ad-b0d8-ecbb885b0bdd");
+    }
+
+    public class Param_Point : GH_PersistentParam<GH_Point>
+    {
+        public Param_Point() : base("Point", "Pt", "Points", "Params", "Geometry", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("4babef26-7adc-4b98-9e7d-21fcfeedc827");
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the host: namespaces that the plug-in's files import. A namespace reaches another
+// assembly only through a type, so those with nothing the joined files call hold an internal one.
+namespace Grasshopper.Getters { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Expressions { internal static class NamespaceMarker { } }
+namespace Rhino.Display { internal static class NamespaceMarker { } }
+namespace Rhino.DocObjects { internal static class NamespaceMarker { } }
+namespace Rhino.FileIO { internal static class NamespaceMarker { } }
