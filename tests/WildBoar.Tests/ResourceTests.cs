@@ -19,8 +19,8 @@ public class ResourceTests
                 foreach (DictionaryEntry entry in reader)
                     Assert.True(entry.Value is Bitmap || entry.Value is Icon, name + " " + entry.Key);
 
-        foreach (System.Type type in plugin.GetTypes().Where(t => t.Name == "Resources" && t.Namespace.EndsWith("Properties")))
-            foreach (PropertyInfo p in type.GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+        foreach (System.Type type in plugin.GetTypes().Where(t => t.Name == "Resources"))
+            foreach (PropertyInfo p in type.GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(p => p.PropertyType != typeof(ResourceManager) && p.PropertyType != typeof(System.Globalization.CultureInfo)))
                 Assert.NotNull(p.GetValue(null));
     }
 }
