@@ -212,6 +212,6 @@ internal abstract class Ei3r869IwBhNz7za15RDEiBnrRcI8l2tLwIaR7aJHF0Y6 : Module1 
 
 namespace WildBoar
 {
-    /// <summary>The same table as reached from the WildBoar namespace.</summary>
+    /// <summary>The same table as reached from the WildBoar namespace (src/WildBoar/____.cs aliases the name too).</summary>
     internal abstract class Module1 : global::Module1 { }
 }

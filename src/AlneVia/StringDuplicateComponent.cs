@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
-using AlneVia.Core;
+using WildBoar;
 
 namespace AlneVia
 {
@@ -11,6 +11,9 @@ namespace AlneVia
     /// </summary>
     public class StringDuplicateComponent : WB_Component
     {
+        public StringDuplicateComponent()
+            : base("搜索重复字符串", "StrDup", "检索重复的字符串", "WildBoar", "Text") { }
+
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddTextParameter("__Strings__", "__S__", "文本序列", GH_ParamAccess.list);
@@ -75,6 +78,8 @@ namespace AlneVia
             for (int i = 0; i < Texts.Count; i++)
             {
                 string s = Texts[i] ?? "";
+                // One flag per item: true where its text occurs only once.
+                output4.Add(statistics[s] == 1);
                 if (statistics[s] > 1)
                 {
                     // Only the first occurrence of each repeated text passes, so output2 keeps
@@ -87,7 +92,6 @@ namespace AlneVia
                         // The index recorded is where the repeated text first appears; in
                         // "x","a","x" it is 0.
                         output3.Add(i);
-                        output4.Add(statistics[s] == 1);
                     }
                 }
             }

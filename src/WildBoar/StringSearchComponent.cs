@@ -1,12 +1,15 @@
 using Grasshopper.Kernel;
 using System;
 using System.Collections.Generic;
-using static WildBoar.Module1;
+using static Module1;
 
 namespace WildBoar
 {
     public class StringSearchComponent : WB_Component
     {
+        public StringSearchComponent()
+            : base("文本查找", "StrSearch", "Finds which texts contain any of the keywords", "WildBoar", "Text") { }
+
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddTextParameter(nkf<string>(unchecked(1620501610u - 363572017u ^ 819828568u ^ 819828568u)), nir<string>(unchecked(3013214906u ^ 2234544388u)), GetIdentifierText<string>(unchecked(260792084u + 2344723702u - 2880922955u + 290751428u)), GH_ParamAccess.list);
