@@ -11,6 +11,9 @@ namespace WildBoar
         private int _lastFrequency = 0; // 记录上次的频率
         private int _selectedFormat = 0; // 0-默认,1-紧凑,2-中文,3-简洁
 
+        public CreateTimeComponent()
+            : base("创建时间", "Time", "当前的年月日时间字符串", "WildBoar", "Util") { }
+
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddBooleanParameter("年", "Y", "保持只有年部分", GH_ParamAccess.item, true);

@@ -18,6 +18,25 @@ namespace WildBoar
     internal bool Running;
     private System.Windows.Forms.Timer _tickTimer;
 
+    public TimerComponent()
+      : base("计时器", "Timer", "计时器: 画布上的秒表", "WildBoar", "Util") { }
+
+    protected override void RegisterInputParams(GH_InputParamManager pManager) { }
+
+    protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+    {
+      pManager.AddTextParameter("开始", "S", "开始时间", GH_ParamAccess.item);
+      pManager.AddTextParameter("结束", "E", "结束时间", GH_ParamAccess.item);
+      pManager.AddTextParameter("耗时", "D", "耗时", GH_ParamAccess.item);
+    }
+
+    protected override void SolveInstanceCore(IGH_DataAccess DA)
+    {
+      DA.SetData(0, FormatTime(StartTime));
+      DA.SetData(1, FormatTime(EndTime));
+      DA.SetData(2, CurrentDurationText());
+    }
+
     protected override System.Drawing.Bitmap Icon
     {
       get { return WildBoar.Properties.Resources.计时器; }

@@ -3,6 +3,7 @@
 // host's code.
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.GUI.Ribbon;
@@ -19,6 +20,33 @@ namespace Grasshopper.GUI.Canvas
         }
 
         public GH_Document Document { get; set; }
+
+        /// <summary>The graphics of the paint pass under way.</summary>
+        public Graphics Graphics { get; private set; }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (Document == null) return;
+            Graphics = e.Graphics;
+            foreach (GH_CanvasChannel channel in new[] { GH_CanvasChannel.Objects, GH_CanvasChannel.Overlay })
+                foreach (IGH_DocumentObject obj in Document.Objects)
+                    obj.Attributes.RenderToCanvas(this, channel);
+            Graphics = null;
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            if (Document == null) return;
+            var ev = new GH_CanvasMouseEvent(e.Button, e.Location);
+            foreach (IGH_DocumentObject obj in Document.Objects.Reverse())
+                if (obj.Attributes.Bounds.Contains(e.Location) && obj.Attributes.RespondToMouseDown(this, ev) != GH_ObjectResponse.Ignore)
+                {
+                    Invalidate();
+                    return;
+                }
+        }
     }
 }
 
@@ -82,6 +110,8 @@ namespace Grasshopper
         public static GUI.GH_DocumentEditor DocumentEditor { get; internal set; }
         public static GH_Canvas ActiveCanvas { get; internal set; }
         public static GH_SettingsServer Settings { get; } = new GH_SettingsServer("grasshopper_kernel");
+
+        public static void RedrawCanvas() => ActiveCanvas?.Invalidate();
 
         internal static void OnCanvasCreated(GH_Canvas canvas) => CanvasCreated?.Invoke(canvas);
         internal static void OnCanvasDestroyed(GH_Canvas canvas) => CanvasDestroyed?.Invoke(canvas);

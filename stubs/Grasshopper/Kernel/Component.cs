@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
@@ -23,20 +24,36 @@ namespace Grasshopper.Kernel
         bool SetDataTree(int index, IGH_DataTree tree);
     }
 
+    public interface IGH_Component : IGH_DocumentObject
+    {
+        GH_ComponentParamServer Params { get; }
+    }
+
     public class GH_ComponentParamServer
     {
         public List<IGH_Param> Input { get; } = new List<IGH_Param>();
         public List<IGH_Param> Output { get; } = new List<IGH_Param>();
     }
 
-    public abstract class GH_Component : GH_ActiveObject
+    public abstract class GH_Component : GH_ActiveObject, IGH_Component
     {
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory)
         {
             RegisterInputParams(new GH_InputParamManager(this, Params.Input));
             RegisterOutputParams(new GH_OutputParamManager(this, Params.Output));
+            CreateAttributes();
         }
+
+        public override void CreateAttributes() => m_attributes = new Attributes.GH_ComponentAttributes(this);
+
+        public override bool AppendMenuItems(ToolStripDropDown menu)
+        {
+            AppendAdditionalComponentMenuItems(menu);
+            return true;
+        }
+
+        protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
 

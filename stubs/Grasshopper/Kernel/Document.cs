@@ -16,10 +16,21 @@ namespace Grasshopper.Kernel
         {
             if (obj == null || _objects.Contains(obj)) return false;
             if (index < 0 || index > _objects.Count) _objects.Add(obj); else _objects.Insert(index, obj);
-            if (obj is GH_DocumentObject own) own.Document = this;
+            if (obj is GH_DocumentObject own) { own.Document = this; own.AddedToDocument(this); }
             if (update) NewSolution(false);
             return true;
         }
+
+        public bool RemoveObject(IGH_DocumentObject obj, bool update)
+        {
+            if (!_objects.Remove(obj)) return false;
+            if (obj is GH_DocumentObject own) { own.RemovedFromDocument(this); own.Document = null; }
+            if (update) NewSolution(false);
+            return true;
+        }
+
+        public GH_UndoUtil UndoUtil => new GH_UndoUtil(this);
+        public GH_UndoServer UndoServer { get; } = new GH_UndoServer();
 
         /// <summary>Collects and computes every object, each after the objects its inputs are wired to.</summary>
         public void NewSolution(bool expireAllObjects)

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel
 {
@@ -22,6 +24,7 @@ namespace Grasshopper.Kernel
         string Description { get; set; }
         string Category { get; set; }
         string SubCategory { get; set; }
+        IGH_Attributes Attributes { get; }
         GH_Document OnPingDocument();
     }
 
@@ -45,6 +48,51 @@ namespace Grasshopper.Kernel
 
         internal GH_Document Document { get; set; }
         public virtual GH_Document OnPingDocument() => Document;
+
+        protected IGH_Attributes m_attributes;
+
+        public IGH_Attributes Attributes
+        {
+            get { if (m_attributes == null) CreateAttributes(); return m_attributes; }
+            set => m_attributes = value;
+        }
+
+        public virtual void CreateAttributes() => m_attributes = new GH_Attributes<IGH_DocumentObject>(this);
+
+        public virtual void AddedToDocument(GH_Document document) { }
+        public virtual void RemovedFromDocument(GH_Document document) { }
+
+        /// <summary>What the object keeps in a saved document.</summary>
+        public virtual bool Write(GH_IWriter writer)
+        {
+            writer.SetString("Name", Name ?? "");
+            writer.SetString("NickName", NickName ?? "");
+            return true;
+        }
+
+        public virtual bool Read(GH_IReader reader)
+        {
+            string text = null;
+            if (reader.TryGetString("NickName", ref text)) NickName = text;
+            return true;
+        }
+
+        /// <summary>Fills the object's context menu.</summary>
+        public virtual bool AppendMenuItems(ToolStripDropDown menu) => true;
+
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text) => Menu_AppendItem(menu, text, null, true, false);
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, true, false);
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled) => Menu_AppendItem(menu, text, click, enabled, false);
+
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled, bool @checked)
+        {
+            var item = new ToolStripMenuItem(text) { Enabled = enabled, Checked = @checked };
+            if (click != null) item.Click += click;
+            menu.Items.Add(item);
+            return item;
+        }
+
+        public static void Menu_AppendSeparator(ToolStrip menu) => menu.Items.Add(new ToolStripSeparator());
     }
 
     public abstract class GH_ActiveObject : GH_DocumentObject
@@ -68,6 +116,13 @@ namespace Grasshopper.Kernel
         public void ClearRuntimeMessages() => _messages.Clear();
 
         public virtual void ClearData() => ClearRuntimeMessages();
+
+        /// <summary>Drops the solved data; with recompute, the document solves again.</summary>
+        public virtual void ExpireSolution(bool recompute)
+        {
+            ClearData();
+            if (recompute) OnPingDocument()?.NewSolution(false);
+        }
         public abstract void CollectData();
         public abstract void ComputeData();
     }

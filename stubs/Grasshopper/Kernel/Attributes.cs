@@ -1,0 +1,98 @@
+// Stand-in for the host's object attributes (Grasshopper.Kernel.Attributes): where an object
+// sits on the canvas, how it lays out, draws and answers the mouse. Not the host's code.
+using System.Drawing;
+using System.Windows.Forms;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+
+namespace Grasshopper.Kernel
+{
+    public interface IGH_Attributes
+    {
+        IGH_DocumentObject DocObject { get; }
+        RectangleF Bounds { get; set; }
+        PointF Pivot { get; set; }
+        bool Selected { get; set; }
+        void PerformLayout();
+        void ExpireLayout();
+        GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
+        void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
+    }
+
+    public class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
+    {
+        private bool _laidOut;
+
+        public GH_Attributes(T owner) { Owner = owner; Bounds = new RectangleF(0, 0, 100, 50); }
+
+        public T Owner { get; }
+        public IGH_DocumentObject DocObject => Owner;
+        public RectangleF Bounds { get; set; }
+        public bool Selected { get; set; }
+
+        public PointF Pivot
+        {
+            get => Bounds.Location;
+            set => Bounds = new RectangleF(value, Bounds.Size);
+        }
+
+        protected virtual void Layout() { }
+
+        public void PerformLayout() { Layout(); _laidOut = true; }
+        public void ExpireLayout() => _laidOut = false;
+
+        public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
+
+        protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
+        {
+            if (channel != GH_CanvasChannel.Objects) return;
+            graphics.FillRectangle(Brushes.Gainsboro, Bounds);
+            graphics.DrawRectangle(Selected ? Pens.Green : Pens.Black, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
+            graphics.DrawString(Owner.NickName ?? "", SystemFonts.DefaultFont, Brushes.Black, Bounds.X + 4, Bounds.Y + 4);
+        }
+
+        public void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel)
+        {
+            if (!_laidOut) PerformLayout();
+            Render(canvas, canvas.Graphics, channel);
+        }
+    }
+}
+
+namespace Grasshopper.Kernel.Attributes
+{
+    public class GH_ComponentAttributes : GH_Attributes<IGH_Component>
+    {
+        public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
+
+        /// <summary>Body height follows the longer side's parameter count.</summary>
+        protected override void Layout()
+        {
+            int rows = System.Math.Max(1, System.Math.Max(Owner.Params.Input.Count, Owner.Params.Output.Count));
+            Bounds = new RectangleF(Pivot, new SizeF(120, rows * 20 + 8));
+        }
+    }
+}
+
+namespace Grasshopper.GUI.Canvas
+{
+    public enum GH_ObjectResponse { Ignore, Capture, Release, Handled }
+
+    public enum GH_CanvasChannel { Groups, Wires, Objects, Overlay }
+}
+
+namespace Grasshopper.GUI
+{
+    /// <summary>A mouse event on the canvas, in canvas coordinates.</summary>
+    public class GH_CanvasMouseEvent
+    {
+        public GH_CanvasMouseEvent(MouseButtons button, PointF canvasLocation)
+        {
+            Button = button;
+            CanvasLocation = canvasLocation;
+        }
+
+        public MouseButtons Button { get; }
+        public PointF CanvasLocation { get; }
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for the host's undo records: each records its name, newest last. Not the host's code.
+using System;
+using System.Collections.Generic;
+
+namespace Grasshopper.Kernel
+{
+    public class GH_UndoServer
+    {
+        private readonly List<string> _names = new List<string>();
+
+        public int UndoCount => _names.Count;
+        public IList<string> UndoNames => _names.AsReadOnly();
+
+        internal Guid Push(string name)
+        {
+            _names.Add(name);
+            return Guid.NewGuid();
+        }
+    }
+
+    public class GH_UndoUtil
+    {
+        private readonly GH_Document _doc;
+
+        internal GH_UndoUtil(GH_Document doc) { _doc = doc; }
+
+        public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) => _doc.UndoServer.Push(name);
+    }
+}
