@@ -4,7 +4,7 @@ using Grasshopper.GUI.Canvas; // 用于获取选中对象，如有其他需求�
 using Grasshopper.Kernel; // GH_Document
 using System.Drawing;
 
-public static class ToolbarController
+public static partial class ToolbarController
 {
     /* ----- 单例容器 ----- */
     private static ToolStripButton _hk;
@@ -14,7 +14,6 @@ public static class ToolbarController
     private const string KeyHotkey = "启用命令行";             // 是否启用悬浮窗  （true/false）
     private const string KeyTaskbar = "快手快捷键";
     private static bool _hooked = false;
-    private static Icon _hiddenIcon;
     private static bool _timerGuard;
     private static bool _enabled = true;
 
@@ -224,27 +223,6 @@ public static class ToolbarController
     }
 
 
-
-    public static Icon ToolbarIcon
-    {
-        get
-        {
-            if (_hiddenIcon == null)
-            {
-                try
-                {
-                    // The icon is created once and cached; failure falls back to the stock
-                    // application icon.
-                    _hiddenIcon = System.Drawing.Icon.FromHandle(global::WildBoar.Properties.Resources.程序图标.GetHicon());
-                }
-                catch
-                {
-                    _hiddenIcon = SystemIcons.Application;
-                }
-            }
-            return _hiddenIcon;
-        }
-    }
 
     /* ====================================================================== *
      *  显示 / 隐藏

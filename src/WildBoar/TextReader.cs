@@ -19,6 +19,9 @@ namespace WildBoar
     /// </summary>
     public class TextReader : WB_Component
     {
+        public TextReader()
+            : base("读取文本", "ReadText", "读取文本文件：全文或按行，可选行范围", "WildBoar", "Text") { }
+
         // ---- 状态与成员变量 ----
         private string _pendingFullPath;    // 缓存路径（预览用）
         private string _lastPreview;        // 上次读取的文本（预览用）
@@ -89,7 +92,7 @@ namespace WildBoar
                     form.Text = "文本预览";
                     form.Size = new System.Drawing.Size(600, 400);
                     form.StartPosition = FormStartPosition.CenterParent;
-                    form.Icon = ToolbarController.AppIcon;
+                    form.Icon = ToolbarController.ToolbarIcon;
                     var textBox = new TextBox
                     {
                         Multiline = true,
@@ -129,9 +132,8 @@ namespace WildBoar
                 initialFileName,
                 folderPath,
                 preview,
-                initialOriginalMode: false,
-                device: null, deviceType: null, hideTopBar: true,
-                selectedLines: ReadParamItem(3) ?? "");
+                showLineSelector: true,
+                initialLines: ReadParamItem(3) ?? "");
 
             wb.ShowDialog();
 
@@ -406,12 +408,12 @@ namespace WildBoar
                 List<string> lines = new List<string>();
 
                 // An empty file returns early, before the StreamReader opens, with an empty list
-                // and the path still set as output.
+                // and an empty text.
                 if (totalChar == 0)
                 {
                     DA.SetData("状态", "❌ 文件为空（空文件，大小为0）");
                     _lastPreview = "";
-                    DA.SetData("全文", combined);
+                    DA.SetData("全文", "");
                     DA.SetDataList("列表", lines);
                     _pendingFullPath = combined;
                     return;
@@ -463,12 +465,11 @@ namespace WildBoar
                     }
                     else
                     {
-                        int lineNo = 0;
+                        int lineNo = 1;
                         while (reader.Peek() >= 0)
                         {
                             string outputLine = reader.ReadLine();
-                            // lineNo counts from 0, while ParseLineRange accepts only numbers of 1
-                            // or more.
+                            // lineNo counts from 1, as the ranges ParseLineRange accepts do.
                             if (InLineRange(lineNo, lineRanges))
                             {
                                 lines.Add(outputLine);
@@ -484,7 +485,7 @@ namespace WildBoar
                 string rangeInfo = lineRanges != null ? "，选中行：" + NormalizeRangeText(rawRange) : "";
 
                 DA.SetData("状态", string.Format("✅ 读取成功，共 {0} 行，文件大小 {1} 字节{2}", lines.Count, totalChar, rangeInfo));
-                DA.SetData("全文", combined);
+                DA.SetData("全文", _lastPreview);
                 DA.SetDataList("列表", lines);
                 _pendingFullPath = combined;
             }
@@ -539,7 +540,7 @@ namespace WildBoar
         /// <summary>
         /// 判断行号是否包含在任意闭区间内（兼容单值/多区间）
         /// </summary>
-        /// <param name="lineNo">当前行号（从0开始）</param>
+        /// <param name="lineNo">当前行号（从1开始）</param>
         /// <param name="ranges">行范围列表</param>
         /// <returns>true=输出当前行，false=跳过</returns>
         private static bool InLineRange(int lineNo, List<(int start, int end)> ranges)

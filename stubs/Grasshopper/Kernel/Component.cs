@@ -19,6 +19,8 @@ namespace Grasshopper.Kernel
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool SetData(int index, object data);
+        bool SetData(string name, object data);
+        bool SetDataList(string name, IEnumerable data);
         bool SetDataList(int index, IEnumerable data);
         bool SetDataTree(int index, IGH_Structure tree);
         bool SetDataTree(int index, IGH_DataTree tree);
@@ -200,6 +202,12 @@ namespace Grasshopper.Kernel
                 Append(index, new GH_Path(0), data);
                 return true;
             }
+
+            private int OutputIndex(string name) => _owner.Params.Output.FindIndex(p => p.Name == name);
+
+            public bool SetData(string name, object data) => SetData(OutputIndex(name), data);
+
+            public bool SetDataList(string name, IEnumerable data) => SetDataList(OutputIndex(name), data);
 
             public bool SetDataList(int index, IEnumerable data)
             {

@@ -73,6 +73,9 @@ namespace Grasshopper.Kernel.Data
         public IEnumerable<IGH_Goo> AllData(bool skipNulls) => FlattenData().Cast<IGH_Goo>().Where(g => !skipNulls || g != null);
 
         public void Clear() { _paths.Clear(); _branches.Clear(); }
+        public void ClearData() => Clear();
+
+        public IGH_Goo get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
 
         public override string ToString() => string.Join(Environment.NewLine,
             _paths.Select(p => p + " (N = " + _branches[p].Count + ")"));

@@ -35,7 +35,7 @@ namespace Grasshopper.Kernel
         /// <summary>Collects and computes every object, each after the objects its inputs are wired to.</summary>
         public void NewSolution(bool expireAllObjects)
         {
-            foreach (GH_ActiveObject obj in SolveOrder())
+            foreach (GH_ActiveObject obj in SolveOrder().Where(o => !o.Locked))
             {
                 obj.CollectData();
                 obj.ComputeData();

@@ -115,6 +115,9 @@ namespace Grasshopper.Kernel
 
         public void ClearRuntimeMessages() => _messages.Clear();
 
+        /// <summary>A locked object is left out of solutions.</summary>
+        public bool Locked { get; set; }
+
         public virtual void ClearData() => ClearRuntimeMessages();
 
         /// <summary>Drops the solved data; with recompute, the document solves again.</summary>

@@ -18,6 +18,7 @@ namespace Grasshopper.Kernel
         int SourceCount { get; }
         IGH_Structure VolatileData { get; }
         void AddSource(IGH_Param source);
+        void RemoveAllSources();
         void CollectData();
         void ClearData();
     }
@@ -53,6 +54,14 @@ namespace Grasshopper.Kernel
             _sources.Add(source);
             source.Recipients.Add(this);
         }
+
+        public void RemoveAllSources()
+        {
+            foreach (IGH_Param source in _sources) source.Recipients.Remove(this);
+            _sources.Clear();
+        }
+
+        public int VolatileDataCount => m_data.DataCount;
 
         public override void ClearData()
         {
