@@ -6,7 +6,7 @@ using GH_IO.Serialization;
 using OfficeOpenXml;
 using System.IO;
 
-namespace AlneVia
+namespace WildBoar
 {
     /// <summary>
     /// 写入Excel文件——将Grasshopper的DataTable数据写入本地Excel文件的指定工作表，支持新建文件
@@ -190,7 +190,7 @@ namespace AlneVia
                     // An open preview window is refreshed in place. Otherwise a new one is
                     // created.
                     if (_excelPreviewForm != null && !_excelPreviewForm.IsDisposed)
-                        _excelPreviewForm.UpdatePreview(BuildSheetPreview(_excelPreviewForm.SelectedSheetName));
+                        _excelPreviewForm.UpdateTable(BuildSheetPreview(_excelPreviewForm.SelectedSheet));
                     else
                         CreateAndShowExcelPreview();
                 }

@@ -2,7 +2,7 @@ using Grasshopper.Kernel;
 using OfficeOpenXml;
 using Rhino.Geometry;
 
-namespace AlneVia
+namespace WildBoar
 {
     /// <summary>
     /// 读取Excel文件组件类
@@ -16,17 +16,13 @@ namespace AlneVia
         /// <param name="p">输入参数管理器</param>
         protected override void RegisterInputParams(GH_InputParamManager p)
         {
-            // Input order fixes the indices used below: 0 CutOff, 1 path, 2 data type, 3 start
-            // row, 4 column index; reordering these breaks the p[n] lines.
-            p.AddBooleanParameter("CutOff", "CO", "是否截断", GH_ParamAccess.item, false);
-            p.AddTextParameter("ExcelFilePath", "EP", "文件路径", GH_ParamAccess.item, ""); // 添加文件路径参数
+            // The ports as the solve and the preview read them: run, folder, file, sheet, range.
+            p.AddBooleanParameter("Run", "R", "为真时读取", GH_ParamAccess.item, false);
+            p.AddTextParameter("Folder", "F", "文件所在目录", GH_ParamAccess.item, "");
+            p.AddTextParameter("FileName", "N", "文件名", GH_ParamAccess.item, "");
+            p.AddTextParameter("Sheet", "S", "工作表名，留空时为第一张", GH_ParamAccess.item, "");
+            p.AddTextParameter("Range", "Rg", "读取范围，如 A1:C5, A10:B15；留空时为整表", GH_ParamAccess.item, "");
 
-            // 添加数据类型参数
-            p.AddTextParameter("DataType", "DT", "数据类型 string数字,int整数,double浮点数", GH_ParamAccess.item, "");
-            p.AddTextParameter("StartRow", "SR", "起始行", GH_ParamAccess.item, "");
-            p.AddTextParameter("ColumnIndex", "CI", "列索引", GH_ParamAccess.item, "");
-
-            // 将除第一个外的参数设置为可选的
             p[1].Optional = true;
             p[2].Optional = true;
             p[3].Optional = true;
@@ -39,8 +35,8 @@ namespace AlneVia
         /// <param name="p">输出参数管理器</param>
         protected override void RegisterOutputParams(GH_OutputParamManager p)
         {
-            p.AddTextParameter("个数", "个数", "", GH_ParamAccess.item); // 添加个数
-            p.AddTextParameter("Debug", "Db", "运行时情况", GH_ParamAccess.item); // 添加运行时长
+            p.AddTextParameter("Message", "M", "运行情况", GH_ParamAccess.item);
+            p.AddTextParameter("Path", "P", "读取的文件路径", GH_ParamAccess.item);
             p.AddGenericParameter("Data", "D", "", GH_ParamAccess.tree); // 添加数据
         }
 

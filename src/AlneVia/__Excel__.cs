@@ -6,9 +6,8 @@ using OfficeOpenXml;
 using Grasshopper.Kernel;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using 强类型.Base;
 
-namespace AlneVia
+namespace WildBoar
 {
     public partial class 写入Excel文件 : WB_Component
     {

@@ -22,7 +22,7 @@ using System.Windows.Forms;
 using System.Windows.Media;
 
 
-namespace AlneVia
+namespace WildBoar
 {
     public partial class 表格预览窗口 : Form
     {
@@ -91,6 +91,7 @@ namespace AlneVia
                 SetChecked(Owner._chkReadRange, false);
             }
 
+        }
 			internal static bool IsChecked(System.Windows.Forms.CheckBox a)
 			{
 				return a.Checked;
@@ -143,10 +144,6 @@ namespace AlneVia
 			{
 				a.SelectedIndex = b;
 			}
-			internal static object GetSelectedItem(System.Windows.Forms.ComboBox a)
-			{
-				return a.SelectedItem;
-			}
 			internal static System.Windows.Forms.DialogResult ShowMessageBox(string a, string b, System.Windows.Forms.MessageBoxButtons c, System.Windows.Forms.MessageBoxIcon d)
 			{
 				return System.Windows.Forms.MessageBox.Show(a, b, c, d);
@@ -155,7 +152,6 @@ namespace AlneVia
 			{
 				a.Enabled = b;
 			}
-        }
         private sealed class RangeToolbarState
         {
             public System.Windows.Forms.Panel topBar;

@@ -5,9 +5,6 @@ using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using System;
 using System.Linq;
-using WildBoar.Controls;
-using WildBoar.com;
-using WildBoar.Components;
 using System.Windows.Forms;
 using Attribute = System.Attribute;
 

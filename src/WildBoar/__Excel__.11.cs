@@ -46,7 +46,6 @@ namespace WildBoar
             {
                 try
                 {
-                    SetLicenseContext(LicenseContext.Commercial);
                     using (var pkg = new ExcelPackage(new FileInfo(path)))
                     {
                         // Files that fail to open or have no sheets are skipped, so the success

@@ -129,7 +129,7 @@ namespace WildBoar
             }
 
             // 2. 组合路径 + 文件名
-            List<string> combinedFiles = TryResolveSingleFile(fullPath, file, dir);
+            List<string> combinedFiles = TryResolveSingleFile(fullPath ?? "", file, dir);
             // The folder listing is used only when no single file could be resolved.
             if (combinedFiles != null && combinedFiles.Count > 0)
                 return combinedFiles;

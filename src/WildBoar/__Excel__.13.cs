@@ -25,7 +25,7 @@ namespace WildBoar
             if (File.Exists(trimmed)) return new List<string> { trimmed };
             // A folder path yields null here so the caller handles it as a directory rather than a
             // single file.
-            if (Directory.Exists(trimmed)) return null;
+            if (Directory.Exists(trimmed) && string.IsNullOrWhiteSpace(cleanFileName)) return null;
             // Fallback: look up the cleaned bare name inside dir, appending ".xlsx" when absent.
             if (!string.IsNullOrWhiteSpace(cleanFileName))
             {

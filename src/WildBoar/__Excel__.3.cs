@@ -3,6 +3,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using OfficeOpenXml;
+using static WildBoar.ExcelUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,7 +7,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using WildBoar.GH._ICON;
 
 namespace WildBoar
 {
@@ -15,9 +14,6 @@ namespace WildBoar
 	{
 		private static (DataTable, List<string>) ReadFilePreview(string filePath, string worksheetName)
 		{
-			// EPPlus refuses to open a package until a license context is set, so this must run
-			// before the ExcelPackage is created.
-			ExcelPackage.LicenseContext = LicenseContext.Commercial;
 			using ExcelPackage excelPackage = new ExcelPackage(new FileInfo(filePath));
 			if (excelPackage.Workbook.Worksheets.Count == 0)
 			{
@@ -54,7 +50,6 @@ namespace WildBoar
 
 		private static DataTable ReadSheetPreview(string filePath, string worksheetName)
 		{
-			ExcelPackage.LicenseContext = LicenseContext.Commercial;
 			using ExcelPackage excelPackage = new ExcelPackage(new FileInfo(filePath));
 			if (excelPackage.Workbook.Worksheets.Count == 0)
 			{

@@ -4,6 +4,7 @@ using System.Drawing;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using OfficeOpenXml;
+using static WildBoar.ExcelUtils;
 
 namespace WildBoar
 {
@@ -102,7 +103,7 @@ namespace WildBoar
 
         public override bool Read(GH_IReader reader)
         {
-            TryReadBoolean(reader, Module1.ResolveSeparatorText("6e1bea6ec42c1cfc9e561eebf236cc33"), ref _asRows);
+            TryReadBoolean(reader, Module1.njo("4f60697dd09160566a5548caca78847d"), ref _asRows);
             return ReadComponentState(reader);
         }
 

@@ -34,9 +34,6 @@ namespace WildBoar
                     // without names.
                     try
                     {
-                        // EPPlus refuses to open a package until a license context is set, so this
-                        // must come before the ExcelPackage is created.
-                        ExcelPackage.LicenseContext = LicenseContext.Commercial;
                         using (ExcelPackage package = new ExcelPackage(new FileInfo(strfile)))
                         {
                             foreach (ExcelWorksheet worksheet in package.Workbook.Worksheets)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using OfficeOpenXml;
-using LicenseContext = OfficeOpenXml.LicenseContext;
 
 namespace WildBoar
 {

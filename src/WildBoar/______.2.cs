@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using static WildBoar.公共库;
 
 namespace WildBoar
 {
@@ -49,8 +48,10 @@ namespace WildBoar
                 else
                     dgv.Cursor = Cursors.Default;
             });
-            dgv.MouseDown += new MouseEventHandler((s, e) => OnGridMouseDown(dgv, e));
-            dgv.MouseUp += new MouseEventHandler((s, e) => OnGridMouseUp(dgv, e));
+            var resize = new ColumnResizeContext { Owner = this, Grid = dgv };
+            dgv.MouseMove += resize.HandleResizeMouseMove;
+            dgv.MouseDown += new MouseEventHandler((s, e) => resize.OnGridMouseDown(dgv, e));
+            dgv.MouseUp += new MouseEventHandler((s, e) => resize.OnGridMouseUp(dgv, e));
             dgv.RowsAdded += new DataGridViewRowsAddedEventHandler((s, e) =>
             {
                 // Runs on every add, so row 0 becomes bold again whenever rows are added. A new

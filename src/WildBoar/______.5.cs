@@ -27,7 +27,7 @@ namespace WildBoar
                     if (enumerator != null)
                     {
                         // The enumerator is disposed even if adding an item throws.
-                        DisposeResource(enumerator);
+                        DisposeItem(enumerator);
                     }
                 }
                 // Keeps the requested sheet when the workbook has it; otherwise falls back to the
@@ -63,7 +63,7 @@ namespace WildBoar
                 }
                 catch (Exception ex)
                 {
-                    ShowMessage(rft(Module1.GetInputTooltip<string>(3776934904u ^ 3319936883u ^ 2158538039u ^ 3964371856u ^ 3964371856u), rfs(ex)), Module1.ResolveLabel<string>(unchecked(3758600816u + 3728920898u + 1191802430u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    ShowMessageBox(rft(Module1.GetInputTooltip<string>(3776934904u ^ 3319936883u ^ 2158538039u ^ 3964371856u ^ 3964371856u), rfs(ex)), Module1.ResolveLabel<string>(unchecked(3758600816u + 3728920898u + 1191802430u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
 
@@ -88,7 +88,7 @@ namespace WildBoar
                 }
                 catch (Exception ex)
                 {
-                    ShowMessage(rft(Module1.GetIdentifierText<string>(2883688770u ^ 2065260538u), rfs(ex)), Module1.ResolveLogPrefix<string>(unchecked((3194772670u + 3918204347u ^ 2169875165u) + 2474544838u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    ShowMessageBox(rft(Module1.GetIdentifierText<string>(2883688770u ^ 2065260538u), rfs(ex)), Module1.ResolveLogPrefix<string>(unchecked((3194772670u + 3918204347u ^ 2169875165u) + 2474544838u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
 

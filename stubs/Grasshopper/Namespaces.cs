@@ -5,3 +5,11 @@ namespace Grasshopper.Kernel.Expressions { internal static class NamespaceMarker
 namespace Rhino.Display { internal static class NamespaceMarker { } }
 namespace Rhino.DocObjects { internal static class NamespaceMarker { } }
 namespace Rhino.FileIO { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceMarker { } }
+namespace Rhino.UI { internal static class NamespaceMarker { } }
+namespace Rhino.Commands { internal static class NamespaceMarker { } }
+namespace Rhino.DocObjects.Tables { internal static class NamespaceMarker { } }
+namespace Rhino.Geometry.Intersect { internal static class NamespaceMarker { } }
+namespace Rhino.Geometry.Morphs { internal static class NamespaceMarker { } }
+namespace Rhino.Input { internal static class NamespaceMarker { } }
+namespace Rhino.Render { internal static class NamespaceMarker { } }

@@ -18,6 +18,7 @@ namespace Grasshopper.Kernel
         int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
+        bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : class, IGH_Goo;
         bool SetData(int index, object data);
         bool SetData(string name, object data);
         bool SetDataList(string name, IEnumerable data);
@@ -200,6 +201,24 @@ namespace Grasshopper.Kernel
             public bool SetData(int index, object data)
             {
                 Append(index, new GH_Path(0), data);
+                return true;
+            }
+
+            public bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : class, IGH_Goo
+            {
+                IGH_Structure data = _owner.Params.Input[index].VolatileData;
+                tree = new GH_Structure<T>();
+                foreach (GH_Path path in data.Paths)
+                    foreach (IGH_Goo item in data.get_Branch(path))
+                    {
+                        T value = item as T;
+                        if (value == null && item != null && !Cast(item, out value))
+                        {
+                            value = (T)Activator.CreateInstance(typeof(T));
+                            if (!value.CastFrom(item)) value = null;
+                        }
+                        tree.Append(value, path);
+                    }
                 return true;
             }
 

@@ -66,6 +66,7 @@ namespace Grasshopper.Kernel.Data
 
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
+        public List<T> get_DataList(int index) => _branches[_paths[index]];
         public List<T> get_Branch(GH_Path path) => _branches.TryGetValue(path, out List<T> b) ? b : null;
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
 

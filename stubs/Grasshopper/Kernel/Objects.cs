@@ -62,6 +62,9 @@ namespace Grasshopper.Kernel
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
 
+        /// <summary>Records an undo step of that name in the object's document.</summary>
+        public void RecordUndoEvent(string name) => Document?.UndoServer.Push(name);
+
         /// <summary>What the object keeps in a saved document.</summary>
         public virtual bool Write(GH_IWriter writer)
         {

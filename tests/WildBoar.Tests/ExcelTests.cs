@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
+using OfficeOpenXml;
+using WildBoar;
+using Xunit;
+using static Solver;
+
+public class ExcelTests : IDisposable
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "wb-excel-" + Guid.NewGuid().ToString("N"));
+
+    public ExcelTests() { Directory.CreateDirectory(_folder); }
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    private static GH_Structure<GH_String> Table(params string[][] branches)
+    {
+        var tree = new GH_Structure<GH_String>();
+        for (int i = 0; i < branches.Length; i++)
+            tree.AppendRange(branches[i].Select(s => new GH_String(s)), new GH_Path(i));
+        return tree;
+    }
+
+    private 写入Excel文件 Write(GH_Structure<GH_String> data, string startCell = null, params string[] headers)
+    {
+        var c = new 写入Excel文件();
+        var tree = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)c.Params.Input[6];
+        tree.PersistentData.Clear();
+        foreach (GH_Path p in data.Paths) tree.PersistentData.AppendRange(data.get_Branch(p), p);
+        // Headers and the start cell count only when wired.
+        if (headers.Length > 0) Wire(c, 4, headers);
+        if (startCell != null) Wire(c, 5, startCell);
+        return Solve(c, Items(true), Items(_folder), Items("book"), Items("S1"));
+    }
+
+    private static void Wire(Grasshopper.Kernel.GH_Component c, int input, params object[] values)
+    {
+        var source = new Grasshopper.Kernel.Parameters.Param_String();
+        source.SetPersistentData(values);
+        source.CollectData();
+        c.Params.Input[input].AddSource(source);
+    }
+
+    private static string Cell(string path, string address)
+    {
+        using (var package = new ExcelPackage(new FileInfo(path)))
+            return package.Workbook.Worksheets["S1"].Cells[address].Text;
+    }
+
+    [Fact]
+    public void WriterPutsEachBranchInAColumnAtTheStartCell()
+    {
+        var c = Write(Table(new[] { "a", "b" }, new[] { "c", "d" }), "B3", "H1", "H2");
+        string path = c.Params.Output[1].VolatileData.AllData(true).Single().ToString();
+        Assert.True(File.Exists(path), c.Tree(0));
+        Assert.Equal("H1|H2|a|c|b|d", string.Join("|", new[] { "B3", "C3", "B4", "C4", "B5", "C5" }.Select(a => Cell(path, a))));
+    }
+
+    [Fact]
+    public void ReaderReadsTheUsedRangeOrTheListedRangesIntoATree()
+    {
+        string path = Path.Combine(_folder, "in.xlsx");
+        using (var package = new ExcelPackage(new FileInfo(path)))
+        {
+            var sheet = package.Workbook.Worksheets.Add("S1");
+            sheet.Cells["A1"].Value = "x"; sheet.Cells["B1"].Value = "y";
+            sheet.Cells["A2"].Value = 1; sheet.Cells["B2"].Value = 2;
+            sheet.Cells["A10"].Value = "far";
+            package.Save();
+        }
+        var all = Solve(new 读取Excel文件(), Items(true), Items(_folder), Items("in"), Items("S1"));
+        Assert.StartsWith("{0;0}:x,y {0;1}:1,2", all.Tree(2));
+        var ranges = Solve(new 读取Excel文件(), Items(true), Items(_folder), Items("in"), Items("S1"), Items("A1:A1, B2:B2"));
+        Assert.Equal("{0;0}:x, {0;1}:,2", ranges.Tree(2));
+    }
+
+    [Fact]
+    public void WrittenTableReadsBack()
+    {
+        var w = Write(Table(new[] { "a", "b" }, new[] { "c", "d" }));
+        string path = w.Params.Output[1].VolatileData.AllData(true).Single().ToString();
+        var r = Solve(new 读取Excel文件(), Items(true), Items(path), null, Items("S1"));
+        Assert.Equal(path, r.Params.Output[1].VolatileData.AllData(true).Single().ToString());
+        Assert.Equal("{0;0}:a,c {0;1}:b,d", r.Tree(2));
+    }
+}
