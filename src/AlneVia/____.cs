@@ -78,9 +78,9 @@ namespace WildBoar
                 // With a port 4 value the window goes back to the table and highlighted range it
                 // opened with and clears "read all"; otherwise it returns to reading the whole
                 // sheet. "Read range" is cleared in both cases.
+                Owner.BindTable(initialTable);
                 if (hasPort4Value)
                 {
-                    Owner.BindTable(initialTable);
                     Owner.HighlightRange(highlightRange);
                     SetChecked(Owner._chkReadAll, false);
                 }

@@ -45,7 +45,7 @@ namespace WildBoar
 			{
 				return (null, list);
 			}
-			return (PadPreviewTable(ReadWorksheetFull(excelWorksheet)), list);
+			return (PadPreviewTable(ReadWorksheetFull(excelWorksheet, true)), list);
 		}
 
 		private static DataTable ReadSheetPreview(string filePath, string worksheetName)
@@ -72,7 +72,7 @@ namespace WildBoar
 			{
 				return null;
 			}
-			return PadPreviewTable(ReadWorksheetFull(excelWorksheet));
+			return PadPreviewTable(ReadWorksheetFull(excelWorksheet, true));
 		}
 
 		private static DataTable PadPreviewTable(DataTable dt)

@@ -33,7 +33,7 @@ namespace WildBoar
             return name;
         }
 
-        private static DataTable ReadWorksheetFull(ExcelWorksheet ws)
+        private static DataTable ReadWorksheetFull(ExcelWorksheet ws, bool fromA1 = false)
         {
             ExcelAddressBase dimension = ws != null ? GetWorksheetDimension(ws) : null;
             // A null or unused sheet gives an empty table with eight lettered columns (A to H)
@@ -49,8 +49,9 @@ namespace WildBoar
                 return emptyTable;
             }
 
-            int startRow = GetCellRow(GetRangeStart(GetDimensionOfSheet(ws)));
-            int startCol = GetCellColumn(GetRangeStart(GetDimensionOfSheet(ws)));
+            // The preview starts at A1, so a cell picked there names the same cell of the sheet.
+            int startRow = fromA1 ? 1 : GetCellRow(GetRangeStart(GetDimensionOfSheet(ws)));
+            int startCol = fromA1 ? 1 : GetCellColumn(GetRangeStart(GetDimensionOfSheet(ws)));
             int endRow = GetCellRow(GetRangeEnd(GetDimensionOfSheet(ws)));
             int endCol = GetCellColumn(GetRangeEnd(GetDimensionOfSheet(ws)));
             // Caps the table at 1000 rows (startRow + 999) and 100 columns (startCol + 99), so a
@@ -66,8 +67,8 @@ namespace WildBoar
             DataTable table = CreateDataTable(GetWorksheetName(ws));
             for (int col = startCol; col <= endCol; col++)
             {
-                // Headers count from the first used column, not from the sheet's own column
-                // letters, so a range starting at column D still gets headers A, B, C.
+                // Headers count from the first column read, not from the sheet's own letters, so a
+                // whole read of a range starting at column D still gets headers A, B, C.
                 AddDataColumn(GetDataColumns(table), ColumnIndexToName(col - startCol));
             }
 

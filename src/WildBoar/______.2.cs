@@ -155,6 +155,8 @@ namespace WildBoar
         /// </summary>
         private static int FindRowAtY(DataGridView dgv, int mouseY)
         {
+            // An empty grid has no first row to measure from.
+            if (dgv.Rows.Count == 0) return -1;
             int topY = dgv.Rows[0].Height;
             int start = dgv.FirstDisplayedScrollingRowIndex;
             if (start < 1) start = 1;

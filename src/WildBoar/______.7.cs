@@ -28,7 +28,7 @@ namespace WildBoar
                 // Column resizing is tested before row resizing, so a press that qualifies for
                 // both starts a column drag. The 6-pixel tolerance means an edge at x = 120
                 // accepts presses from x = 114 to 126.
-                if (num > 0 || (Math.Abs(e.X - GetColumnRightEdgeX(Grid, num)) <= 6 && e.X < Grid.Columns[0].Width))
+                if (num >= 0 && Math.Abs(e.X - GetColumnRightEdgeX(Grid, num)) <= 6 && e.Y < Grid.Rows[0].Height)
                 {
                     // The start position and the starting size are stored together so the drag can
                     // apply the mouse offset to the original size rather than the current one.
@@ -40,7 +40,7 @@ namespace WildBoar
                 }
                 // This is reached only when the column test failed, using the same 6-pixel
                 // tolerance against the row's bottom edge.
-                if (num2 > 0 || (Math.Abs(e.Y - GetRowBottomEdgeY(Grid, num2)) <= 6 && e.Y < Grid.Rows[0].Height))
+                if (num2 >= 0 && Math.Abs(e.Y - GetRowBottomEdgeY(Grid, num2)) <= 6 && e.X < Grid.Columns[0].Width)
                 {
                     Owner._resizeIdx = num2;
                     Owner._resizeMode = ResizeMode.RowHeight;

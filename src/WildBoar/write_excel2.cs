@@ -45,7 +45,7 @@ namespace WildBoar
             var data = TryReadDataTree();
 
             // Calculate column count
-            int colCount = CalcDataColumnCount(data, _asRows);
+            int colCount = data == null ? 0 : CalcDataColumnCount(data, _asRows);
 
             // Work with pending headers list
             var headers = new List<string>(_pendingHeaders ?? new List<string>());

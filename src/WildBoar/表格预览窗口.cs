@@ -79,8 +79,10 @@ namespace WildBoar
 
             private static int GetRowIndex(DataGridViewCellMouseEventArgs e) => e.RowIndex;
 
+            /// <summary>Shows the table the form opened with, from its start cell when one is set.</summary>
             internal void ApplyStartCell(object s, EventArgs e)
             {
+                Owner.BindTable(dataTable);
                 if (string.IsNullOrWhiteSpace(startCell))
                     return;
                 Owner._startCell = startCell;

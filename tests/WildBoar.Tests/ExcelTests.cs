@@ -86,4 +86,109 @@ public class ExcelTests : IDisposable
         Assert.Equal(path, r.Params.Output[1].VolatileData.AllData(true).Single().ToString());
         Assert.Equal("{0;0}:a,c {0;1}:b,d", r.Tree(2));
     }
+
+    private static T OpenForm<T>() where T : System.Windows.Forms.Form =>
+        System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault();
+
+    private static System.Windows.Forms.DataGridView GridOf(System.Windows.Forms.Form form) =>
+        form.Controls.OfType<System.Windows.Forms.DataGridView>().Single();
+
+    [Fact]
+    public void ReaderPreviewShowsTheSheetAndHandsTheChosenSheetBack()
+    {
+        WrittenTableReadsBack();
+        var c = new 读取Excel文件();
+        Solve(c, Items(false), Items(_folder), Items("book"));
+        int rows = 0;
+        var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (s, e) =>
+        {
+            var form = OpenForm<表格预览窗口>();
+            if (form == null) return;
+            timer.Stop();
+            rows = GridOf(form).RowCount;
+            form.Close();
+        };
+        timer.Start();
+        Press(c, 0, 2);
+        Assert.True(rows > 0);
+        var sheet = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)c.Params.Input[3];
+        Assert.Equal("S1", sheet.PersistentData.AllData(true).Single().ToString());
+    }
+
+    [Fact]
+    public void WriterPreviewShowsTheDataAtItsStartCell()
+    {
+        var c = Write(Table(new[] { "a", "b" }), "B2");
+        Press(c, 0, 2);
+        var form = OpenForm<表格预览窗口>();
+        try
+        {
+            Assert.NotNull(form);
+            System.Windows.Forms.Application.DoEvents();
+            Assert.Contains(form.Text, "SolneTia-预览");
+            var grid = GridOf(form);
+            var cells = Enumerable.Range(0, grid.RowCount).SelectMany(r => Enumerable.Range(0, grid.ColumnCount).Select(k => grid[k, r].Value?.ToString()));
+            Assert.Contains("a", cells);
+        }
+        finally { form?.Close(); }
+    }
+
+    [Fact]
+    public void ARangePickedInTheReaderPreviewNamesTheSheetsCells()
+    {
+        string path = Path.Combine(_folder, "off.xlsx");
+        using (var package = new ExcelPackage(new FileInfo(path)))
+        {
+            var sheet = package.Workbook.Worksheets.Add("S1");
+            sheet.Cells["C5"].Value = "x"; sheet.Cells["D6"].Value = "y";
+            package.Save();
+        }
+        var c = new 读取Excel文件();
+        Solve(c, Items(false), Items(_folder), Items("off"), Items("S1"));
+        var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (s, e) =>
+        {
+            var form = OpenForm<表格预览窗口>();
+            if (form == null || !form.Visible) return;
+            timer.Stop();
+            var grid = GridOf(form);
+            grid.ClearSelection();
+            grid[3, 5].Selected = true;
+            form.Controls.OfType<System.Windows.Forms.Panel>().Single().Controls.OfType<System.Windows.Forms.CheckBox>()
+                .Single(b => b.Text == "读取使用范围").Checked = true;
+            form.Close();
+        };
+        timer.Start();
+        Press(c, 0, 2);
+        var range = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)c.Params.Input[4];
+        Assert.Equal("C5:C5", range.PersistentData.AllData(true).Single().ToString());
+    }
+
+    private static System.Collections.Generic.List<System.Windows.Forms.ToolStripMenuItem> MenuOf(Grasshopper.Kernel.GH_Component c)
+    {
+        var menu = new System.Windows.Forms.ContextMenuStrip();
+        c.AppendMenuItems(menu);
+        return menu.Items.OfType<System.Windows.Forms.ToolStripMenuItem>().ToList();
+    }
+
+    [Fact]
+    public void TheRowsMenuItemsTransposeTheWriteAndTheRead()
+    {
+        var w = new 写入Excel文件();
+        MenuOf(w).Single(i => i.Text == "数据按行写入").PerformClick();
+        var tree = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)w.Params.Input[6];
+        tree.PersistentData.Clear();
+        tree.PersistentData.AppendRange(new[] { new GH_String("a"), new GH_String("b") }, new GH_Path(0));
+        tree.PersistentData.AppendRange(new[] { new GH_String("c"), new GH_String("d") }, new GH_Path(1));
+        Solve(w, Items(true), Items(_folder), Items("rows"), Items("S1"));
+        string path = w.Params.Output[1].VolatileData.AllData(true).Single().ToString();
+        Assert.Equal("a|b|c|d", string.Join("|", new[] { "A1", "B1", "A2", "B2" }.Select(a => Cell(path, a))));
+
+        var r = new 读取Excel文件();
+        string byDefault = Solve(r, Items(true), Items(path)).Tree(2);
+        // The reader's labels are hidden tokens; its rows item is the second.
+        MenuOf(r)[1].PerformClick();
+        Assert.NotEqual(byDefault, Solve(r, Items(true), Items(path)).Tree(2));
+    }
 }

@@ -49,13 +49,7 @@ public class TimeComponentTests
         Assert.Contains(c.RuntimeMessages(GH_RuntimeMessageLevel.Error), m => m.Contains("API Key required"));
     }
 
-    private static void Click(TimerComponent timer, int button)
-    {
-        timer.Attributes.PerformLayout();
-        RectangleF b = timer.Attributes.Bounds;
-        var at = new PointF(b.X + b.Width / 2, b.Bottom - 85 + 24 * button);
-        timer.Attributes.RespondToMouseDown(null, new GH_CanvasMouseEvent(MouseButtons.Left, at));
-    }
+    private static void Click(TimerComponent timer, int button) => Press(timer, button, 4);
 
     [Fact]
     public void TimerButtonsStartStopOutputToAPanelAndReset()
