@@ -24,9 +24,13 @@ public class ExcelTests : IDisposable
         return tree;
     }
 
-    private 写入Excel文件 Write(GH_Structure<GH_String> data, string startCell = null, params string[] headers)
+    private 写入Excel文件 Write(GH_Structure<GH_String> data, string startCell = null, params string[] headers) =>
+        Write(data, false, startCell, headers);
+
+    private 写入Excel文件 Write(GH_Structure<GH_String> data, bool clear, string startCell, params string[] headers)
     {
         var c = new 写入Excel文件();
+        if (clear) Wire(c, 7, true);
         var tree = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)c.Params.Input[6];
         tree.PersistentData.Clear();
         foreach (GH_Path p in data.Paths) tree.PersistentData.AppendRange(data.get_Branch(p), p);
@@ -57,6 +61,15 @@ public class ExcelTests : IDisposable
         string path = c.Params.Output[1].VolatileData.AllData(true).Single().ToString();
         Assert.True(File.Exists(path), c.Tree(0));
         Assert.Equal("H1|H2|a|c|b|d", string.Join("|", new[] { "B3", "C3", "B4", "C4", "B5", "C5" }.Select(a => Cell(path, a))));
+    }
+
+    [Fact]
+    public void WriterClearsTheSheetFirstWhenAsked()
+    {
+        Write(Table(new[] { "a", "b", "c" }));
+        var c = Write(Table(new[] { "x" }), true, null);
+        string path = c.Params.Output[1].VolatileData.AllData(true).Single().ToString();
+        Assert.Equal("x||", Cell(path, "A1") + "|" + Cell(path, "A2") + "|" + Cell(path, "A3"));
     }
 
     [Fact]
