@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using AlneVia;
 using static Module1;
+using WildBoar;
 
 public static partial class AuthClient2
 {

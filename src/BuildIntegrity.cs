@@ -9,14 +9,8 @@ public static partial class BuildIntegrity
     /// Getter-only with no initializer, so it stays at its default unless a static constructor sets
     /// it.
     /// </summary>
-    public static BuildIntegrity.State CurrentState
-    {
-        get;
-    }
-    public static bool IsVerified
-    {
-        get;
-    }
+    public static BuildIntegrity.State CurrentState => cachedState;
+    public static bool IsVerified => cachedState == State.Valid;
     internal static BuildIntegrity.State GetState()
     {
         return thl();

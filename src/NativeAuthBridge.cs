@@ -23,6 +23,54 @@ internal static partial class NativeAuthBridge
         return EvaluateSession(session, ref flags) == EvalCode.Ok && (flags & required) == required;
     }
 
+    /// <summary>The check as the gates ask it; with no library to answer, it refuses.</summary>
+    internal static bool ValidateSession(AuthSessionData session)
+    {
+        try
+        {
+            return trt(session);
+        }
+        catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+        {
+            return false;
+        }
+    }
+
+    internal static bool IsSessionValid(AuthSessionData session) => ValidateSession(session);
+
+    internal static bool TryEvaluate(AuthSessionData session, out AuthFlags flags)
+    {
+        flags = AuthFlags.None;
+        try
+        {
+            return Evaluate(session, out flags) == EvalCode.Ok;
+        }
+        catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>The native check of a file; 0 when the library finds it intact.</summary>
+    internal static int trv(string path)
+    {
+        EnsureLoaded();
+        return NativeCheck(path);
+    }
+
+    /// <summary>Whether the licence library accepts the key; with no library, no key passes.</summary>
+    internal static bool CheckKey(string key)
+    {
+        try
+        {
+            return trv(key) == 0;
+        }
+        catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+        {
+            return false;
+        }
+    }
+
     internal static EvalCode Evaluate(AuthSessionData session, out AuthFlags flags)
     {
         flags = AuthFlags.None;

@@ -7,18 +7,19 @@ using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
+using AlneVia;
 using WildBoar;
 
 public partial class CanvasAuthValidator : IGH_CanvasValidator
 {
-    private static readonly TimeSpan CacheLifetime;
+    private static readonly TimeSpan CacheLifetime = TimeSpan.FromMinutes(5);
 
     /// <summary>
     /// Cached answer per component proxy Guid; it is read and written only while CacheLock is held.
     /// </summary>
-    private static readonly Dictionary<Guid, bool> GuidCache;
+    private static readonly Dictionary<Guid, bool> GuidCache = new Dictionary<Guid, bool>();
 
-    private static readonly object CacheLock;
+    private static readonly object CacheLock = CreateLock();
 
     /// <summary>
     /// Compared with CacheLifetime to decide when GuidCache is out of date and has to be rebuilt.
@@ -260,7 +261,7 @@ public static partial class AuthUi
 
 public static class AuthHeartbeat
 {
-    private static readonly TimeSpan Interval;
+    private static readonly TimeSpan Interval = TimeSpan.FromMinutes(10);
 
     private static System.Threading.Timer HeartbeatTimer;
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
+using WildBoar;
 
 namespace AlneVia
 {
@@ -175,7 +176,7 @@ namespace AlneVia
             AuthResult result = null;
             try
             {
-                result = await AuthClient2.LoginAsync(server, username, password, Logger.GetAppToken());
+                result = await AuthClient2.LoginAsync(username, password, Logger.GetAppToken(), server);
             }
             catch (Exception ex)
             {

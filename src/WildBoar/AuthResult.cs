@@ -12,6 +12,23 @@ namespace WildBoar
         public int MaxMachines;
         public System.Collections.Generic.List<MachineInfo> Machines;
         public System.Nullable<System.DateTime> CadExpiresAtUtc;
+        public string Role;
+        public bool IsValid;
+
+        /// <summary>The same text as ErrorMessage, under the name the server replies use.</summary>
+        public string Message { get => ErrorMessage; set => ErrorMessage = value; }
+
+        /// <summary>A plain success, with nothing more to carry.</summary>
+        public static WildBoar.AuthResult Ok()
+        {
+            return new AuthResult() { Status = AuthStatus.Ok, IsValid = true };
+        }
+
+        /// <summary>A reply whose JSON fields are named as this class's.</summary>
+        public static WildBoar.AuthResult FromJson(string json)
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<AuthResult>(json);
+        }
         /// <summary>
         /// AccountExpiresAtUtc is null unless passed; CreatedAtUtc, MaxMachines, Machines and
         /// CadExpiresAtUtc keep their defaults, so Machines is null.

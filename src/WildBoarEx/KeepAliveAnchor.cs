@@ -1,3 +1,5 @@
+using System;
+
 namespace WildBoarEx.Runtime
 {
     /// <summary>
@@ -6,12 +8,15 @@ namespace WildBoarEx.Runtime
     /// </summary>
     public static partial class KeepAliveAnchor
     {
-        private static AuthSessionData _session;
+        /// <summary>Raised when the stored session is forgotten.</summary>
+        public static event EventHandler OnSessionCleared;
 
-        /// <summary>The session the sign-in left, or null while nobody is signed in.</summary>
+        /// <summary>The session the last sign-in left, or null while nobody is signed in.</summary>
         public static AuthSessionData tui()
         {
-            return _session;
+            return Logger.LoadSession();
         }
+
+        internal static void RaiseSessionCleared() => OnSessionCleared?.Invoke(null, EventArgs.Empty);
     }
 }

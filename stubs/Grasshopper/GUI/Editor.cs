@@ -110,10 +110,17 @@ namespace Grasshopper
         public static GUI.GH_DocumentEditor DocumentEditor { get; internal set; }
         public static GH_Canvas ActiveCanvas { get; internal set; }
         public static GH_SettingsServer Settings { get; } = new GH_SettingsServer("grasshopper_kernel");
+        public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
 
         public static void RedrawCanvas() => ActiveCanvas?.Invalidate();
 
         internal static void OnCanvasCreated(GH_Canvas canvas) => CanvasCreated?.Invoke(canvas);
         internal static void OnCanvasDestroyed(GH_Canvas canvas) => CanvasDestroyed?.Invoke(canvas);
     }
+}
+
+namespace Grasshopper.GUI.Canvas
+{
+    /// <summary>Something the canvas asks before it acts; plug-ins register their own.</summary>
+    public interface IGH_CanvasValidator { }
 }

@@ -138,3 +138,28 @@ namespace Grasshopper.Kernel
         public abstract GH_LoadingInstruction PriorityLoad();
     }
 }
+
+namespace Grasshopper.Kernel
+{
+    /// <summary>What the component server tells of a component type without making one.</summary>
+    public interface IGH_InstanceDescription
+    {
+        string Name { get; }
+        string NickName { get; }
+        string Category { get; }
+        string SubCategory { get; }
+    }
+
+    /// <summary>One component type the component server offers.</summary>
+    public interface IGH_ObjectProxy
+    {
+        Guid Guid { get; }
+        IGH_InstanceDescription Desc { get; }
+    }
+
+    /// <summary>The component types loaded from plug-ins.</summary>
+    public class GH_ComponentServer
+    {
+        public List<IGH_ObjectProxy> ObjectProxies { get; } = new List<IGH_ObjectProxy>();
+    }
+}
