@@ -44,6 +44,14 @@ public static partial class AuthUi
         }
     }
 
+    /// <summary>Tells that the session has ended and offers a new sign-in; true when one succeeded.</summary>
+    internal static bool ShowSessionLostDialog(IWin32Window owner)
+    {
+        if (ShowMessage("The session has ended. Sign in again?", "WildBoar", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+            return false;
+        return EnsureLogin(owner);
+    }
+
     internal static bool IsSessionFresh(AuthSessionData a)
     {
         return a != null && !IsBlank(a.Token) && a.ExpiresAtUtc > DateTime.UtcNow;
