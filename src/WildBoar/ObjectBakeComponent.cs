@@ -11,6 +11,9 @@ namespace WildBoar
 {
     public class ObjectBakeComponent : WB_Component
     {
+        public ObjectBakeComponent()
+            : base("烘焙对象", "Bake", "将几何体烘焙到图层，带名称、颜色和用户字符串", "WildBoar", "Document") { }
+
         protected override Bitmap Icon => Properties.Resources.烘焙对象;
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
@@ -130,7 +133,7 @@ namespace WildBoar
         }
         public override Guid ComponentGuid
         {
-            get { return new Guid("your-component-guid-here"); }
+            get { return new Guid("4c1e9a7d-2b58-4f06-93d1-e8a5b7c36f20"); }
         }
 
     }

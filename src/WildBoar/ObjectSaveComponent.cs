@@ -29,6 +29,9 @@ namespace WildBoar
     /// </summary>
     public class ObjectSaveComponent : WB_Component
     {
+        public ObjectSaveComponent()
+            : base("导出对象", "Save", "将每个几何体烘焙到图层并单独导出为 .3dm 文件", "WildBoar", "Document") { }
+
 
         protected override Bitmap Icon => WildBoar.Properties.Resources.导出对象;
 
@@ -38,10 +41,10 @@ namespace WildBoar
             pManager.AddTextParameter("FolderPath", "Fd", "保存文件夹路径", GH_ParamAccess.item);
             pManager.AddTextParameter("FileNames(EnglishOnly)", "Fn", "(仅限英文)批量保存为名称，路径支持高级编辑器格式", GH_ParamAccess.list);
             pManager.AddGenericParameter("Geometries", "Geos", "需要保存的几何体", GH_ParamAccess.list);
-            pManager.AddTextParameter("GroupLayerName(EnglishOnly)", "(仅限英文)the Layer Name in Rhino App", "组层名称", GH_ParamAccess.item, "MyDrawingSet");
-            pManager.AddTextParameter("SetName(EnglishOnly)", "(仅限英文)geometry attribute name in Rhino App", "保存对象集合名称", GH_ParamAccess.item, "Objects");
-            pManager.AddColourParameter("ObjectsColor(EnglishOnly)", "(仅限英文)set Objects Color in Rhino App", "保存对象集合颜色", GH_ParamAccess.item, System.Drawing.Color.White);
-            pManager.AddColourParameter("GroupLayerColor(EnglishOnly)", "(仅限英文)the Color of Layer", "组层名称", GH_ParamAccess.item, System.Drawing.Color.White);
+            pManager.AddTextParameter("GroupLayerName(EnglishOnly)", "组层名称", "(仅限英文)the Layer Name in Rhino App", GH_ParamAccess.item, "MyDrawingSet");
+            pManager.AddTextParameter("SetName(EnglishOnly)", "保存对象集合名称", "(仅限英文)geometry attribute name in Rhino App", GH_ParamAccess.item, "Objects");
+            pManager.AddColourParameter("ObjectsColor(EnglishOnly)", "保存对象集合颜色", "(仅限英文)set Objects Color in Rhino App", GH_ParamAccess.item, System.Drawing.Color.White);
+            pManager.AddColourParameter("GroupLayerColor(EnglishOnly)", "组层名称", "(仅限英文)the Color of Layer", GH_ParamAccess.item, System.Drawing.Color.White);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -132,7 +135,7 @@ namespace WildBoar
                     RhinoApp.RunScript("_-Export \"" + filePath + ".3dm\" _Enter", true);
                     // Clears the layer again so the next iteration's selection starts empty.
                     RhinoApp.RunScript("_-SelLayer \"" + layerName + "\" _Enter _Delete", true);
-                    filePathes.Add(filePath);
+                    filePathes.Add(filePath + ".3dm");
                     savedCount++;
                 }
             }

@@ -13,6 +13,9 @@ namespace WildBoar
     // ---------------------------------------------------------------
     public class TextEntityComponent : WB_Component
     {
+        public TextEntityComponent()
+            : base("文本", "Text", "野猪·文本实体：文本、平面、高度、对齐、颜色、字体和样式", "WildBoar", "Document") { }
+
         protected override System.Drawing.Bitmap Icon => Properties.Resources.文本;
 
         // 对齐方式映射: 0左 1中 2右 3左上 4中上 5右上 6左下 7中下 8右下

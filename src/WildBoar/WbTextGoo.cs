@@ -347,6 +347,16 @@ namespace WildBoar
             args.Pipeline.Draw3dText(Value.PlainText, DisplayColor, plane, h, fontName, bold, italic, hAlign, vAlign);
         }
 
+        /// <summary>The text is drawn with the wires; it has no shaded mesh.</summary>
+        public void DrawViewportMeshes(GH_PreviewMeshArgs args)
+        {
+        }
+
+        /// <summary>Nothing is cached per text: the box and the preview are made from the entity each time.</summary>
+        public void ClearCaches()
+        {
+        }
+
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid objGuid)
         {
             if (doc != null && Value != null)

@@ -2,14 +2,13 @@
 // assembly only through a type, so those with nothing the joined files call hold an internal one.
 namespace Grasshopper.Getters { internal static class NamespaceMarker { } }
 namespace Grasshopper.Kernel.Expressions { internal static class NamespaceMarker { } }
-namespace Rhino.Display { internal static class NamespaceMarker { } }
-namespace Rhino.DocObjects { internal static class NamespaceMarker { } }
 namespace Rhino.FileIO { internal static class NamespaceMarker { } }
 namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceMarker { } }
 namespace Rhino.UI { internal static class NamespaceMarker { } }
 namespace Rhino.Commands { internal static class NamespaceMarker { } }
-namespace Rhino.DocObjects.Tables { internal static class NamespaceMarker { } }
 namespace Rhino.Geometry.Intersect { internal static class NamespaceMarker { } }
 namespace Rhino.Geometry.Morphs { internal static class NamespaceMarker { } }
 namespace Rhino.Input { internal static class NamespaceMarker { } }
 namespace Rhino.Render { internal static class NamespaceMarker { } }
+namespace Rhino.Collections { internal static class NamespaceMarker { } }
+namespace Rhino.Input.Custom { internal static class NamespaceMarker { } }

@@ -18,6 +18,8 @@ namespace Grasshopper.Kernel
         int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
+        bool GetData<T>(string name, ref T destination);
+        bool GetDataList<T>(string name, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : class, IGH_Goo;
         bool SetData(int index, object data);
         bool SetData(string name, object data);
@@ -131,6 +133,12 @@ namespace Grasshopper.Kernel
                 Add(new Param_String(), name, nickname, description, access, new object[0]);
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Point(), name, nickname, description, access, new object[0]);
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Plane(), name, nickname, description, access, new object[0]);
+            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Colour(), name, nickname, description, access, new object[0]);
+            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Geometry(), name, nickname, description, access, new object[0]);
         }
 
         public class GH_InputParamManager : GH_ParamManager
@@ -145,6 +153,12 @@ namespace Grasshopper.Kernel
                 Add(new Param_Boolean(), name, nickname, description, access, new object[] { defaultValue });
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue) =>
                 Add(new Param_String(), name, nickname, description, access, new object[] { defaultValue });
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<string> defaultValues) =>
+                Add(new Param_String(), name, nickname, description, access, defaultValues.Cast<object>().ToArray());
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Rhino.Geometry.Plane defaultValue) =>
+                Add(new Param_Plane(), name, nickname, description, access, new object[] { defaultValue });
+            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, System.Drawing.Color defaultValue) =>
+                Add(new Param_Colour(), name, nickname, description, access, new object[] { defaultValue });
         }
 
         public class GH_OutputParamManager : GH_ParamManager
@@ -169,7 +183,7 @@ namespace Grasshopper.Kernel
                 value = default(T);
                 if (item == null) return false;
                 if (item is T same) { value = same; return true; }
-                if (item.CastTo(out value)) return true;
+                if (item.CastTo(ref value)) return true;
                 if (item.ScriptVariable() is T plain) { value = plain; return true; }
                 return false;
             }
@@ -221,6 +235,12 @@ namespace Grasshopper.Kernel
                     }
                 return true;
             }
+
+            private int InputIndex(string name) => _owner.Params.Input.FindIndex(p => p.Name == name);
+
+            public bool GetData<T>(string name, ref T destination) => GetData(InputIndex(name), ref destination);
+
+            public bool GetDataList<T>(string name, List<T> list) => GetDataList(InputIndex(name), list);
 
             private int OutputIndex(string name) => _owner.Params.Output.FindIndex(p => p.Name == name);
 

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using System.Drawing;
 
 namespace Grasshopper.Kernel
 {
@@ -153,6 +154,11 @@ namespace Grasshopper.Kernel.Parameters
     public class Param_Integer : GH_PersistentParam<GH_Integer>
     {
         public Param_Integer() : base("Integer", "Int", "Integer numbers", "Params", "Primitive", GH_ParamAccess.item) { }
+
+        /// <summary>Names for values, offered in the parameter's menu.</summary>
+        public System.Collections.Generic.Dictionary<int, string> NamedValues { get; } = new System.Collections.Generic.Dictionary<int, string>();
+
+        public void AddNamedValue(string name, int value) => NamedValues[value] = name;
         public override Guid ComponentGuid => new Guid("1814436c-3840-4622-b329-37c21adbe248");
     }
 
@@ -172,6 +178,32 @@ namespace Grasshopper.Kernel.Parameters
     {
         public Param_String() : base("Text", "Txt", "Text", "Params", "Primitive", GH_ParamAccess.item) { }
         public override Guid ComponentGuid => new Guid("c4733230-406f-46ad-b0d8-ecbb885b0bdd");
+    }
+
+    public class Param_Plane : GH_PersistentParam<GH_Plane>
+    {
+        public Param_Plane() : base("Plane", "Pln", "Planes", "Params", "Geometry", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("0e3bb8d1-52c6-4f3d-a6d0-1c24b5f0e8a2");
+    }
+
+    public class Param_Colour : GH_PersistentParam<GH_Colour>
+    {
+        public Param_Colour() : base("Colour", "Col", "Colours", "Params", "Primitive", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("5d7a1b3e-9c04-4e8f-b2a6-7f13c8d94e51");
+    }
+
+    /// <summary>Any geometry; data of other kinds is refused.</summary>
+    public class Param_Geometry : GH_PersistentParam<IGH_GeometricGoo>
+    {
+        public Param_Geometry() : base("Geometry", "Geo", "Geometry", "Params", "Geometry", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("8a4f2c61-3e7b-4d95-a0c8-61b2e94f7d13");
+
+        protected override IGH_GeometricGoo Convert(object item)
+        {
+            if (item == null || item is IGH_GeometricGoo) return (IGH_GeometricGoo)item;
+            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + (item is IGH_Goo g ? g.TypeName : item.GetType().Name) + " to Geometry");
+            return null;
+        }
     }
 
     public class Param_Point : GH_PersistentParam<GH_Point>

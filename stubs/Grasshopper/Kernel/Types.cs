@@ -12,7 +12,7 @@ namespace Grasshopper.Kernel.Types
         string TypeName { get; }
         IGH_Goo Duplicate();
         bool CastFrom(object source);
-        bool CastTo<Q>(out Q target);
+        bool CastTo<Q>(ref Q target);
         object ScriptVariable();
     }
 
@@ -26,6 +26,7 @@ namespace Grasshopper.Kernel.Types
         public virtual T Value { get => m_value; set => m_value = value; }
         public virtual bool IsValid => m_value != null;
         public virtual string TypeName => GetType().Name.Replace("GH_", "");
+        public virtual string TypeDescription => TypeName;
         public abstract IGH_Goo Duplicate();
         public virtual object ScriptVariable() => m_value;
 
@@ -39,7 +40,7 @@ namespace Grasshopper.Kernel.Types
         /// <summary>Reads the value from text; false when the text does not hold one.</summary>
         protected virtual bool Parse(string text) => false;
 
-        public virtual bool CastTo<Q>(out Q target)
+        public virtual bool CastTo<Q>(ref Q target)
         {
             object value = m_value;
             if (value is Q q) { target = q; return true; }
@@ -49,7 +50,6 @@ namespace Grasshopper.Kernel.Types
                 catch (Exception) { }
             }
             if (typeof(Q) == typeof(string) && value != null) { target = (Q)(object)ToString(); return true; }
-            target = default(Q);
             return false;
         }
 
@@ -106,11 +106,12 @@ namespace Grasshopper.Kernel.Types
         public override string ToString() => m_value ?? "";
     }
 
-    public class GH_Point : GH_Goo<Point3d>
+    public class GH_Point : GH_GeometricGoo<Point3d>
     {
         public GH_Point() { m_value = Point3d.Unset; }
         public GH_Point(Point3d value) : base(value) { }
         public override IGH_Goo Duplicate() => new GH_Point(m_value);
+        public override BoundingBox Boundingbox => new BoundingBox(m_value, m_value);
         public override bool IsValid => m_value.IsValid;
         protected override bool Parse(string text) => Point3d.TryParse(text, out m_value);
         public override string ToString() => m_value.ToString();

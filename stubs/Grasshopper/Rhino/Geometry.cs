@@ -43,7 +43,176 @@ namespace Rhino.Geometry
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{{0}, {1}, {2}}}", X, Y, Z);
     }
 
-    public struct Plane { }
+    public struct Vector3d
+    {
+        public double X, Y, Z;
 
-    public abstract class Curve { }
+        public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+        public static Vector3d XAxis => new Vector3d(1, 0, 0);
+        public static Vector3d YAxis => new Vector3d(0, 1, 0);
+        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
+        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+
+        public static Vector3d operator *(Vector3d v, double s) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
+        public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
+    }
+
+    public struct Plane
+    {
+        public Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis)
+        {
+            Origin = origin; XAxis = xAxis; YAxis = yAxis;
+            ZAxis = new Vector3d(xAxis.Y * yAxis.Z - xAxis.Z * yAxis.Y, xAxis.Z * yAxis.X - xAxis.X * yAxis.Z, xAxis.X * yAxis.Y - xAxis.Y * yAxis.X);
+        }
+
+        public Point3d Origin { get; set; }
+        public Vector3d XAxis { get; set; }
+        public Vector3d YAxis { get; set; }
+        public Vector3d ZAxis { get; set; }
+
+        public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
+
+        public bool IsValid => Origin.IsValid && XAxis.Length > 1e-12 && YAxis.Length > 1e-12 && ZAxis.Length > 1e-12;
+
+        public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
+
+        public override string ToString() => "O" + Origin + " Z" + new Point3d(ZAxis.X, ZAxis.Y, ZAxis.Z);
+    }
+
+    /// <summary>An affine map, rows of a 4x4 matrix.</summary>
+    public struct Transform
+    {
+        public double M00, M01, M02, M03, M10, M11, M12, M13, M20, M21, M22, M23;
+
+        public static Transform Identity => new Transform { M00 = 1, M11 = 1, M22 = 1 };
+
+        public static Transform Translation(Vector3d v) => new Transform { M00 = 1, M11 = 1, M22 = 1, M03 = v.X, M13 = v.Y, M23 = v.Z };
+
+        public Point3d Apply(Point3d p) => new Point3d(
+            M00 * p.X + M01 * p.Y + M02 * p.Z + M03,
+            M10 * p.X + M11 * p.Y + M12 * p.Z + M13,
+            M20 * p.X + M21 * p.Y + M22 * p.Z + M23);
+    }
+
+    public struct BoundingBox
+    {
+        public BoundingBox(Point3d min, Point3d max)
+        {
+            Min = new Point3d(Math.Min(min.X, max.X), Math.Min(min.Y, max.Y), Math.Min(min.Z, max.Z));
+            Max = new Point3d(Math.Max(min.X, max.X), Math.Max(min.Y, max.Y), Math.Max(min.Z, max.Z));
+        }
+
+        public Point3d Min { get; private set; }
+        public Point3d Max { get; private set; }
+
+        public static BoundingBox Empty => new BoundingBox { Min = Point3d.Unset, Max = Point3d.Unset };
+
+        public bool IsValid => Min.IsValid && Max.IsValid;
+
+        public bool Transform(Transform xform)
+        {
+            if (!IsValid) return false;
+            this = new BoundingBox(xform.Apply(Min), xform.Apply(Max));
+            return true;
+        }
+    }
+
+    /// <summary>A deformation of space that geometry can be put through.</summary>
+    public abstract class SpaceMorph
+    {
+        public abstract Point3d MorphPoint(Point3d point);
+
+        public bool Morph(GeometryBase geometry) => geometry.MorphPoints(MorphPoint);
+    }
+
+    /// <summary>
+    /// Geometry as the document keeps it. Shapes that the joined code only hands on answer with
+    /// their kind and a copy; TextEntity also moves with a transform or a morph.
+    /// </summary>
+    public abstract class GeometryBase
+    {
+        public virtual GeometryBase Duplicate() => (GeometryBase)MemberwiseClone();
+
+        public virtual BoundingBox GetBoundingBox(bool accurate) => BoundingBox.Empty;
+
+        public virtual bool Transform(Transform xform) => false;
+
+        internal virtual bool MorphPoints(Func<Point3d, Point3d> morph) => false;
+
+        public override string ToString() => GetType().Name;
+    }
+
+    public abstract class Curve : GeometryBase { }
+
+    public class NurbsCurve : Curve { }
+
+    public class Brep : GeometryBase { }
+
+    public class Extrusion : GeometryBase { }
+
+    public class Mesh : GeometryBase { }
+
+    public class SubD : GeometryBase { }
+
+    public class PointCloud : GeometryBase { }
+
+    public class Hatch : GeometryBase { }
+
+    public class TextDot : GeometryBase { }
+
+    public class LinearDimension : GeometryBase { }
+
+    public class AngularDimension : GeometryBase { }
+
+    public class RadialDimension : GeometryBase { }
+
+    public struct Line
+    {
+        public Line(Point3d from, Point3d to) { From = from; To = to; }
+        public Point3d From { get; set; }
+        public Point3d To { get; set; }
+    }
+
+    public struct Arc { }
+
+    public struct Circle { }
+
+    public struct Rectangle3d
+    {
+        public NurbsCurve ToNurbsCurve() => new NurbsCurve();
+    }
+
+    /// <summary>Text placed on a plane.</summary>
+    public class TextEntity : GeometryBase
+    {
+        public string PlainText { get; set; }
+        public Plane Plane { get; set; } = Plane.WorldXY;
+        public double TextHeight { get; set; } = 1;
+        public DocObjects.TextJustification Justification { get; set; }
+        public DocObjects.Font Font { get; set; }
+
+        public override bool Transform(Transform xform)
+        {
+            Plane p = Plane;
+            p.Origin = xform.Apply(p.Origin);
+            Plane = p;
+            return true;
+        }
+
+        internal override bool MorphPoints(Func<Point3d, Point3d> morph)
+        {
+            Plane p = Plane;
+            p.Origin = morph(p.Origin);
+            Plane = p;
+            return true;
+        }
+
+        /// <summary>A box around the text: as wide as 0.6 height a character, as tall as one line.</summary>
+        public override BoundingBox GetBoundingBox(bool accurate)
+        {
+            double w = TextHeight * 0.6 * (PlainText ?? "").Length;
+            return new BoundingBox(Plane.Origin, Plane.PointAt(w, TextHeight, 0));
+        }
+    }
 }

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Rhino
 {
-    public static class RhinoApp
+    public static partial class RhinoApp
     {
         /// <summary>Runs the method on the editor window's thread, or at once when no window is open.</summary>
         public static void InvokeOnUiThread(Delegate method, params object[] args)
