@@ -1,6 +1,7 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using WildBoar;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,9 @@ namespace AlneVia
     /// </summary>
     public class CurveStatisticsComponent : WB_Component
     {
+        public CurveStatisticsComponent()
+            : base("按长度分析曲线", "CrvStats", "最短、最长曲线及其索引，平均长度和总长度", "WildBoar", "Geometry") { }
+
         /// <summary>
         /// Class summary: skips null or invalid curves, and index outputs refer to positions in the
         /// original input list, not in the filtered list.

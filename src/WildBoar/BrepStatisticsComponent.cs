@@ -9,6 +9,9 @@ namespace WildBoar
 {
     public class BrepStatisticsComponent : WB_Component
     {
+        public BrepStatisticsComponent()
+            : base("按面积分析曲面", "AreaStats", "最大、最小面积曲面及其索引，平均面积和总面积", "WildBoar", "Geometry") { }
+
         protected override Bitmap Icon => Properties.Resources.按面积分析曲面;
 
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)

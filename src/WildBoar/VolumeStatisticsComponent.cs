@@ -8,6 +8,9 @@ namespace WildBoar
 {
     public class VolumeStatisticsComponent : WB_Component
     {
+        public VolumeStatisticsComponent()
+            : base("按体积分析实体", "VolStats", "最大、最小体积实体及其索引，平均体积和总体积（仅有效实体）", "WildBoar", "Geometry") { }
+
         protected override System.Drawing.Bitmap Icon
         {
             get

@@ -133,6 +133,10 @@ namespace Grasshopper.Kernel
                 Add(new Param_String(), name, nickname, description, access, new object[0]);
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Point(), name, nickname, description, access, new object[0]);
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Curve(), name, nickname, description, access, new object[0]);
+            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Brep(), name, nickname, description, access, new object[0]);
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Plane(), name, nickname, description, access, new object[0]);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) =>
@@ -164,6 +168,10 @@ namespace Grasshopper.Kernel
         public class GH_OutputParamManager : GH_ParamManager
         {
             internal GH_OutputParamManager(GH_Component owner, List<IGH_Param> list) : base(owner, list) { }
+
+            public int AddBrepParameter(string name, string nickname, string description) => AddBrepParameter(name, nickname, description, GH_ParamAccess.item);
+            public int AddIntegerParameter(string name, string nickname, string description) => AddIntegerParameter(name, nickname, description, GH_ParamAccess.item);
+            public int AddNumberParameter(string name, string nickname, string description) => AddNumberParameter(name, nickname, description, GH_ParamAccess.item);
         }
 
         /// <summary>What SolveInstance sees of one iteration.</summary>

@@ -206,6 +206,18 @@ namespace Grasshopper.Kernel.Parameters
         }
     }
 
+    public class Param_Curve : GH_PersistentParam<GH_Curve>
+    {
+        public Param_Curve() : base("Curve", "Crv", "Curves", "Params", "Geometry", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("b2d6f7a3-41c8-4e0a-9f35-0c7e1d2a8b64");
+    }
+
+    public class Param_Brep : GH_PersistentParam<GH_Brep>
+    {
+        public Param_Brep() : base("Brep", "B", "Breps", "Params", "Geometry", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("e4a9c2d8-6b13-4f7e-8d20-95b3f1c6a7e2");
+    }
+
     public class Param_Point : GH_PersistentParam<GH_Point>
     {
         public Param_Point() : base("Point", "Pt", "Points", "Params", "Geometry", GH_ParamAccess.item) { }

@@ -1,6 +1,8 @@
 // Stand-in for the host's geometry library (Rhino.Geometry): only what the plug-in calls.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace Rhino.Geometry
 {
@@ -103,6 +105,14 @@ namespace Rhino.Geometry
             Max = new Point3d(Math.Max(min.X, max.X), Math.Max(min.Y, max.Y), Math.Max(min.Z, max.Z));
         }
 
+        /// <summary>The box around the points.</summary>
+        public BoundingBox(IEnumerable<Point3d> points)
+        {
+            var all = points.ToList();
+            Min = new Point3d(all.Min(p => p.X), all.Min(p => p.Y), all.Min(p => p.Z));
+            Max = new Point3d(all.Max(p => p.X), all.Max(p => p.Y), all.Max(p => p.Z));
+        }
+
         public Point3d Min { get; private set; }
         public Point3d Max { get; private set; }
 
@@ -143,11 +153,124 @@ namespace Rhino.Geometry
         public override string ToString() => GetType().Name;
     }
 
-    public abstract class Curve : GeometryBase { }
+    public abstract class Curve : GeometryBase
+    {
+        public virtual bool IsValid => false;
 
+        public virtual double GetLength() => 0;
+    }
+
+    /// <summary>A curve of the stand-in's kind that answers nothing; only the polyline measures.</summary>
     public class NurbsCurve : Curve { }
 
-    public class Brep : GeometryBase { }
+    /// <summary>Straight segments through points; a line is one of two points.</summary>
+    public class PolylineCurve : Curve
+    {
+        private readonly List<Point3d> _points;
+
+        public PolylineCurve(IEnumerable<Point3d> points) { _points = points.ToList(); }
+
+        public IReadOnlyList<Point3d> Points => _points;
+        public override bool IsValid => _points.Count >= 2 && _points.All(p => p.IsValid);
+        public override double GetLength() => _points.Zip(_points.Skip(1), (a, b) => a.DistanceTo(b)).Sum();
+
+        public override GeometryBase Duplicate() => new PolylineCurve(_points);
+
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(_points);
+    }
+
+    /// <summary>A boundary made of planar polygon faces, such as a box.</summary>
+    public class Brep : GeometryBase
+    {
+        private readonly List<Point3d[]> _faces;
+
+        public Brep() : this(new Point3d[0][]) { }
+
+        public Brep(IEnumerable<Point3d[]> faces) { _faces = faces.Select(f => (Point3d[])f.Clone()).ToList(); }
+
+        /// <summary>The six faces of the box, each wound outward.</summary>
+        public static Brep CreateFromBox(BoundingBox box)
+        {
+            Point3d a = box.Min, b = box.Max;
+            Point3d P(double x, double y, double z) => new Point3d(x, y, z);
+            return new Brep(new[]
+            {
+                new[] { P(a.X, a.Y, a.Z), P(a.X, b.Y, a.Z), P(b.X, b.Y, a.Z), P(b.X, a.Y, a.Z) },
+                new[] { P(a.X, a.Y, b.Z), P(b.X, a.Y, b.Z), P(b.X, b.Y, b.Z), P(a.X, b.Y, b.Z) },
+                new[] { P(a.X, a.Y, a.Z), P(b.X, a.Y, a.Z), P(b.X, a.Y, b.Z), P(a.X, a.Y, b.Z) },
+                new[] { P(a.X, b.Y, a.Z), P(a.X, b.Y, b.Z), P(b.X, b.Y, b.Z), P(b.X, b.Y, a.Z) },
+                new[] { P(a.X, a.Y, a.Z), P(a.X, a.Y, b.Z), P(a.X, b.Y, b.Z), P(a.X, b.Y, a.Z) },
+                new[] { P(b.X, a.Y, a.Z), P(b.X, b.Y, a.Z), P(b.X, b.Y, b.Z), P(b.X, a.Y, b.Z) },
+            });
+        }
+
+        /// <summary>A single planar face bounded by the closed polyline's points.</summary>
+        public static Brep CreatePlanarFace(IEnumerable<Point3d> outline) => new Brep(new[] { outline.ToArray() });
+
+        public IReadOnlyList<Point3d[]> Faces => _faces;
+
+        public bool IsValid => _faces.Count > 0 && _faces.All(f => f.Length >= 3 && f.All(p => p.IsValid));
+
+        /// <summary>Closed: every edge is shared by exactly two faces, run in opposite directions.</summary>
+        public bool IsSolid
+        {
+            get
+            {
+                var edges = new Dictionary<(Point3d, Point3d), int>();
+                foreach (Point3d[] f in _faces)
+                    for (int i = 0; i < f.Length; i++)
+                    {
+                        var e = (f[i], f[(i + 1) % f.Length]);
+                        edges[e] = edges.TryGetValue(e, out int n) ? n + 1 : 1;
+                    }
+                return IsValid && edges.All(e => e.Value == 1 && edges.TryGetValue((e.Key.Item2, e.Key.Item1), out int back) && back == 1);
+            }
+        }
+
+        public override GeometryBase Duplicate() => new Brep(_faces);
+
+        public override BoundingBox GetBoundingBox(bool accurate)
+        {
+            var all = _faces.SelectMany(f => f).ToList();
+            return all.Count == 0 ? BoundingBox.Empty : new BoundingBox(all);
+        }
+
+        /// <summary>A face's area vector (Newell): half the sum of its edges' cross products.</summary>
+        internal static Vector3d AreaVector(Point3d[] f)
+        {
+            double x = 0, y = 0, z = 0;
+            for (int i = 0; i < f.Length; i++)
+            {
+                Point3d p = f[i], q = f[(i + 1) % f.Length];
+                x += (p.Y - q.Y) * (p.Z + q.Z);
+                y += (p.Z - q.Z) * (p.X + q.X);
+                z += (p.X - q.X) * (p.Y + q.Y);
+            }
+            return new Vector3d(x / 2, y / 2, z / 2);
+        }
+    }
+
+    public class AreaMassProperties
+    {
+        public double Area { get; private set; }
+
+        /// <summary>The summed area of the faces; null for a brep with no usable face.</summary>
+        public static AreaMassProperties Compute(Brep brep) =>
+            brep == null || !brep.IsValid ? null : new AreaMassProperties { Area = brep.Faces.Sum(f => Brep.AreaVector(f).Length) };
+    }
+
+    public class VolumeMassProperties
+    {
+        public double Volume { get; private set; }
+
+        /// <summary>The enclosed volume (divergence theorem over the faces); null for an open brep.</summary>
+        public static VolumeMassProperties Compute(Brep brep)
+        {
+            if (brep == null || !brep.IsSolid) return null;
+            double v = brep.Faces.Sum(f => { Vector3d n = Brep.AreaVector(f); return n.X * f[0].X + n.Y * f[0].Y + n.Z * f[0].Z; }) / 3;
+            return new VolumeMassProperties { Volume = Math.Abs(v) };
+        }
+    }
 
     public class Extrusion : GeometryBase { }
 
