@@ -8,6 +8,9 @@ namespace WildBoar
 {
     public class CurveHeadTailComponent : WB_Component
     {
+        public CurveHeadTailComponent()
+            : base("截取曲线头尾", "HeadTail", "按长度截取曲线的头部和尾部；两段重叠时按比例缩短", "WildBoar", "Geometry") { }
+
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddCurveParameter("曲线", "曲线", "截取头尾后的曲线，也可以直接输入待排序的curve", GH_ParamAccess.item);

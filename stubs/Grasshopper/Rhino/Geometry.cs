@@ -153,11 +153,29 @@ namespace Rhino.Geometry
         public override string ToString() => GetType().Name;
     }
 
+    public struct Interval
+    {
+        public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
+        public double T0 { get; }
+        public double T1 { get; }
+        public double Min => Math.Min(T0, T1);
+        public double Max => Math.Max(T0, T1);
+        public double ParameterAt(double normalized) => T0 + (T1 - T0) * normalized;
+    }
+
     public abstract class Curve : GeometryBase
     {
         public virtual bool IsValid => false;
 
         public virtual double GetLength() => 0;
+
+        public virtual Interval Domain => new Interval(0, 0);
+
+        /// <summary>The parameter at that fraction of the curve's length.</summary>
+        public virtual bool NormalizedLengthParameter(double s, out double t) { t = 0; return false; }
+
+        /// <summary>The piece between two parameters; null where it can't be made.</summary>
+        public virtual Curve Trim(double t0, double t1) => null;
     }
 
     /// <summary>A curve of the stand-in's kind that answers nothing; only the polyline measures.</summary>
@@ -175,6 +193,44 @@ namespace Rhino.Geometry
         public override double GetLength() => _points.Zip(_points.Skip(1), (a, b) => a.DistanceTo(b)).Sum();
 
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
+
+        /// <summary>Parameter i is the i-th point; fractions lie along the segment after it.</summary>
+        public override Interval Domain => new Interval(0, _points.Count - 1);
+
+        public Point3d PointAt(double t)
+        {
+            int i = Math.Max(0, Math.Min(_points.Count - 2, (int)Math.Floor(t)));
+            Point3d a = _points[i], b = _points[i + 1];
+            double f = t - i;
+            return new Point3d(a.X + (b.X - a.X) * f, a.Y + (b.Y - a.Y) * f, a.Z + (b.Z - a.Z) * f);
+        }
+
+        public override bool NormalizedLengthParameter(double s, out double t)
+        {
+            t = 0;
+            if (!IsValid || s < 0 || s > 1) return false;
+            double target = s * GetLength(), walked = 0;
+            for (int i = 0; i + 1 < _points.Count; i++)
+            {
+                double segment = _points[i].DistanceTo(_points[i + 1]);
+                if (walked + segment >= target || i + 2 == _points.Count)
+                {
+                    t = i + (segment > 0 ? Math.Min(1, (target - walked) / segment) : 0);
+                    return true;
+                }
+                walked += segment;
+            }
+            return false;
+        }
+
+        public override Curve Trim(double t0, double t1)
+        {
+            if (!(t1 > t0)) return null;
+            var points = new List<Point3d> { PointAt(t0) };
+            for (int i = (int)Math.Floor(t0) + 1; i < t1; i++) points.Add(_points[i]);
+            points.Add(PointAt(t1));
+            return new PolylineCurve(points);
+        }
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(_points);
     }
