@@ -19,8 +19,8 @@ namespace WildBoar
         /// 构造函数
         /// </summary>
         public UnrollBrep()
+            : base("展开多重曲面", "Unroll", "展开多重曲面的平面面片，可合并", "WildBoar", "Geometry")
         {
-
         }
 
         /// <summary>

@@ -169,6 +169,8 @@ namespace Grasshopper.Kernel
         {
             internal GH_OutputParamManager(GH_Component owner, List<IGH_Param> list) : base(owner, list) { }
 
+            public void Register_GenericParam(string name, string nickname, string description) =>
+                AddGenericParameter(name, nickname, description, GH_ParamAccess.list);
             public int AddBrepParameter(string name, string nickname, string description) => AddBrepParameter(name, nickname, description, GH_ParamAccess.item);
             public int AddIntegerParameter(string name, string nickname, string description) => AddIntegerParameter(name, nickname, description, GH_ParamAccess.item);
             public int AddNumberParameter(string name, string nickname, string description) => AddNumberParameter(name, nickname, description, GH_ParamAccess.item);

@@ -15,6 +15,9 @@ namespace Grasshopper.Kernel
 
     public enum GH_LoadingInstruction { Proceed, Abort }
 
+    /// <summary>Where a component shows in its ribbon panel.</summary>
+    public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16 }
+
     public interface IGH_DocumentObject
     {
         Guid ComponentGuid { get; }
@@ -44,7 +47,9 @@ namespace Grasshopper.Kernel
         public string SubCategory { get; set; }
 
         protected virtual Bitmap Icon => null;
-        public Bitmap Icon_24x24 => Icon;
+        protected virtual Bitmap Internal_Icon_24x24 => Icon;
+        public Bitmap Icon_24x24 => Internal_Icon_24x24;
+        public virtual GH_Exposure Exposure => GH_Exposure.primary;
 
         internal GH_Document Document { get; set; }
         public virtual GH_Document OnPingDocument() => Document;

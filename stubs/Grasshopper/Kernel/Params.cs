@@ -146,6 +146,8 @@ namespace Grasshopper.Kernel.Parameters
                 case double d: return new GH_Number(d);
                 case bool b: return new GH_Boolean(b);
                 case Point3d p: return new GH_Point(p);
+                case Brep b: return new GH_Brep(b);
+                case Curve c: return new GH_Curve(c);
                 default: return new GH_ObjectWrapper(item);
             }
         }

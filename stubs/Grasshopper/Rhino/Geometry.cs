@@ -285,6 +285,29 @@ namespace Rhino.Geometry
 
         public override GeometryBase Duplicate() => new Brep(_faces);
 
+        /// <summary>Joins breps that share edges (within the tolerance) into one; the rest stay apart.</summary>
+        public static Brep[] JoinBreps(IEnumerable<Brep> breps, double tolerance)
+        {
+            var groups = new List<List<Point3d[]>>();
+            foreach (Brep brep in breps.Where(b => b != null))
+            {
+                var touching = groups.Where(g => g.Any(f => brep._faces.Any(h => SharesEdge(f, h, tolerance)))).ToList();
+                var merged = touching.SelectMany(g => g).Concat(brep._faces).ToList();
+                groups.RemoveAll(touching.Contains);
+                groups.Add(merged);
+            }
+            return groups.Select(g => new Brep(g)).ToArray();
+        }
+
+        private static bool SharesEdge(Point3d[] f, Point3d[] h, double tolerance)
+        {
+            for (int i = 0; i < f.Length; i++)
+                for (int j = 0; j < h.Length; j++)
+                    if (f[i].DistanceTo(h[(j + 1) % h.Length]) <= tolerance && f[(i + 1) % f.Length].DistanceTo(h[j]) <= tolerance)
+                        return true;
+            return false;
+        }
+
         public override BoundingBox GetBoundingBox(bool accurate)
         {
             var all = _faces.SelectMany(f => f).ToList();
@@ -313,6 +336,85 @@ namespace Rhino.Geometry
         /// <summary>The summed area of the faces; null for a brep with no usable face.</summary>
         public static AreaMassProperties Compute(Brep brep) =>
             brep == null || !brep.IsValid ? null : new AreaMassProperties { Area = brep.Faces.Sum(f => Brep.AreaVector(f).Length) };
+    }
+
+    /// <summary>
+    /// Lays the planar faces of a brep flat on the world XY plane as one connected net: the first
+    /// face keeps its own frame, and each neighbour turns about the edge it shares with a face
+    /// already laid, so shared edges stay joined and every face keeps its shape.
+    /// </summary>
+    public class Unroller
+    {
+        private readonly Brep _brep;
+
+        public Unroller(Brep brep) { _brep = brep; }
+
+        public Brep[] PerformUnroll(out Curve[] unrolledCurves, out Point3d[] unrolledPoints, out TextDot[] unrolledDots)
+        {
+            unrolledCurves = new Curve[0];
+            unrolledPoints = new Point3d[0];
+            unrolledDots = new TextDot[0];
+            if (_brep == null || !_brep.IsValid) return new Brep[0];
+            var faces = _brep.Faces;
+            var placed = new Dictionary<int, Point3d[]>();
+            var edgeAt = new Dictionary<(Point3d, Point3d), (int face, int index)>();
+            for (int f = 0; f < faces.Count; f++)
+                for (int i = 0; i < faces[f].Length; i++)
+                    edgeAt[(faces[f][i], faces[f][(i + 1) % faces[f].Length])] = (f, i);
+            var result = new List<Brep>();
+            for (int seed = 0; seed < faces.Count; seed++)
+            {
+                if (placed.ContainsKey(seed)) continue;
+                double shift = result.Count == 0 ? 0 : new BoundingBox(placed.Values.SelectMany(p => p)).Max.X + 1;
+                placed[seed] = Flat(faces[seed]).Select(p => new Point3d(p.X + shift, p.Y, 0)).ToArray();
+                var queue = new Queue<int>(new[] { seed });
+                var net = new List<int> { seed };
+                while (queue.Count > 0)
+                {
+                    int f = queue.Dequeue();
+                    Point3d[] face = faces[f];
+                    for (int i = 0; i < face.Length; i++)
+                    {
+                        Point3d a = face[i], b = face[(i + 1) % face.Length];
+                        if (!edgeAt.TryGetValue((b, a), out var other) || placed.ContainsKey(other.face)) continue;
+                        placed[other.face] = Align(Flat(faces[other.face]), other.index, placed[f][(i + 1) % face.Length], placed[f][i]);
+                        net.Add(other.face);
+                        queue.Enqueue(other.face);
+                    }
+                }
+                result.AddRange(net.Select(n => new Brep(new[] { placed[n] })));
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>The face in its own frame: first vertex at the origin, first edge along X, outward normal up.</summary>
+        private static Point3d[] Flat(Point3d[] face)
+        {
+            Vector3d n = Brep.AreaVector(face);
+            Point3d o = face[0];
+            var x = new Vector3d(face[1].X - o.X, face[1].Y - o.Y, face[1].Z - o.Z);
+            x = x * (1 / x.Length);
+            n = n * (1 / n.Length);
+            var y = new Vector3d(n.Y * x.Z - n.Z * x.Y, n.Z * x.X - n.X * x.Z, n.X * x.Y - n.Y * x.X);
+            return face.Select(p =>
+            {
+                double dx = p.X - o.X, dy = p.Y - o.Y, dz = p.Z - o.Z;
+                return new Point3d(dx * x.X + dy * x.Y + dz * x.Z, dx * y.X + dy * y.Y + dz * y.Z, 0);
+            }).ToArray();
+        }
+
+        /// <summary>Turns and moves the flat face so its edge from vertex i to i+1 lies from a to b.</summary>
+        private static Point3d[] Align(Point3d[] flat, int i, Point3d a, Point3d b)
+        {
+            Point3d p = flat[i], q = flat[(i + 1) % flat.Length];
+            double angle = Math.Atan2(b.Y - a.Y, b.X - a.X) - Math.Atan2(q.Y - p.Y, q.X - p.X);
+            double cos = Math.Cos(angle), sin = Math.Sin(angle);
+            return flat.Select(v =>
+            {
+                double dx = v.X - p.X, dy = v.Y - p.Y;
+                return new Point3d(a.X + dx * cos - dy * sin, a.Y + dx * sin + dy * cos, 0);
+            }).ToArray();
+        }
     }
 
     public class VolumeMassProperties
