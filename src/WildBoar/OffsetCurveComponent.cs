@@ -15,6 +15,9 @@ namespace WildBoar
     /// </summary>
     public class OffsetCurveComponent : WB_Component
     {
+        public OffsetCurveComponent()
+            : base("参考点偏移曲线", "OffsetPt", "向参考点一侧偏移曲线；类型非 0 时开放曲线两端以混接线闭合", "WildBoar", "Geometry") { }
+
         // 注册输入参数
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {

@@ -23,6 +23,8 @@ namespace Rhino.Geometry
             return Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
 
+        public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
         public bool Equals(Point3d other) => this == other;
@@ -57,6 +59,18 @@ namespace Rhino.Geometry
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
         public static Vector3d operator *(Vector3d v, double s) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
+        public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+
+        public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
+            new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+
+        public bool Unitize()
+        {
+            double l = Length;
+            if (l < 1e-300) return false;
+            X /= l; Y /= l; Z /= l;
+            return true;
+        }
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
     }
 
@@ -78,6 +92,14 @@ namespace Rhino.Geometry
         public bool IsValid => Origin.IsValid && XAxis.Length > 1e-12 && YAxis.Length > 1e-12 && ZAxis.Length > 1e-12;
 
         public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
+
+        public Vector3d Normal => ZAxis * (1 / ZAxis.Length);
+
+        public Point3d ClosestPoint(Point3d point)
+        {
+            Vector3d n = Normal;
+            return point + n * -((point - Origin) * n);
+        }
 
         public override string ToString() => "O" + Origin + " Z" + new Point3d(ZAxis.X, ZAxis.Y, ZAxis.Z);
     }
@@ -163,8 +185,55 @@ namespace Rhino.Geometry
         public double ParameterAt(double normalized) => T0 + (T1 - T0) * normalized;
     }
 
+    public enum CurveOffsetCornerStyle { None, Sharp, Round, Smooth, Chamfer }
+
+    public enum BlendContinuity { Position, Tangency, Curvature }
+
     public abstract class Curve : GeometryBase
     {
+        public Curve DuplicateCurve() => (Curve)Duplicate();
+        public virtual bool IsClosed => false;
+        public virtual Point3d PointAtStart => Point3d.Unset;
+        public virtual Point3d PointAtEnd => Point3d.Unset;
+        public virtual bool Reverse() => false;
+        public virtual bool ClosestPoint(Point3d point, out double t) { t = 0; return false; }
+        public virtual Point3d PointAt(double t) => Point3d.Unset;
+        public virtual Vector3d TangentAt(double t) => new Vector3d(0, 0, 0);
+        public virtual Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => null;
+
+        /// <summary>The stand-in blends with a straight line from the end of one to the start of the other.</summary>
+        public static Curve CreateBlendCurve(Curve from, Curve to, BlendContinuity continuity) =>
+            new PolylineCurve(new[] { from.PointAtEnd, to.PointAtStart });
+
+        /// <summary>Chains curves whose ends meet within the tolerance, turning them where needed.</summary>
+        public static Curve[] JoinCurves(IEnumerable<Curve> curves, double tolerance)
+        {
+            var pieces = curves.OfType<PolylineCurve>().Select(c => c.Points.ToList()).ToList();
+            var joined = new List<Curve>();
+            while (pieces.Count > 0)
+            {
+                List<Point3d> chain = pieces[0];
+                pieces.RemoveAt(0);
+                bool grew = true;
+                while (grew)
+                {
+                    grew = false;
+                    for (int i = 0; i < pieces.Count && !grew; i++)
+                    {
+                        List<Point3d> p = pieces[i];
+                        if (p[0].DistanceTo(chain[chain.Count - 1]) <= tolerance) chain.AddRange(p.Skip(1));
+                        else if (p[p.Count - 1].DistanceTo(chain[chain.Count - 1]) <= tolerance) chain.AddRange(Enumerable.Reverse(p).Skip(1));
+                        else if (p[p.Count - 1].DistanceTo(chain[0]) <= tolerance) chain.InsertRange(0, p.Take(p.Count - 1));
+                        else if (p[0].DistanceTo(chain[0]) <= tolerance) chain.InsertRange(0, Enumerable.Reverse(p).Take(p.Count - 1));
+                        else continue;
+                        pieces.RemoveAt(i);
+                        grew = true;
+                    }
+                }
+                joined.Add(new PolylineCurve(chain));
+            }
+            return joined.ToArray();
+        }
         public virtual bool IsValid => false;
 
         public virtual double GetLength() => 0;
@@ -194,10 +263,81 @@ namespace Rhino.Geometry
 
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
 
+        public override bool IsClosed => _points.Count > 3 && _points[0] == _points[_points.Count - 1];
+        public override Point3d PointAtStart => _points[0];
+        public override Point3d PointAtEnd => _points[_points.Count - 1];
+
+        public override bool Reverse()
+        {
+            _points.Reverse();
+            return true;
+        }
+
+        public override bool ClosestPoint(Point3d point, out double t)
+        {
+            t = 0;
+            if (!IsValid) return false;
+            double best = double.MaxValue;
+            for (int i = 0; i + 1 < _points.Count; i++)
+            {
+                Vector3d d = _points[i + 1] - _points[i];
+                double f = d * d > 0 ? Math.Max(0, Math.Min(1, ((point - _points[i]) * d) / (d * d))) : 0;
+                double dist = PointAt(i + f).DistanceTo(point);
+                if (dist < best) { best = dist; t = i + f; }
+            }
+            return true;
+        }
+
+        public override Vector3d TangentAt(double t)
+        {
+            int i = Math.Max(0, Math.Min(_points.Count - 2, (int)Math.Floor(t)));
+            Vector3d d = _points[i + 1] - _points[i];
+            d.Unitize();
+            return d;
+        }
+
+        /// <summary>
+        /// The polyline moved sideways in the plane by the distance, towards the tangent crossed
+        /// with the plane's normal; corners are mitred (sharp).
+        /// </summary>
+        public override Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
+        {
+            if (!IsValid) return null;
+            List<Point3d> pts = _points.Select(plane.ClosestPoint).ToList();
+            bool closed = IsClosed;
+            if (closed) pts.RemoveAt(pts.Count - 1);
+            int n = pts.Count, segments = closed ? n : n - 1;
+            Vector3d normal = plane.Normal;
+            var lines = new List<(Point3d p, Vector3d d)>();
+            for (int i = 0; i < segments; i++)
+            {
+                Vector3d d = pts[(i + 1) % n] - pts[i];
+                if (!d.Unitize()) return null;
+                Vector3d side = Vector3d.CrossProduct(d, normal);
+                lines.Add((pts[i] + side * distance, d));
+            }
+            var result = new List<Point3d>();
+            for (int i = 0; i < n; i++)
+            {
+                bool hasPrev = closed || i > 0, hasNext = closed || i < segments;
+                if (!hasPrev) { result.Add(lines[0].p); continue; }
+                var prev = lines[(i - 1 + segments) % segments];
+                if (!hasNext) { result.Add(prev.p + prev.d * (pts[i] - pts[i - 1]).Length); continue; }
+                var next = lines[i % segments];
+                Vector3d cross = Vector3d.CrossProduct(prev.d, next.d);
+                if (cross.Length < 1e-12) { result.Add(next.p); continue; }
+                // Where the two offset lines meet: prev.p + prev.d * s.
+                double s = (Vector3d.CrossProduct(next.p - prev.p, next.d) * cross) / (cross * cross);
+                result.Add(prev.p + prev.d * s);
+            }
+            if (closed) result.Add(result[0]);
+            return new Curve[] { new PolylineCurve(result) };
+        }
+
         /// <summary>Parameter i is the i-th point; fractions lie along the segment after it.</summary>
         public override Interval Domain => new Interval(0, _points.Count - 1);
 
-        public Point3d PointAt(double t)
+        public override Point3d PointAt(double t)
         {
             int i = Math.Max(0, Math.Min(_points.Count - 2, (int)Math.Floor(t)));
             Point3d a = _points[i], b = _points[i + 1];
@@ -236,6 +376,12 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A boundary made of planar polygon faces, such as a box.</summary>
+    /// <summary>A straight line as a curve.</summary>
+    public class LineCurve : PolylineCurve
+    {
+        public LineCurve(Point3d from, Point3d to) : base(new[] { from, to }) { }
+    }
+
     public class Brep : GeometryBase
     {
         private readonly List<Point3d[]> _faces;
