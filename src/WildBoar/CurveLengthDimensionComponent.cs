@@ -16,6 +16,9 @@ namespace WildBoar
     /// </summary>
     public class CurveLengthDimensionComponent : WB_Component
     {
+        public CurveLengthDimensionComponent()
+            : base("曲线长度标注", "CrvDim", "在曲线旁预览并烘焙长度标注：偏移线、端部标记和长度文字", "WildBoar", "Geometry") { }
+
         /// <summary>
         /// Dimensions collected across solves; they are emptied only in ClearData, so preview and
         /// bake cover every item of the current solution.

@@ -58,7 +58,7 @@ namespace WildBoar
 
         /// <summary>
         /// Returns null for a curve whose length is at or below RhinoMath.ZeroTolerance, or when
-        /// offsetting yields no curve; format receives the length as argument {0}.
+        /// offsetting yields no curve; format is the prefix written before the length.
         /// </summary>
         public static CurveLengthDimensionData Create(Curve curve, Plane plane, double offset, string format, double size)
         {
@@ -91,7 +91,8 @@ namespace WildBoar
             var arrowStart = new Line(offsetStart, offsetStart + v1 * size);
             var arrowEnd = new Line(offsetEnd, offsetEnd + v2 * size);
 
-            string text = string.Format(format, length);
+            // The prefix goes before the length, so the label always carries the length.
+            string text = format + length.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
             // Width is measured on WorldXY at the same height, so it depends only on text and
             // size, not on the final plane.
             double textWidth = MeasureTextWidth(text, size);

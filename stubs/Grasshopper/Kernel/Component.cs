@@ -60,6 +60,13 @@ namespace Grasshopper.Kernel
 
         protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
+        /// <summary>The box the component's preview needs.</summary>
+        public virtual Rhino.Geometry.BoundingBox ClippingBox => Rhino.Geometry.BoundingBox.Empty;
+
+        public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
+
+        public virtual void BakeGeometry(Rhino.RhinoDoc doc, Rhino.DocObjects.ObjectAttributes att, List<Guid> obj_ids) { }
+
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
@@ -108,6 +115,11 @@ namespace Grasshopper.Kernel
             internal GH_ParamManager(GH_Component owner, List<IGH_Param> list) { _owner = owner; _list = list; }
 
             public int ParamCount => _list.Count;
+
+            /// <summary>Turns the parameter's own preview off.</summary>
+            public void HideParameter(int index) => HiddenPreviews.Add(index);
+
+            public HashSet<int> HiddenPreviews { get; } = new HashSet<int>();
             public IGH_Param this[int index] => _list[index];
 
             protected int Add<T>(GH_PersistentParam<T> param, string name, string nickname, string description, GH_ParamAccess access, object[] defaults)

@@ -23,6 +23,24 @@ namespace Grasshopper.Kernel
         public DisplayPipeline Pipeline { get; }
     }
 
+    /// <summary>What a component is handed to draw its preview with.</summary>
+    public interface IGH_PreviewArgs
+    {
+        DisplayPipeline Display { get; }
+        RhinoViewport Viewport { get; }
+        Color WireColour { get; }
+        Color WireColour_Selected { get; }
+    }
+
+    public class GH_PreviewArgs : IGH_PreviewArgs
+    {
+        public GH_PreviewArgs(DisplayPipeline display) { Display = display; }
+        public DisplayPipeline Display { get; }
+        public RhinoViewport Viewport { get; } = new RhinoViewport();
+        public Color WireColour => Color.FromArgb(150, 0, 0);
+        public Color WireColour_Selected => Color.FromArgb(0, 150, 0);
+    }
+
     public interface IGH_PreviewData
     {
         BoundingBox ClippingBox { get; }

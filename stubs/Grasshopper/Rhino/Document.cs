@@ -31,6 +31,8 @@ namespace Rhino
         public ObjectTable Objects { get; }
         public ViewTable Views { get; }
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
+
+        public ObjectAttributes CreateDefaultAttributes() => new ObjectAttributes();
     }
 
     public class ViewTable
@@ -264,6 +266,8 @@ namespace Rhino.DocObjects.Tables
         public Guid AddAngularDimension(AngularDimension dimension, ObjectAttributes attributes) => Add(dimension, attributes);
         public Guid AddRadialDimension(RadialDimension dimension, ObjectAttributes attributes) => Add(dimension, attributes);
         public Guid AddText(TextEntity text, ObjectAttributes attributes) => Add(text, attributes);
+        public Guid AddText(Text3d text, ObjectAttributes attributes) =>
+            Add(new TextEntity { PlainText = text.Text, Plane = text.TextPlane, TextHeight = text.Height }, attributes);
 
         public bool Delete(Guid id, bool quiet) => _objects.RemoveAll(o => o.Id == id) > 0;
 
@@ -274,10 +278,23 @@ namespace Rhino.DocObjects.Tables
 
 namespace Rhino.Display
 {
+    /// <summary>The view being drawn; the stand-in looks straight down.</summary>
+    public class RhinoViewport
+    {
+        public Vector3d CameraDirection { get; set; } = new Vector3d(0, 0, -1);
+    }
+
     /// <summary>Stand-in for the viewport's drawing: it records what is drawn, one line per call.</summary>
     public class DisplayPipeline
     {
         public List<string> Drawn { get; } = new List<string>();
+
+        public void DrawCurve(Curve curve, Color color, int thickness) => Drawn.Add("curve|" + curve + "|" + ColorTranslator.ToHtml(color));
+
+        public void DrawLine(Line line, Color color, int thickness) => Drawn.Add("line|" + line.From + "|" + line.To + "|" + ColorTranslator.ToHtml(color));
+
+        public void Draw3dText(string text, Color color, Plane plane, double height, string fontFace, bool bold, bool italic) =>
+            Draw3dText(text, color, plane, height, fontFace, bold, italic, DocObjects.TextHorizontalAlignment.Left, DocObjects.TextVerticalAlignment.Bottom);
 
         public void Draw3dText(string text, Color color, Plane plane, double height, string fontFace, bool bold, bool italic,
             DocObjects.TextHorizontalAlignment horizontal, DocObjects.TextVerticalAlignment vertical) =>

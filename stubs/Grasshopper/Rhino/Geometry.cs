@@ -61,6 +61,10 @@ namespace Rhino.Geometry
         public static Vector3d operator *(Vector3d v, double s) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
         public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
+        public static Vector3d operator -(Vector3d v) => new Vector3d(-v.X, -v.Y, -v.Z);
+        public static double Multiply(Vector3d a, Vector3d b) => a * b;
+        public bool IsValid => !double.IsNaN(X) && !double.IsNaN(Y) && !double.IsNaN(Z) && !double.IsInfinity(X) && !double.IsInfinity(Y) && !double.IsInfinity(Z);
+
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
             new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
@@ -140,6 +144,22 @@ namespace Rhino.Geometry
 
         public static BoundingBox Empty => new BoundingBox { Min = Point3d.Unset, Max = Point3d.Unset };
 
+        public Vector3d Diagonal => IsValid ? Max - Min : new Vector3d(0, 0, 0);
+        public Point3d Center => new Point3d((Min.X + Max.X) / 2, (Min.Y + Max.Y) / 2, (Min.Z + Max.Z) / 2);
+
+        public void Union(BoundingBox other)
+        {
+            if (!other.IsValid) return;
+            this = IsValid ? new BoundingBox(new[] { Min, Max, other.Min, other.Max }) : other;
+        }
+
+        public void Inflate(double amount)
+        {
+            if (!IsValid) return;
+            var d = new Vector3d(amount, amount, amount);
+            this = new BoundingBox(Min + -d, Max + d);
+        }
+
         public bool IsValid => Min.IsValid && Max.IsValid;
 
         public bool Transform(Transform xform)
@@ -183,6 +203,7 @@ namespace Rhino.Geometry
         public double Min => Math.Min(T0, T1);
         public double Max => Math.Max(T0, T1);
         public double ParameterAt(double normalized) => T0 + (T1 - T0) * normalized;
+        public double Mid => (T0 + T1) / 2;
     }
 
     public enum CurveOffsetCornerStyle { None, Sharp, Round, Smooth, Chamfer }
@@ -199,6 +220,14 @@ namespace Rhino.Geometry
         public virtual bool ClosestPoint(Point3d point, out double t) { t = 0; return false; }
         public virtual Point3d PointAt(double t) => Point3d.Unset;
         public virtual Vector3d TangentAt(double t) => new Vector3d(0, 0, 0);
+        /// <summary>Whether all the curve's points lie in one plane.</summary>
+        public bool IsPlanar() => TryGetPlane(out _, 1e-9) || IsLinear();
+
+        private bool IsLinear() => this is PolylineCurve p && p.Points.All(q => Vector3d.CrossProduct(p.PointAtEnd - p.PointAtStart, q - p.PointAtStart).Length < 1e-9);
+
+        /// <summary>The plane of a curve that bends; a straight curve has none.</summary>
+        public virtual bool TryGetPlane(out Plane plane, double tolerance) { plane = Plane.WorldXY; return false; }
+
         public virtual Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => null;
 
         /// <summary>The stand-in blends with a straight line from the end of one to the start of the other.</summary>
@@ -271,6 +300,25 @@ namespace Rhino.Geometry
         {
             _points.Reverse();
             return true;
+        }
+
+        public override bool TryGetPlane(out Plane plane, double tolerance)
+        {
+            plane = Plane.WorldXY;
+            Point3d o = _points[0];
+            Vector3d x = _points[1] - o;
+            foreach (Point3d p in _points.Skip(2))
+            {
+                Vector3d n = Vector3d.CrossProduct(x, p - o);
+                if (n.Length <= 1e-9) continue;
+                x.Unitize();
+                n.Unitize();
+                Plane candidate = new Plane(o, x, Vector3d.CrossProduct(n, x));
+                if (_points.Any(q => Math.Abs((q - o) * n) > Math.Max(tolerance, 1e-12))) return false;
+                plane = candidate;
+                return true;
+            }
+            return false;
         }
 
         public override bool ClosestPoint(Point3d point, out double t)
@@ -597,6 +645,7 @@ namespace Rhino.Geometry
     public struct Line
     {
         public Line(Point3d from, Point3d to) { From = from; To = to; }
+        public BoundingBox BoundingBox => new BoundingBox(From, To);
         public Point3d From { get; set; }
         public Point3d To { get; set; }
     }
@@ -608,6 +657,21 @@ namespace Rhino.Geometry
     public struct Rectangle3d
     {
         public NurbsCurve ToNurbsCurve() => new NurbsCurve();
+    }
+
+    public static class RhinoMath
+    {
+        public const double ZeroTolerance = 2.3283064365386963e-10;
+    }
+
+    /// <summary>Text on a plane as the viewport draws it; its box is 0.6 of the height a character wide.</summary>
+    public class Text3d
+    {
+        public Text3d(string text, Plane plane, double height) { Text = text; TextPlane = plane; Height = height; }
+        public string Text { get; }
+        public Plane TextPlane { get; }
+        public double Height { get; }
+        public BoundingBox BoundingBox => new BoundingBox(TextPlane.Origin, TextPlane.PointAt(Height * 0.6 * (Text ?? "").Length, Height, 0));
     }
 
     /// <summary>Text placed on a plane.</summary>
