@@ -10,6 +10,9 @@ namespace WildBoar
 {
     public class Component_BrepSplitByCurves : WB_Component
     {
+        public Component_BrepSplitByCurves()
+            : base("曲线分割多重曲面", "SplitBrep", "沿平面 Z 向投影的曲线分割多重曲面；无曲线时输出各面", "WildBoar", "Geometry") { }
+
         public override GH_Exposure Exposure => GH_Exposure.primary;
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -17,7 +20,7 @@ namespace WildBoar
             pManager.AddBrepParameter("Brep", "B", "输入的多重曲面", GH_ParamAccess.item);
             pManager.AddCurveParameter("Curve", "C", "用于分割多重曲面的曲线，可以在平面外", GH_ParamAccess.list);
             pManager.AddPlaneParameter("Plane", "P", "曲线投影到多重曲面的平面，可以使用Deconstruct Curve的分段工具获取", GH_ParamAccess.list, Plane.WorldXY);
-            pManager.AddBooleanParameter("Copy", "C", "指示是否复制输入的多重曲面，以免原多重曲面被修改", GH_ParamAccess.item, false);
+            pManager.AddBooleanParameter("Copy", "Cp", "指示是否复制输入的多重曲面，以免原多重曲面被修改", GH_ParamAccess.item, false);
             pManager[1].Optional = true;
             pManager[2].Optional = true;
         }
@@ -69,8 +72,8 @@ namespace WildBoar
             // connected.
             if (planes?.Count is null or 0)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"You didn't provide target plane(s). The component will use world XY as plane.{Environment.NewLine}您没有提供目标平面(s)。该组件将使用世界 XY 作为平面。");
-                return;
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"You didn't provide target plane(s). The component will use world XY as plane.{Environment.NewLine}您没有提供目标平面(s)。该组件将使用世界 XY 作为平面。");
+                planes = new List<Plane> { Plane.WorldXY };
             }
             //
             if (planes.Count is 1)

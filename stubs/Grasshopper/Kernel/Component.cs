@@ -60,6 +60,9 @@ namespace Grasshopper.Kernel
 
         protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
+        /// <summary>The active document's absolute tolerance.</summary>
+        public static double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.001;
+
         /// <summary>The box the component's preview needs.</summary>
         public virtual Rhino.Geometry.BoundingBox ClippingBox => Rhino.Geometry.BoundingBox.Empty;
 

@@ -234,6 +234,21 @@ namespace Rhino.Geometry
         public static Curve CreateBlendCurve(Curve from, Curve to, BlendContinuity continuity) =>
             new PolylineCurve(new[] { from.PointAtEnd, to.PointAtStart });
 
+        /// <summary>The curve moved along the direction onto the plane of each face not parallel to it.</summary>
+        public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance)
+        {
+            if (!(curve is PolylineCurve polyline) || brep == null) return null;
+            var result = new List<Curve>();
+            foreach (Point3d[] face in brep.Polygons)
+            {
+                Vector3d n = Brep.AreaVector(face);
+                double along = direction * n;
+                if (Math.Abs(along) < 1e-12) continue;
+                result.Add(new PolylineCurve(polyline.Points.Select(p => p + direction * (((face[0] - p) * n) / along))));
+            }
+            return result.ToArray();
+        }
+
         /// <summary>Chains curves whose ends meet within the tolerance, turning them where needed.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> curves, double tolerance)
         {
@@ -457,7 +472,83 @@ namespace Rhino.Geometry
         /// <summary>A single planar face bounded by the closed polyline's points.</summary>
         public static Brep CreatePlanarFace(IEnumerable<Point3d> outline) => new Brep(new[] { outline.ToArray() });
 
-        public IReadOnlyList<Point3d[]> Faces => _faces;
+        public IReadOnlyList<BrepFace> Faces => _faces.Select(f => new BrepFace(f)).ToList();
+
+        internal IReadOnlyList<Point3d[]> Polygons => _faces;
+
+        public Brep DuplicateBrep() => new Brep(_faces);
+
+        /// <summary>
+        /// The faces cut by curves lying on them (each point within the tolerance of the face's
+        /// plane) that cross a face from edge to edge; one brep for each piece, whole faces too.
+        /// </summary>
+        public Brep[] Split(IEnumerable<Curve> splitters, double tolerance)
+        {
+            var pieces = _faces.ToList();
+            foreach (PolylineCurve cut in splitters.OfType<PolylineCurve>())
+                pieces = pieces.SelectMany(f => OnPlane(f, cut, tolerance) ? Cut(f, cut.Points, tolerance) : new[] { f }).ToList();
+            return pieces.Select(p => new Brep(new[] { p })).ToArray();
+        }
+
+        /// <summary>The stand-in merges no faces; it answers false, "nothing merged".</summary>
+        public bool MergeCoplanarFaces(double tolerance) => false;
+
+        private static bool OnPlane(Point3d[] face, PolylineCurve curve, double tolerance)
+        {
+            Vector3d n = AreaVector(face);
+            n.Unitize();
+            return curve.Points.All(p => Math.Abs((p - face[0]) * n) <= Math.Max(tolerance, 1e-9));
+        }
+
+        /// <summary>
+        /// Splits the polygon along the path where it first enters and last leaves it: one side
+        /// runs along the boundary from the exit to the entry and back down the path, the other
+        /// the opposite way.
+        /// </summary>
+        private static IEnumerable<Point3d[]> Cut(Point3d[] face, IReadOnlyList<Point3d> path, double tolerance)
+        {
+            var hits = new List<(int edge, double along, int pathSegment, double pathAlong, Point3d point)>();
+            for (int s = 0; s + 1 < path.Count; s++)
+                for (int e = 0; e < face.Length; e++)
+                    if (Intersect(face[e], face[(e + 1) % face.Length], path[s], path[s + 1], out double a, out double b))
+                        hits.Add((e, a, s, b, new Point3d(face[e].X + (face[(e + 1) % face.Length].X - face[e].X) * a,
+                                                          face[e].Y + (face[(e + 1) % face.Length].Y - face[e].Y) * a,
+                                                          face[e].Z + (face[(e + 1) % face.Length].Z - face[e].Z) * a)));
+            if (hits.Count < 2) return new[] { face };
+            var entry = hits.OrderBy(h => h.pathSegment + h.pathAlong).First();
+            var exit = hits.OrderBy(h => h.pathSegment + h.pathAlong).Last();
+            if (entry.point.DistanceTo(exit.point) <= tolerance) return new[] { face };
+            var inside = path.Skip(entry.pathSegment + 1).Take(exit.pathSegment - entry.pathSegment).ToList();
+
+            List<Point3d> Walk(int fromEdge, double fromAlong, Point3d from, int toEdge, double toAlong, Point3d to)
+            {
+                var points = new List<Point3d> { from };
+                int e = fromEdge;
+                if (e == toEdge && toAlong > fromAlong) { points.Add(to); return points; }
+                do { e = (e + 1) % face.Length; points.Add(face[e]); } while (e != toEdge);
+                points.Add(to);
+                return points;
+            }
+
+            var first = Walk(exit.edge, exit.along, exit.point, entry.edge, entry.along, entry.point);
+            first.AddRange(inside);
+            var second = Walk(entry.edge, entry.along, entry.point, exit.edge, exit.along, exit.point);
+            second.AddRange(Enumerable.Reverse(inside));
+            return new[] { first.ToArray(), second.ToArray() };
+        }
+
+        /// <summary>Where segment pq meets segment rs, as fractions along each; parallel segments never meet.</summary>
+        private static bool Intersect(Point3d p, Point3d q, Point3d r, Point3d s, out double a, out double b)
+        {
+            a = b = 0;
+            Vector3d d1 = q - p, d2 = s - r, w = r - p;
+            Vector3d c = Vector3d.CrossProduct(d1, d2);
+            double cc = c * c;
+            if (cc < 1e-18) return false;
+            a = (Vector3d.CrossProduct(w, d2) * c) / cc;
+            b = (Vector3d.CrossProduct(w, d1) * c) / cc;
+            return a >= 0 && a < 1 && b >= 0 && b <= 1;
+        }
 
         public bool IsValid => _faces.Count > 0 && _faces.All(f => f.Length >= 3 && f.All(p => p.IsValid));
 
@@ -523,13 +614,25 @@ namespace Rhino.Geometry
         }
     }
 
+    /// <summary>One planar face of a brep.</summary>
+    public class BrepFace
+    {
+        private readonly Point3d[] _outline;
+
+        internal BrepFace(Point3d[] outline) { _outline = outline; }
+
+        public bool IsSurface => true;
+
+        public Brep DuplicateFace(bool duplicateMeshes) => new Brep(new[] { _outline });
+    }
+
     public class AreaMassProperties
     {
         public double Area { get; private set; }
 
         /// <summary>The summed area of the faces; null for a brep with no usable face.</summary>
         public static AreaMassProperties Compute(Brep brep) =>
-            brep == null || !brep.IsValid ? null : new AreaMassProperties { Area = brep.Faces.Sum(f => Brep.AreaVector(f).Length) };
+            brep == null || !brep.IsValid ? null : new AreaMassProperties { Area = brep.Polygons.Sum(f => Brep.AreaVector(f).Length) };
     }
 
     /// <summary>
@@ -549,7 +652,7 @@ namespace Rhino.Geometry
             unrolledPoints = new Point3d[0];
             unrolledDots = new TextDot[0];
             if (_brep == null || !_brep.IsValid) return new Brep[0];
-            var faces = _brep.Faces;
+            var faces = _brep.Polygons;
             var placed = new Dictionary<int, Point3d[]>();
             var edgeAt = new Dictionary<(Point3d, Point3d), (int face, int index)>();
             for (int f = 0; f < faces.Count; f++)
@@ -619,7 +722,7 @@ namespace Rhino.Geometry
         public static VolumeMassProperties Compute(Brep brep)
         {
             if (brep == null || !brep.IsSolid) return null;
-            double v = brep.Faces.Sum(f => { Vector3d n = Brep.AreaVector(f); return n.X * f[0].X + n.Y * f[0].Y + n.Z * f[0].Z; }) / 3;
+            double v = brep.Polygons.Sum(f => { Vector3d n = Brep.AreaVector(f); return n.X * f[0].X + n.Y * f[0].Y + n.Z * f[0].Z; }) / 3;
             return new VolumeMassProperties { Volume = Math.Abs(v) };
         }
     }
