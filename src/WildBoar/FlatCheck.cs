@@ -7,6 +7,9 @@ namespace WildBoar
 {
     public class FlatCheck : WB_Component
     {
+        public FlatCheck()
+            : base("平面度检查", "Flat", "检查面是否在公差内为平面：拟合平面和最大偏差", "WildBoar", "Geometry") { }
+
         public override Guid ComponentGuid => new Guid("7C8F77D2-7A34-49D8-AE72-1AF2EE20F109");
         protected override System.Drawing.Bitmap Icon => Properties.Resources.平面度检查;
 

@@ -150,6 +150,8 @@ namespace Grasshopper.Kernel
                 Add(new Param_Point(), name, nickname, description, access, new object[0]);
             public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Curve(), name, nickname, description, access, new object[0]);
+            public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                Add(new Param_Surface(), name, nickname, description, access, new object[0]);
             public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Brep(), name, nickname, description, access, new object[0]);
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) =>

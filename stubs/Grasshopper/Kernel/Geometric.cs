@@ -112,7 +112,7 @@ namespace Grasshopper.Kernel.Types
     public class GH_Curve : GH_GeometricGoo<Curve> { public GH_Curve() { } public GH_Curve(Curve v) : base(v) { } }
     public class GH_Arc : GH_GeometricGoo<Arc> { }
     public class GH_Circle : GH_GeometricGoo<Circle> { }
-    public class GH_Surface : GH_GeometricGoo<Brep> { }
+    public class GH_Surface : GH_GeometricGoo<Brep> { public GH_Surface() { } public GH_Surface(Brep v) : base(v) { } }
     public class GH_Brep : GH_GeometricGoo<Brep> { public GH_Brep() { } public GH_Brep(Brep v) : base(v) { } }
     public class GH_Extrusion : GH_GeometricGoo<Extrusion> { }
     public class GH_Mesh : GH_GeometricGoo<Mesh> { public GH_Mesh() { } public GH_Mesh(Mesh v) : base(v) { } }

@@ -214,6 +214,12 @@ namespace Grasshopper.Kernel.Parameters
         public override Guid ComponentGuid => new Guid("b2d6f7a3-41c8-4e0a-9f35-0c7e1d2a8b64");
     }
 
+    public class Param_Surface : GH_PersistentParam<GH_Surface>
+    {
+        public Param_Surface() : base("Surface", "Srf", "Surfaces", "Params", "Geometry", GH_ParamAccess.item) { }
+        public override Guid ComponentGuid => new Guid("f2c7a9e1-0d34-4b6a-8e51-3a9c6d0b7f28");
+    }
+
     public class Param_Brep : GH_PersistentParam<GH_Brep>
     {
         public Param_Brep() : base("Brep", "B", "Breps", "Params", "Geometry", GH_ParamAccess.item) { }

@@ -76,10 +76,78 @@ namespace Rhino.Geometry
             return true;
         }
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
+        public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
     }
+
+    public enum PlaneFitResult { Success, Inclined, Failure }
 
     public struct Plane
     {
+        public static Plane Unset => new Plane { Origin = Point3d.Unset };
+
+        /// <summary>The least-squares plane: through the centroid, normal along the least spread.</summary>
+        public static PlaneFitResult FitPlaneToPoints(IEnumerable<Point3d> points, out Plane plane)
+        {
+            plane = Unset;
+            var pts = points.ToList();
+            if (pts.Count < 3) return PlaneFitResult.Failure;
+            var c = new Point3d(pts.Average(p => p.X), pts.Average(p => p.Y), pts.Average(p => p.Z));
+            var m = new double[3, 3];
+            foreach (Point3d p in pts)
+            {
+                double[] d = { p.X - c.X, p.Y - c.Y, p.Z - c.Z };
+                for (int i = 0; i < 3; i++) for (int j = 0; j < 3; j++) m[i, j] += d[i] * d[j];
+            }
+            double[,] v = Eigen(m, out double[] values);
+            int smallest = values[0] <= values[1] ? (values[0] <= values[2] ? 0 : 2) : (values[1] <= values[2] ? 1 : 2);
+            int largest = values[0] >= values[1] ? (values[0] >= values[2] ? 0 : 2) : (values[1] >= values[2] ? 1 : 2);
+            if (smallest == largest) largest = (smallest + 1) % 3;
+            var normal = new Vector3d(v[0, smallest], v[1, smallest], v[2, smallest]);
+            var x = new Vector3d(v[0, largest], v[1, largest], v[2, largest]);
+            plane = new Plane(c, x, Vector3d.CrossProduct(normal, x));
+            return PlaneFitResult.Success;
+        }
+
+        /// <summary>Jacobi rotations: the eigenvectors of a symmetric 3x3 matrix as columns.</summary>
+        private static double[,] Eigen(double[,] a, out double[] values)
+        {
+            a = (double[,])a.Clone();
+            var v = new double[,] { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
+            for (int sweep = 0; sweep < 50; sweep++)
+            {
+                double off = Math.Abs(a[0, 1]) + Math.Abs(a[0, 2]) + Math.Abs(a[1, 2]);
+                if (off < 1e-15) break;
+                for (int p = 0; p < 2; p++)
+                    for (int q = p + 1; q < 3; q++)
+                    {
+                        if (Math.Abs(a[p, q]) < 1e-300) continue;
+                        double theta = (a[q, q] - a[p, p]) / (2 * a[p, q]);
+                        double t = Math.Sign(theta == 0 ? 1 : theta) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1));
+                        double cs = 1 / Math.Sqrt(t * t + 1), sn = t * cs;
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double akp = a[k, p], akq = a[k, q];
+                            a[k, p] = cs * akp - sn * akq; a[k, q] = sn * akp + cs * akq;
+                        }
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double apk = a[p, k], aqk = a[q, k];
+                            a[p, k] = cs * apk - sn * aqk; a[q, k] = sn * apk + cs * aqk;
+                        }
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double vkp = v[k, p], vkq = v[k, q];
+                            v[k, p] = cs * vkp - sn * vkq; v[k, q] = sn * vkp + cs * vkq;
+                        }
+                    }
+            }
+            values = new[] { a[0, 0], a[1, 1], a[2, 2] };
+            return v;
+        }
+
+        /// <summary>Signed distance along the normal.</summary>
+        public double DistanceTo(Point3d point) => (point - Origin) * Normal;
+
         public Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis)
         {
             Origin = origin; XAxis = xAxis; YAxis = yAxis;
@@ -282,6 +350,13 @@ namespace Rhino.Geometry
 
         public virtual double GetLength() => 0;
 
+        public virtual int SpanCount => 0;
+
+        public virtual int Degree => 1;
+
+        /// <summary>Points at equal lengths along the curve; false where it can't divide.</summary>
+        public virtual bool DivideByCount(int segments, bool includeEnds, out Point3d[] points) { points = null; return false; }
+
         public virtual Interval Domain => new Interval(0, 0);
 
         /// <summary>The parameter at that fraction of the curve's length.</summary>
@@ -308,6 +383,19 @@ namespace Rhino.Geometry
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
 
         public override bool IsClosed => _points.Count > 3 && _points[0] == _points[_points.Count - 1];
+
+        public override int SpanCount => _points.Count - 1;
+
+        public override bool DivideByCount(int segments, bool includeEnds, out Point3d[] points)
+        {
+            points = null;
+            if (!IsValid || segments < 1) return false;
+            var result = new List<Point3d>();
+            for (int i = includeEnds ? 0 : 1; i <= (includeEnds ? segments : segments - 1); i++)
+                if (NormalizedLengthParameter(i / (double)segments, out double t)) result.Add(PointAt(t));
+            points = result.ToArray();
+            return true;
+        }
         public override Point3d PointAtStart => _points[0];
         public override Point3d PointAtEnd => _points[_points.Count - 1];
 
@@ -614,16 +702,110 @@ namespace Rhino.Geometry
         }
     }
 
-    /// <summary>One planar face of a brep.</summary>
-    public class BrepFace
+    public enum PointFaceRelation { Exterior, Interior, Boundary }
+
+    public abstract class Surface : GeometryBase
+    {
+        public abstract Interval Domain(int direction);
+        public abstract Point3d PointAt(double u, double v);
+    }
+
+    /// <summary>
+    /// One face of a brep. A four-sided face is the bilinear patch through its corners, so a
+    /// warped quad is a curved face; any other face is its polygon, parametrised by its own
+    /// frame and trimmed to the outline.
+    /// </summary>
+    public class BrepFace : Surface
     {
         private readonly Point3d[] _outline;
+        private readonly Point3d _origin;
+        private readonly Vector3d _x, _y;
+        private readonly Interval _u, _v;
 
-        internal BrepFace(Point3d[] outline) { _outline = outline; }
+        internal BrepFace(Point3d[] outline)
+        {
+            _outline = outline;
+            if (IsQuad) { _u = _v = new Interval(0, 1); return; }
+            _origin = outline[0];
+            _x = outline[1] - _origin;
+            _x.Unitize();
+            Vector3d n = Brep.AreaVector(outline);
+            n.Unitize();
+            _y = Vector3d.CrossProduct(n, _x);
+            _u = new Interval(outline.Min(p => (p - _origin) * _x), outline.Max(p => (p - _origin) * _x));
+            _v = new Interval(outline.Min(p => (p - _origin) * _y), outline.Max(p => (p - _origin) * _y));
+        }
+
+        private bool IsQuad => _outline.Length == 4;
 
         public bool IsSurface => true;
 
         public Brep DuplicateFace(bool duplicateMeshes) => new Brep(new[] { _outline });
+
+        public override Interval Domain(int direction) => direction == 0 ? _u : _v;
+
+        public override Point3d PointAt(double u, double v)
+        {
+            if (!IsQuad) return _origin + _x * u + _y * v;
+            Point3d Lerp(Point3d a, Point3d b, double t) => a + (b - a) * t;
+            return Lerp(Lerp(_outline[0], _outline[1], u), Lerp(_outline[3], _outline[2], u), v);
+        }
+
+        /// <summary>The stand-in's faces are not NURBS: they have no spans.</summary>
+        public double[] GetSpanVector(int direction) => throw new NotSupportedException("The stand-in's faces have no spans.");
+
+        public int Degree(int direction) => 1;
+
+        public PointFaceRelation IsPointOnFace(double u, double v)
+        {
+            if (IsQuad) return u >= 0 && u <= 1 && v >= 0 && v <= 1 ? PointFaceRelation.Interior : PointFaceRelation.Exterior;
+            Point3d p = PointAt(u, v);
+            bool inside = false;
+            double px = (p - _origin) * _x, py = (p - _origin) * _y;
+            for (int i = 0, j = _outline.Length - 1; i < _outline.Length; j = i++)
+            {
+                double xi = (_outline[i] - _origin) * _x, yi = (_outline[i] - _origin) * _y;
+                double xj = (_outline[j] - _origin) * _x, yj = (_outline[j] - _origin) * _y;
+                if ((yi > py) != (yj > py) && px < (xj - xi) * (py - yi) / (yj - yi) + xi) inside = !inside;
+            }
+            return inside ? PointFaceRelation.Interior : PointFaceRelation.Exterior;
+        }
+
+        /// <summary>The iso curve at the parameter, as the part of it on the face.</summary>
+        public Curve[] TrimAwareIsoCurve(int direction, double parameter)
+        {
+            Interval along = Domain(direction == 0 ? 0 : 1);
+            const int samples = 32;
+            var runs = new List<Curve>();
+            var run = new List<Point3d>();
+            for (int i = 0; i <= samples; i++)
+            {
+                double t = along.ParameterAt(i / (double)samples);
+                double u = direction == 0 ? t : parameter, v = direction == 0 ? parameter : t;
+                if (IsPointOnFace(u, v) != PointFaceRelation.Exterior) run.Add(PointAt(u, v));
+                else if (run.Count > 0) { if (run.Count > 1) runs.Add(new PolylineCurve(run)); run = new List<Point3d>(); }
+            }
+            if (run.Count > 1) runs.Add(new PolylineCurve(run));
+            return runs.ToArray();
+        }
+
+        private double MaxDeviation(out Plane plane)
+        {
+            var points = new List<Point3d>(_outline);
+            for (int i = 0; i <= 8; i++)
+                for (int j = 0; j <= 8; j++)
+                {
+                    double u = _u.ParameterAt(i / 8.0), v = _v.ParameterAt(j / 8.0);
+                    if (IsPointOnFace(u, v) != PointFaceRelation.Exterior) points.Add(PointAt(u, v));
+                }
+            if (Plane.FitPlaneToPoints(points, out plane) != PlaneFitResult.Success) return double.MaxValue;
+            Plane fitted = plane;
+            return points.Max(p => Math.Abs(fitted.DistanceTo(p)));
+        }
+
+        public bool IsPlanar(double tolerance) => MaxDeviation(out _) <= tolerance;
+
+        public bool TryGetPlane(out Plane plane, double tolerance) => MaxDeviation(out plane) <= tolerance;
     }
 
     public class AreaMassProperties
