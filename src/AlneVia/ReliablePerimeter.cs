@@ -5,6 +5,7 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
+using WildBoar;
 
 namespace AlneVia
 {
@@ -15,6 +16,9 @@ namespace AlneVia
     /// </summary>
     public class ReliablePerimeter : WB_Component
     {
+        public ReliablePerimeter()
+            : base("生成闭合轮廓线", "Outline", "平面上一组曲线叠加所得的闭合轮廓线", "WildBoar", "Geometry") { }
+
         protected override Bitmap Icon => AlneVia.Properties.Resources.生成闭合轮廓线;
 
         public override Guid ComponentGuid => new Guid("F13C6AF8-7C3A-4E0A-B2BC-7F3D2E1A9C01");
@@ -211,7 +215,7 @@ namespace AlneVia
                     {
                         try
                         {
-                            foreach (var ev in Intersection.CurveCurve(current[i], current[j], tol * 2d, angleTol))
+                            foreach (var ev in Intersection.CurveCurve(current[i], current[j], tol * 2d, tol))
                             {
                                 if (ev == null) continue;
                                 cuts[i].Add(ev.ParameterA);

@@ -6,7 +6,6 @@ namespace Rhino.FileIO { internal static class NamespaceMarker { } }
 namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceMarker { } }
 namespace Rhino.UI { internal static class NamespaceMarker { } }
 namespace Rhino.Commands { internal static class NamespaceMarker { } }
-namespace Rhino.Geometry.Intersect { internal static class NamespaceMarker { } }
 namespace Rhino.Geometry.Morphs { internal static class NamespaceMarker { } }
 namespace Rhino.Input { internal static class NamespaceMarker { } }
 namespace Rhino.Render { internal static class NamespaceMarker { } }

@@ -63,6 +63,9 @@ namespace Grasshopper.Kernel
         /// <summary>The active document's absolute tolerance.</summary>
         public static double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.001;
 
+        /// <summary>The active document's angle tolerance, in radians.</summary>
+        public static double DocumentAngleTolerance() => Math.PI / 180;
+
         /// <summary>The box the component's preview needs.</summary>
         public virtual Rhino.Geometry.BoundingBox ClippingBox => Rhino.Geometry.BoundingBox.Empty;
 

@@ -145,6 +145,16 @@ namespace Rhino.Geometry
             return v;
         }
 
+        /// <summary>The point in this plane's frame: X and Y along its axes, Z along its normal.</summary>
+        public bool RemapToPlaneSpace(Point3d point, out Point3d local)
+        {
+            Vector3d d = point - Origin, x = XAxis, y = YAxis;
+            x.Unitize();
+            y.Unitize();
+            local = new Point3d(d * x, d * y, d * Normal);
+            return IsValid;
+        }
+
         /// <summary>Signed distance along the normal.</summary>
         public double DistanceTo(Point3d point) => (point - Origin) * Normal;
 
@@ -276,6 +286,9 @@ namespace Rhino.Geometry
 
     public enum CurveOffsetCornerStyle { None, Sharp, Round, Smooth, Chamfer }
 
+    [Flags]
+    public enum CurveSimplifyOptions { None = 0, SplitAtFullyMultipleKnots = 1, RebuildLines = 2, RebuildArcs = 4, RebuildRationals = 8, AdjustG1 = 16, Merge = 32, All = 63 }
+
     public enum BlendContinuity { Position, Tangency, Curvature }
 
     public abstract class Curve : GeometryBase
@@ -301,6 +314,43 @@ namespace Rhino.Geometry
         /// <summary>The stand-in blends with a straight line from the end of one to the start of the other.</summary>
         public static Curve CreateBlendCurve(Curve from, Curve to, BlendContinuity continuity) =>
             new PolylineCurve(new[] { from.PointAtEnd, to.PointAtStart });
+
+        /// <summary>The curve dropped straight onto the plane.</summary>
+        public static Curve ProjectToPlane(Curve curve, Plane plane) =>
+            curve is PolylineCurve p ? new PolylineCurve(p.Points.Select(plane.ClosestPoint)) : null;
+
+        public Point3d PointAtNormalizedLength(double length) =>
+            NormalizedLengthParameter(length, out double t) ? PointAt(t) : Point3d.Unset;
+
+        /// <summary>The pieces between the parameters, in order.</summary>
+        public Curve[] Split(IEnumerable<double> parameters)
+        {
+            var cuts = new List<double> { Domain.Min };
+            cuts.AddRange(parameters.Where(t => t > Domain.Min && t < Domain.Max).OrderBy(t => t));
+            cuts.Add(Domain.Max);
+            return cuts.Zip(cuts.Skip(1), Trim).Where(c => c != null).ToArray();
+        }
+
+        /// <summary>The same curve with points that lie on a straight run dropped; null when nothing changes.</summary>
+        public Curve Simplify(CurveSimplifyOptions options, double distanceTolerance, double angleToleranceRadians)
+        {
+            if (!(this is PolylineCurve p)) return null;
+            var pts = p.Points.ToList();
+            bool closed = IsClosed;
+            var kept = new List<Point3d>();
+            for (int i = 0; i < pts.Count; i++)
+            {
+                bool end = i == 0 || i == pts.Count - 1;
+                if (end && !closed) { kept.Add(pts[i]); continue; }
+                Point3d prev = kept.Count > 0 ? kept[kept.Count - 1] : pts[pts.Count - 2];
+                Point3d next = i == pts.Count - 1 ? pts[1] : pts[i + 1];
+                Vector3d a = pts[i] - prev, b = next - pts[i];
+                bool straight = a.Length > 0 && b.Length > 0 && Vector3d.CrossProduct(a, b).Length / (a.Length * b.Length) <= Math.Sin(angleToleranceRadians) && a * b > 0;
+                if (!straight) kept.Add(pts[i]);
+            }
+            if (closed && kept.Count > 0 && kept[0] != kept[kept.Count - 1]) kept.Add(kept[0]);
+            return kept.Count == pts.Count || kept.Count < 2 ? null : new PolylineCurve(kept);
+        }
 
         /// <summary>The curve moved along the direction onto the plane of each face not parallel to it.</summary>
         public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance)
@@ -578,6 +628,63 @@ namespace Rhino.Geometry
             return pieces.Select(p => new Brep(new[] { p })).ToArray();
         }
 
+        /// <summary>One face for each closed loop that the curves join into.</summary>
+        public static Brep[] CreatePlanarBreps(IEnumerable<Curve> curves, double tolerance)
+        {
+            var loops = Curve.JoinCurves(curves, tolerance).OfType<PolylineCurve>().Where(c => c.IsClosed).ToList();
+            return loops.Count == 0 ? null : loops.Select(l => new Brep(new[] { l.Points.Take(l.Points.Count - 1).ToArray() })).ToArray();
+        }
+
+        /// <summary>
+        /// The union of coplanar planar faces, by Clipper2 in the first face's plane: one face for
+        /// each outer boundary (holes are dropped). Other breps have no union here: null.
+        /// </summary>
+        public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance)
+        {
+            var faces = breps.Where(b => b != null).SelectMany(b => b._faces).ToList();
+            if (faces.Count == 0) return null;
+            Vector3d n = AreaVector(faces[0]);
+            n.Unitize();
+            Point3d o = faces[0][0];
+            if (faces.Any(f => f.Any(p => Math.Abs((p - o) * n) > Math.Max(tolerance, 1e-9)))) return null;
+            var frame = new Plane(o, faces[0][1] - o, Vector3d.CrossProduct(n, faces[0][1] - o));
+            var paths = new Clipper2Lib.PathsD();
+            foreach (Point3d[] f in faces)
+            {
+                var path = new Clipper2Lib.PathD();
+                foreach (Point3d p in f)
+                {
+                    frame.RemapToPlaneSpace(p, out Point3d l);
+                    path.Add(new Clipper2Lib.PointD(l.X, l.Y));
+                }
+                paths.Add(path);
+            }
+            Clipper2Lib.PathsD union = Clipper2Lib.Clipper.BooleanOp(Clipper2Lib.ClipType.Union, paths, null, Clipper2Lib.FillRule.NonZero, 8);
+            Vector3d x = frame.XAxis, y = frame.YAxis;
+            x.Unitize();
+            y.Unitize();
+            return union.Where(Clipper2Lib.Clipper.IsPositive)
+                .Select(path => new Brep(new[] { path.Select(q => o + x * q.x + y * q.y).ToArray() })).ToArray();
+        }
+
+        /// <summary>Each edge once, with how many faces use it.</summary>
+        public IReadOnlyList<BrepEdge> Edges
+        {
+            get
+            {
+                var edges = new List<BrepEdge>();
+                foreach (Point3d[] f in _faces)
+                    for (int i = 0; i < f.Length; i++)
+                    {
+                        Point3d a = f[i], b = f[(i + 1) % f.Length];
+                        BrepEdge known = edges.FirstOrDefault(e => (e.A == a && e.B == b) || (e.A == b && e.B == a));
+                        if (known != null) known.TrimCount++;
+                        else edges.Add(new BrepEdge(a, b));
+                    }
+                return edges;
+            }
+        }
+
         /// <summary>The stand-in merges no faces; it answers false, "nothing merged".</summary>
         public bool MergeCoplanarFaces(double tolerance) => false;
 
@@ -700,6 +807,16 @@ namespace Rhino.Geometry
             }
             return new Vector3d(x / 2, y / 2, z / 2);
         }
+    }
+
+    /// <summary>A straight edge of a brep; one used by a single face is naked.</summary>
+    public class BrepEdge
+    {
+        internal BrepEdge(Point3d a, Point3d b) { A = a; B = b; }
+        internal Point3d A { get; }
+        internal Point3d B { get; }
+        public int TrimCount { get; internal set; } = 1;
+        public Curve DuplicateCurve() => new PolylineCurve(new[] { A, B });
     }
 
     public enum PointFaceRelation { Exterior, Interior, Boundary }
