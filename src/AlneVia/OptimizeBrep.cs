@@ -10,6 +10,7 @@ using Rhino.Geometry.Collections;
 
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
+using WildBoar;
 
 namespace AlneVia
 {
@@ -24,6 +25,9 @@ namespace AlneVia
 /// </summary>
 public class OptimizeBrep : WB_Component
 {
+    public OptimizeBrep()
+        : base("优化多重曲面", "OptBrep", "按面积排序或复制后合并面，拉平近乎平面的面并修补松散边", "WildBoar", "Geometry") { }
+
     public override GH_Exposure Exposure => GH_Exposure.hidden;
 
     public override Guid ComponentGuid => new Guid("6D0086F9-5472-42A0-8F4D-985A4C285F39");

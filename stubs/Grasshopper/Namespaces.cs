@@ -10,4 +10,5 @@ namespace Rhino.Geometry.Morphs { internal static class NamespaceMarker { } }
 namespace Rhino.Input { internal static class NamespaceMarker { } }
 namespace Rhino.Render { internal static class NamespaceMarker { } }
 namespace Rhino.Collections { internal static class NamespaceMarker { } }
+namespace Rhino.Geometry.Collections { internal static class NamespaceMarker { } }
 namespace Rhino.Input.Custom { internal static class NamespaceMarker { } }

@@ -23,4 +23,19 @@ public class ResourceTests
             foreach (PropertyInfo p in type.GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(p => p.PropertyType != typeof(ResourceManager) && p.PropertyType != typeof(System.Globalization.CultureInfo)))
                 Assert.NotNull(p.GetValue(null));
     }
+
+    [Fact]
+    public void EveryJoinedComponentHasItsIconAndAGuidThatParses()
+    {
+        var types = typeof(WB_Component).Assembly.GetTypes()
+            .Where(t => typeof(Grasshopper.Kernel.GH_Component).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(System.Type.EmptyTypes) != null).ToList();
+        Assert.True(types.Count >= 25, types.Count.ToString());
+        foreach (System.Type type in types)
+        {
+            var component = (Grasshopper.Kernel.GH_Component)System.Activator.CreateInstance(type);
+            // Reading the id parses its text, tokens from Module1 included; a bad one throws.
+            System.Guid id = component.ComponentGuid;
+            Assert.NotNull(component.Icon_24x24);
+        }
+    }
 }

@@ -685,6 +685,34 @@ namespace Rhino.Geometry
             }
         }
 
+        /// <summary>Adds the other brep's faces when an edge of it meets one of this brep's within the tolerance.</summary>
+        public bool Join(Brep other, double tolerance, bool compact)
+        {
+            if (other == null || !other._faces.Any(f => _faces.Any(g => SharesEdge(f, g, tolerance) || SharesEdge(f, g.Reverse().ToArray(), tolerance)))) return false;
+            _faces.AddRange(other._faces.Select(f => (Point3d[])f.Clone()));
+            return true;
+        }
+
+        /// <summary>Turns every face over.</summary>
+        public void Flip()
+        {
+            for (int i = 0; i < _faces.Count; i++) _faces[i] = _faces[i].Reverse().ToArray();
+        }
+
+        /// <summary>
+        /// The stand-in's patch: the first closed curve dropped onto the plane fitted to all the
+        /// given points and curve points.
+        /// </summary>
+        public static Brep CreatePatch(IEnumerable<GeometryBase> geometry, int uSpans, int vSpans, double tolerance)
+        {
+            var items = geometry.ToList();
+            var loop = items.OfType<PolylineCurve>().FirstOrDefault(c => c.IsClosed);
+            if (loop == null) return null;
+            var points = items.OfType<Point>().Select(p => p.Location).Concat(loop.Points);
+            if (Plane.FitPlaneToPoints(points, out Plane plane) != PlaneFitResult.Success) return null;
+            return new Brep(new[] { loop.Points.Take(loop.Points.Count - 1).Select(plane.ClosestPoint).ToArray() });
+        }
+
         /// <summary>The stand-in merges no faces; it answers false, "nothing merged".</summary>
         public bool MergeCoplanarFaces(double tolerance) => false;
 
@@ -810,13 +838,38 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A straight edge of a brep; one used by a single face is naked.</summary>
-    public class BrepEdge
+    public class BrepEdge : PolylineCurve
     {
-        internal BrepEdge(Point3d a, Point3d b) { A = a; B = b; }
-        internal Point3d A { get; }
-        internal Point3d B { get; }
+        internal BrepEdge(Point3d a, Point3d b) : base(new[] { a, b }) { }
+        internal Point3d A => Points[0];
+        internal Point3d B => Points[1];
         public int TrimCount { get; internal set; } = 1;
-        public Curve DuplicateCurve() => new PolylineCurve(new[] { A, B });
+    }
+
+    /// <summary>A face's boundary loop.</summary>
+    public class BrepLoop
+    {
+        private readonly Point3d[] _outline;
+        internal BrepLoop(Point3d[] outline) { _outline = outline; }
+        public Curve To3dCurve() => new PolylineCurve(_outline.Concat(new[] { _outline[0] }));
+    }
+
+    /// <summary>A point as geometry.</summary>
+    public class Point : GeometryBase
+    {
+        public Point(Point3d location) { Location = location; }
+        public Point3d Location { get; }
+    }
+
+    /// <summary>The stand-in's four-cornered surface: a bilinear patch.</summary>
+    public class NurbsSurface : Surface
+    {
+        private readonly Point3d[] _corners;
+        private NurbsSurface(Point3d[] corners) { _corners = corners; }
+        public static NurbsSurface CreateFromCorners(Point3d a, Point3d b, Point3d c, Point3d d) => new NurbsSurface(new[] { a, b, c, d });
+        public Brep ToBrep() => new Brep(new[] { _corners });
+        public override Interval Domain(int direction) => new Interval(0, 1);
+        public override Point3d PointAt(double u, double v) => new Brep(new[] { _corners }).Faces[0].PointAt(u, v);
     }
 
     public enum PointFaceRelation { Exterior, Interior, Boundary }
@@ -825,6 +878,41 @@ namespace Rhino.Geometry
     {
         public abstract Interval Domain(int direction);
         public abstract Point3d PointAt(double u, double v);
+
+        /// <summary>The normal from the partial derivatives at the parameters.</summary>
+        public Vector3d NormalAt(double u, double v)
+        {
+            const double h = 1e-6;
+            Vector3d n = Vector3d.CrossProduct(PointAt(u + h, v) - PointAt(u - h, v), PointAt(u, v + h) - PointAt(u, v - h));
+            n.Unitize();
+            return n;
+        }
+
+        /// <summary>The parameters of the nearest point: the best of a grid, then Gauss-Newton steps.</summary>
+        public bool ClosestPoint(Point3d point, out double u, out double v)
+        {
+            Interval du = Domain(0), dv = Domain(1);
+            u = du.Min; v = dv.Min;
+            double best = double.MaxValue;
+            for (int i = 0; i <= 20; i++)
+                for (int j = 0; j <= 20; j++)
+                {
+                    double a = du.ParameterAt(i / 20.0), b = dv.ParameterAt(j / 20.0), d = PointAt(a, b).DistanceTo(point);
+                    if (d < best) { best = d; u = a; v = b; }
+                }
+            const double h = 1e-7;
+            for (int step = 0; step < 20; step++)
+            {
+                Vector3d su = (PointAt(u + h, v) - PointAt(u - h, v)) * (0.5 / h), sv = (PointAt(u, v + h) - PointAt(u, v - h)) * (0.5 / h);
+                Vector3d r = point - PointAt(u, v);
+                double a11 = su * su, a12 = su * sv, a22 = sv * sv, det = a11 * a22 - a12 * a12;
+                if (Math.Abs(det) < 1e-18) break;
+                double b1 = su * r, b2 = sv * r;
+                u = Math.Max(du.Min, Math.Min(du.Max, u + (a22 * b1 - a12 * b2) / det));
+                v = Math.Max(dv.Min, Math.Min(dv.Max, v + (a11 * b2 - a12 * b1) / det));
+            }
+            return true;
+        }
     }
 
     /// <summary>
@@ -858,6 +946,10 @@ namespace Rhino.Geometry
         public bool IsSurface => true;
 
         public Brep DuplicateFace(bool duplicateMeshes) => new Brep(new[] { _outline });
+
+        public Surface UnderlyingSurface() => this;
+
+        public IEnumerable<BrepLoop> Loops => new[] { new BrepLoop(_outline) };
 
         public override Interval Domain(int direction) => direction == 0 ? _u : _v;
 
