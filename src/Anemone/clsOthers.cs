@@ -150,11 +150,11 @@ namespace Anemone
 
         public void BufferThread(TimeSpan ms)
         {
-            Action act = null;
+            // The expiry runs whatever the delay, so a delay of 0 also passes the data on.
+            Action act = new Action(ExpireComponent);
             if (ms > TimeSpan.Zero)
             {
                 Thread.Sleep(ms);
-                act = new Action(ExpireComponent);
             }
 
             ThreadInvoke = true;

@@ -38,6 +38,13 @@ namespace Grasshopper.Kernel
     {
         public List<IGH_Param> Input { get; } = new List<IGH_Param>();
         public List<IGH_Param> Output { get; } = new List<IGH_Param>();
+
+        public bool RegisterInputParam(IGH_Param param) { Input.Add(param); return true; }
+        public bool RegisterOutputParam(IGH_Param param) { Output.Add(param); return true; }
+        public bool RegisterInputParam(IGH_Param param, int index) { Input.Insert(index, param); return true; }
+        public bool RegisterOutputParam(IGH_Param param, int index) { Output.Insert(index, param); return true; }
+        public bool UnregisterInputParameter(IGH_Param param) => Input.Remove(param);
+        public bool UnregisterOutputParameter(IGH_Param param) => Output.Remove(param);
     }
 
     public abstract class GH_Component : GH_ActiveObject, IGH_Component
@@ -74,6 +81,9 @@ namespace Grasshopper.Kernel
         public virtual void BakeGeometry(Rhino.RhinoDoc doc, Rhino.DocObjects.ObjectAttributes att, List<Guid> obj_ids) { }
 
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
+
+        /// <summary>The text shown under the component.</summary>
+        public string Message { get; set; }
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);

@@ -14,6 +14,14 @@ namespace Grasshopper.Kernel.Data
 
         public GH_Path(params int[] indices) { _indices = (int[])(indices ?? new int[0]).Clone(); }
 
+        public GH_Path(GH_Path other) : this(other._indices) { }
+
+        public int get_Dimension(int index) => _indices[index];
+
+        public GH_Path PrependElement(int index) => new GH_Path(new[] { index }.Concat(_indices).ToArray());
+
+        public GH_Path CullFirstElement() => new GH_Path(_indices.Skip(1).ToArray());
+
         public int[] Indices => (int[])_indices.Clone();
         public int Length => _indices.Length;
         public int this[int index] => _indices[index];
@@ -67,6 +75,7 @@ namespace Grasshopper.Kernel.Data
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
         public List<T> get_DataList(int index) => _branches[_paths[index]];
+        public List<T> get_DataList(GH_Path path) => get_Branch(path);
         public List<T> get_Branch(GH_Path path) => _branches.TryGetValue(path, out List<T> b) ? b : null;
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
 
@@ -74,6 +83,17 @@ namespace Grasshopper.Kernel.Data
         public IEnumerable<IGH_Goo> AllData(bool skipNulls) => FlattenData().Cast<IGH_Goo>().Where(g => !skipNulls || g != null);
 
         public void Clear() { _paths.Clear(); _branches.Clear(); }
+
+        public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
+
+        /// <summary>A copy with the same paths and the items duplicated.</summary>
+        public GH_Structure<T> Duplicate()
+        {
+            var copy = new GH_Structure<T>();
+            foreach (GH_Path p in _paths)
+                copy.AppendRange(_branches[p].Select(item => item == null ? item : (T)item.Duplicate()), p);
+            return copy;
+        }
         public void ClearData() => Clear();
 
         public IGH_Goo get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();

@@ -33,7 +33,16 @@ namespace Grasshopper.Kernel
         public GH_UndoServer UndoServer { get; } = new GH_UndoServer();
 
         /// <summary>Collects and computes every object, each after the objects its inputs are wired to.</summary>
+        /// <summary>How long the objects took to solve in the last solution.</summary>
+        public System.TimeSpan ObjectSpan { get; private set; }
+
         public void NewSolution(bool expireAllObjects)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            try { Solve(); } finally { ObjectSpan = watch.Elapsed; }
+        }
+
+        private void Solve()
         {
             foreach (GH_ActiveObject obj in SolveOrder().Where(o => !o.Locked))
             {

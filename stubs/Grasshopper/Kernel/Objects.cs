@@ -67,6 +67,12 @@ namespace Grasshopper.Kernel
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
 
+        /// <summary>Asks for the object to be drawn again.</summary>
+        public void OnDisplayExpired(bool redraw)
+        {
+            if (redraw) Instances.RedrawCanvas();
+        }
+
         /// <summary>Records an undo step of that name in the object's document.</summary>
         public void RecordUndoEvent(string name) => Document?.UndoServer.Push(name);
 
@@ -165,6 +171,77 @@ namespace Grasshopper.Kernel
     /// <summary>The component types loaded from plug-ins.</summary>
     public class GH_ComponentServer
     {
+        private readonly Dictionary<string, Bitmap> _categoryIcons = new Dictionary<string, Bitmap>();
+        private readonly Dictionary<Guid, string> _aliases = new Dictionary<Guid, string>();
+
         public List<IGH_ObjectProxy> ObjectProxies { get; } = new List<IGH_ObjectProxy>();
+
+        public void AddCategoryIcon(string category, Bitmap icon) => _categoryIcons[category] = icon;
+
+        public Bitmap GetCategoryIcon(string category) => _categoryIcons.TryGetValue(category, out Bitmap icon) ? icon : null;
+
+        /// <summary>The alias typed on the canvas for the component with that id; empty when none is set.</summary>
+        public string GetAlias(Guid id) => _aliases.TryGetValue(id, out string alias) ? alias : "";
+
+        public bool SetAlias(string alias, Guid id)
+        {
+            if (string.IsNullOrEmpty(alias)) return _aliases.Remove(id);
+            _aliases[id] = alias;
+            return true;
+        }
+    }
+}
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_LibraryLicense { unset, opensource, free, commercial, developer }
+
+    /// <summary>What a plug-in tells about itself.</summary>
+    public abstract class GH_AssemblyInfo
+    {
+        public virtual string Name => "";
+        public virtual Bitmap Icon => null;
+        public virtual string Description => "";
+        public virtual Guid Id => Guid.Empty;
+        public virtual string AuthorName => "";
+        public virtual string AuthorContact => "";
+        public virtual string Version => AssemblyVersion;
+        public virtual GH_LibraryLicense License => GH_LibraryLicense.unset;
+        public virtual string AssemblyVersion => GetType().Assembly.GetName().Version.ToString();
+    }
+
+    public enum GH_ParameterSide { Input, Output }
+
+    /// <summary>A component whose parameters the user may add and remove.</summary>
+    public interface IGH_VariableParameterComponent
+    {
+        bool CanInsertParameter(GH_ParameterSide side, int index);
+        bool CanRemoveParameter(GH_ParameterSide side, int index);
+        IGH_Param CreateParameter(GH_ParameterSide side, int index);
+        bool DestroyParameter(GH_ParameterSide side, int index);
+        void VariableParameterMaintenance();
+    }
+}
+
+namespace Grasshopper.Kernel.Undo
+{
+    public enum GH_UndoState { undo, redo }
+
+    public interface IGH_UndoAction
+    {
+        bool ExpiresSolution { get; }
+        bool ExpiresDisplay { get; }
+        GH_UndoState State { get; }
+        void Undo(GH_Document doc);
+        void Redo(GH_Document doc);
+    }
+}
+
+namespace GH_IO
+{
+    public interface GH_ISerializable
+    {
+        bool Write(Serialization.GH_IWriter writer);
+        bool Read(Serialization.GH_IReader reader);
     }
 }

@@ -19,6 +19,7 @@ namespace Grasshopper.Kernel
         int SourceCount { get; }
         IGH_Structure VolatileData { get; }
         void AddSource(IGH_Param source);
+        void AddVolatileDataTree(IGH_Structure tree);
         void RemoveAllSources();
         void CollectData();
         void ClearData();
@@ -85,6 +86,12 @@ namespace Grasshopper.Kernel
         protected virtual void CollectPersistentData() { }
 
         public void AppendVolatile(GH_Path path, object item) => m_data.Append(Convert(item), path);
+
+        public void AddVolatileDataTree(IGH_Structure tree)
+        {
+            foreach (GH_Path path in tree.Paths)
+                foreach (object item in tree.get_Branch(path)) AppendVolatile(path, item);
+        }
 
         /// <summary>Turns any value into this parameter's data type; null when it can't.</summary>
         protected virtual T Convert(object item)

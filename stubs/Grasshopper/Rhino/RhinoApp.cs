@@ -6,6 +6,20 @@ namespace Rhino
 {
     public static partial class RhinoApp
     {
+        /// <summary>The host's main window, as far as work is handed to its thread.</summary>
+        public static MainWindow MainApplicationWindow { get; } = new MainWindow();
+
+        public sealed class MainWindow
+        {
+            /// <summary>Runs the method on the UI thread, as a window's Invoke does; a null method throws.</summary>
+            public object Invoke(Delegate method)
+            {
+                if (method == null) throw new ArgumentNullException(nameof(method));
+                InvokeOnUiThread(method);
+                return null;
+            }
+        }
+
         /// <summary>Runs the method on the editor window's thread, or at once when no window is open.</summary>
         public static void InvokeOnUiThread(Delegate method, params object[] args)
         {
