@@ -12,3 +12,5 @@ namespace Rhino.Render { internal static class NamespaceMarker { } }
 namespace Rhino.Collections { internal static class NamespaceMarker { } }
 namespace Rhino.Geometry.Collections { internal static class NamespaceMarker { } }
 namespace Rhino.Input.Custom { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Components { internal static class NamespaceMarker { } }

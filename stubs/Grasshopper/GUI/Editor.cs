@@ -21,6 +21,10 @@ namespace Grasshopper.GUI.Canvas
 
         public GH_Document Document { get; set; }
 
+        public GH_Viewport Viewport { get; } = new GH_Viewport();
+
+        public GH_Painter Painter => new GH_Painter(this);
+
         /// <summary>The graphics of the paint pass under way.</summary>
         public Graphics Graphics { get; private set; }
 

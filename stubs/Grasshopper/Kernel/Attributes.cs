@@ -16,6 +16,10 @@ namespace Grasshopper.Kernel
         void PerformLayout();
         void ExpireLayout();
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
+        GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e);
+        IGH_Attributes Parent { get; set; }
+        PointF InputGrip { get; }
+        PointF OutputGrip { get; }
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
     }
 
@@ -42,6 +46,15 @@ namespace Grasshopper.Kernel
         public void ExpireLayout() => _laidOut = false;
 
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
+
+        public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
+
+        /// <summary>The attributes of the component a parameter belongs to; null for top-level objects.</summary>
+        public IGH_Attributes Parent { get; set; }
+
+        public virtual PointF InputGrip => new PointF(Bounds.Left, Bounds.Top + Bounds.Height / 2);
+
+        public virtual PointF OutputGrip => new PointF(Bounds.Right, Bounds.Top + Bounds.Height / 2);
 
         protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {

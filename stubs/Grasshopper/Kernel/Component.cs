@@ -59,11 +59,11 @@ namespace Grasshopper.Kernel
 
         public override void CreateAttributes() => m_attributes = new Attributes.GH_ComponentAttributes(this);
 
-        public override bool AppendMenuItems(ToolStripDropDown menu)
-        {
-            AppendAdditionalComponentMenuItems(menu);
-            return true;
-        }
+        public override void AppendAdditionalMenuItems(ToolStripDropDown menu) => AppendAdditionalComponentMenuItems(menu);
+
+        protected virtual void BeforeSolveInstance() { }
+
+        protected virtual void AfterSolveInstance() { }
 
         protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
 
@@ -119,8 +119,10 @@ namespace Grasshopper.Kernel
             }
             int iterations = Params.Input.Where(p => p.Access == GH_ParamAccess.item)
                 .Select(p => p.VolatileData.DataCount).DefaultIfEmpty(1).Max();
+            BeforeSolveInstance();
             for (int i = 0; i < iterations; i++)
                 solve(new SolveAccess(this, i, iterations));
+            AfterSolveInstance();
         }
 
         public abstract class GH_ParamManager

@@ -32,22 +32,56 @@ namespace Grasshopper.Kernel
         public GH_UndoUtil UndoUtil => new GH_UndoUtil(this);
         public GH_UndoServer UndoServer { get; } = new GH_UndoServer();
 
-        /// <summary>Collects and computes every object, each after the objects its inputs are wired to.</summary>
         /// <summary>How long the objects took to solve in the last solution.</summary>
         public System.TimeSpan ObjectSpan { get; private set; }
 
+        private bool _solving, _again;
+
+        /// <summary>
+        /// Collects and computes the expired objects, each after the objects its inputs are wired
+        /// to. Asked for while a solution runs, it runs again once the current one has ended.
+        /// </summary>
         public void NewSolution(bool expireAllObjects)
         {
+            if (expireAllObjects)
+                foreach (GH_ActiveObject o in _objects.OfType<GH_ActiveObject>()) o.Expired = true;
+            if (_solving) { _again = true; return; }
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            try { Solve(); } finally { ObjectSpan = watch.Elapsed; }
+            _solving = true;
+            try
+            {
+                do
+                {
+                    _again = false;
+                    foreach (GH_ActiveObject obj in SolveOrder().Where(o => o.Expired && !o.Locked))
+                    {
+                        obj.Expired = false;
+                        obj.CollectData();
+                        obj.ComputeData();
+                    }
+                } while (_again);
+            }
+            finally
+            {
+                _solving = false;
+                ObjectSpan = watch.Elapsed;
+            }
         }
 
-        private void Solve()
+        /// <summary>Expires the object and everything wired downstream of it.</summary>
+        internal void ExpireDownstream(GH_ActiveObject obj)
         {
-            foreach (GH_ActiveObject obj in SolveOrder().Where(o => !o.Locked))
+            var todo = new Stack<GH_ActiveObject>(new[] { obj });
+            var seen = new HashSet<GH_ActiveObject>();
+            while (todo.Count > 0)
             {
-                obj.CollectData();
-                obj.ComputeData();
+                GH_ActiveObject o = todo.Pop();
+                if (!seen.Add(o)) continue;
+                o.Expired = true;
+                o.ClearData();
+                IEnumerable<IGH_Param> outputs = o is GH_Component c ? c.Params.Output : o is IGH_Param p ? new[] { p } : new IGH_Param[0];
+                foreach (IGH_Param r in outputs.SelectMany(x => x.Recipients))
+                    todo.Push((GH_ActiveObject)(r as ISolvedParam)?.Owner ?? (GH_ActiveObject)r);
             }
         }
 

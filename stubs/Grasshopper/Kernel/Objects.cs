@@ -31,6 +31,29 @@ namespace Grasshopper.Kernel
         GH_Document OnPingDocument();
     }
 
+    /// <summary>The names and place on the ribbon of an object type.</summary>
+    public class GH_InstanceDescription : IGH_InstanceDescription
+    {
+        public GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
+        {
+            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+        }
+
+        public string Name { get; set; }
+        public string NickName { get; set; }
+        public string Description { get; set; }
+        public string Category { get; set; }
+        public string SubCategory { get; set; }
+    }
+
+    public class GH_SolutionExpiredEventArgs : EventArgs
+    {
+        public GH_SolutionExpiredEventArgs(bool recompute) { Recompute = recompute; }
+        public bool Recompute { get; }
+    }
+
+    public delegate void SolutionExpiredEventHandler(IGH_DocumentObject sender, GH_SolutionExpiredEventArgs e);
+
     public abstract class GH_DocumentObject : IGH_DocumentObject
     {
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
@@ -92,7 +115,22 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Fills the object's context menu.</summary>
-        public virtual bool AppendMenuItems(ToolStripDropDown menu) => true;
+        public virtual bool AppendMenuItems(ToolStripDropDown menu)
+        {
+            AppendAdditionalMenuItems(menu);
+            return true;
+        }
+
+        public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+
+        public static ToolStripMenuItem Menu_AppendTextItem(ToolStrip menu, string text, GUI.GH_MenuTextBox.KeyDownEventHandler keyDown,
+            GUI.GH_MenuTextBox.TextChangedEventHandler textChanged, bool lockOnFocus)
+        {
+            var box = new GUI.GH_MenuTextBox((ToolStripDropDown)menu, text, lockOnFocus);
+            if (keyDown != null) box.KeyDown += keyDown;
+            if (textChanged != null) box.TextChanged += textChanged;
+            return null;
+        }
 
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text) => Menu_AppendItem(menu, text, null, true, false);
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, true, false);
@@ -129,16 +167,24 @@ namespace Grasshopper.Kernel
 
         public void ClearRuntimeMessages() => _messages.Clear();
 
+        /// <summary>Raised when the object's solution is expired.</summary>
+        public event SolutionExpiredEventHandler SolutionExpired;
+
         /// <summary>A locked object is left out of solutions.</summary>
         public bool Locked { get; set; }
 
         public virtual void ClearData() => ClearRuntimeMessages();
 
-        /// <summary>Drops the solved data; with recompute, the document solves again.</summary>
+        /// <summary>Whether the object waits to be solved; new objects do.</summary>
+        internal bool Expired { get; set; } = true;
+
+        /// <summary>Drops the solved data of this object and all downstream of it; with recompute, the document solves again.</summary>
         public virtual void ExpireSolution(bool recompute)
         {
-            ClearData();
-            if (recompute) OnPingDocument()?.NewSolution(false);
+            GH_Document doc = OnPingDocument();
+            if (doc != null) doc.ExpireDownstream(this); else ClearData();
+            SolutionExpired?.Invoke(this, new GH_SolutionExpiredEventArgs(recompute));
+            if (recompute) doc?.NewSolution(false);
         }
         public abstract void CollectData();
         public abstract void ComputeData();
