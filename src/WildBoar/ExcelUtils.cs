@@ -10,12 +10,12 @@ namespace WildBoar
     /// </summary>
     public class ExcelUtils
     {
-        /// <summary>The workbook at the path; a new one, saved there later, when the file is not there yet.</summary>
+        /// <summary>
+        /// The workbook at the path; a new one, saved there later, when the file is not there yet
+        /// (the caller's ResolveFullPath has made its folder).
+        /// </summary>
         public ExcelPackage OpenExcelWorkbook(string path, bool exists)
         {
-            if (exists)
-                return new ExcelPackage(new FileInfo(path));
-            EnsureFolder(Path.GetDirectoryName(path));
             return new ExcelPackage(new FileInfo(path));
         }
 
@@ -26,12 +26,6 @@ namespace WildBoar
             if (sheet == null && create)
                 sheet = package.Workbook.Worksheets.Add(name);
             return sheet;
-        }
-
-        private static void EnsureFolder(string folder)
-        {
-            if (!string.IsNullOrEmpty(folder))
-                Directory.CreateDirectory(folder);
         }
 
         internal static ExcelCellAddress CreateCellAddress(string address) => new ExcelCellAddress(address);
