@@ -91,6 +91,8 @@ namespace Anemone
         /// Returns the fast-write string of this mapping list.
         /// </summary>
         /// <returns></returns>
+        public string Serialize() => ToString();
+
         public override string ToString()
         {
             string temp = string.Empty;

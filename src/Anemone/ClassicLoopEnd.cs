@@ -27,6 +27,14 @@ namespace Anemone
         private ClassicLoopStart ls;
         private bool stopLoop;
 
+        public ClassicLoopEnd()
+            : base("Loop End", "Loop End", "Ends a loop: hands each pass's data back to its Loop Start and outputs the final or the recorded data.", "Anemone", "Loops")
+        {
+            _AnyData = new GH_Structure<IGH_Goo>();
+            recData = new GH_Structure<IGH_Goo>();
+            msg = Module1.nin<string>(3236428120u);
+        }
+
         protected override Bitmap Internal_Icon_24x24 => My.Resources.Resources.LeBitmapTwo;
 
         public override GH_Exposure Exposure => GH_Exposure.primary;
@@ -106,9 +114,9 @@ namespace Anemone
 
         public override bool Read(GH_IReader reader)
         {
-            msg = reader.GetString(Module1.nii<string>(865522422u));
-            TimeOutVal = reader.GetInt64(Module1.njv<string>(723369168u));
-            pause = reader.GetBoolean(Module1.nio<string>(3827729736u));
+            msg = reader.GetString(Module1.niz<string>(2121285574u));
+            TimeOutVal = reader.GetInt64(Module1.njr<string>(1660998717u));
+            pause = reader.GetBoolean(Module1.GetResultText<string>(779207830u));
             // The saved message stands for one of four combinations of the output and record
             // flags. If it matches none of them, both flags keep their current values.
             if (Operators.CompareString(msg, Module1.nit<string>(2193151795u), false) == 0)
@@ -172,6 +180,7 @@ namespace Anemone
             // offset of 2 all rely on this layout.
             pManager.AddParameter(new LinkParameter());
             pManager.AddBooleanParameter(Module1.nif<string>(1098957228u), Module1.nio<string>(3197603282u), Module1.ResolveSeparatorTip<string>(3163328173u), GH_ParamAccess.item, false);
+            SetOptional(GetInputParams(GetParams())[0], true);
             SetOptional(GetInputParams(GetParams())[1], true);
             pManager.AddGenericParameter(Module1.ResolveSearchText<string>(3214564162u), Module1.GetLabelText<string>(3314985218u), Module1.nif<string>(3883474256u), GH_ParamAccess.tree);
         }
@@ -243,7 +252,9 @@ namespace Anemone
             // on the value this pass started with.
             count = countEnd;
             DA.GetData<bool>(1, ref stopLoop);
-            // Merges data inputs from index 2 onward into the accumulated tree.
+            // Each pass hands back only its own data.
+            AnyData.Clear();
+            // Merges data inputs from index 2 onward into the pass's tree.
             DataManagement.MergeInputData(ref _AnyData, ref DA, 2, this);
             if (recchk)
             {
@@ -353,21 +364,21 @@ namespace Anemone
         private void outputSwitch(object sender, EventArgs e)
         {
             itemchk = !itemchk;
-            if (StringEquals(msg, Module1.nij<string>(3702290435u)))
+            if (StringEquals(msg, Module1.nin<string>(3236428120u)))
             {
-                msg = Module1.ResolveSeparatorTip<string>(3600783337u);
+                msg = Module1.ResolveLabel<string>(3942769093u);
             }
-            else if (StringEquals(msg, Module1.ResolveLabel<string>(4081484716u)))
+            else if (StringEquals(msg, Module1.nit<string>(2193151795u)))
             {
-                msg = Module1.njy<string>(4240625047u);
+                msg = Module1.njo<string>(2933153666u);
             }
-            else if (StringEquals(msg, Module1.ResolveFallbackKey<string>(2782778915u)))
+            else if (StringEquals(msg, Module1.ResolveLabel<string>(3942769093u)))
             {
                 msg = Module1.nin<string>(3236428120u);
             }
-            else if (StringEquals(msg, Module1.ResolveSearchText<string>(2857831867u)))
+            else if (StringEquals(msg, Module1.njo<string>(2933153666u)))
             {
-                msg = Module1.ResolveStateKey<string>(2018791033u);
+                msg = Module1.nit<string>(2193151795u);
             }
 
             SetMessage(msg);
@@ -386,21 +397,21 @@ namespace Anemone
                 recData.Clear();
             }
 
-            if (StringEquals(msg, Module1.njs<string>(2310501198u)))
+            if (StringEquals(msg, Module1.nin<string>(3236428120u)))
             {
-                msg = Module1.njo<string>(2694543029u);
+                msg = Module1.njo<string>(2933153666u);
             }
-            else if (StringEquals(msg, Module1.nie<string>(3296674986u)))
+            else if (StringEquals(msg, Module1.njo<string>(2933153666u)))
             {
-                msg = Module1.ResolveSearchText<string>(2857831867u);
+                msg = Module1.nin<string>(3236428120u);
             }
-            else if (StringEquals(msg, Module1.GetParseErrorMessage<string>(1916600364u)))
+            else if (StringEquals(msg, Module1.nit<string>(2193151795u)))
             {
-                msg = Module1.njq<string>(168621998u);
+                msg = Module1.ResolveLabel<string>(3942769093u);
             }
-            else if (StringEquals(msg, Module1.GetResultText<string>(991585507u)))
+            else if (StringEquals(msg, Module1.ResolveLabel<string>(3942769093u)))
             {
-                msg = Module1.GetFormatPrefix<string>(2833450355u);
+                msg = Module1.nit<string>(2193151795u);
             }
 
             SetMessage(msg);

@@ -21,6 +21,14 @@ namespace Anemone
         private bool _Clicked;
         private GH_Structure<IGH_Goo> _LoopData;
         private ClassicLoopEnd MyLoopEnd;
+
+        public ClassicLoopStart()
+            : base("Loop Start", "Loop Start", "Starts a loop: the loop number, the pass count and the data going round.", "Anemone", "Loops")
+        {
+            _StartData = new GH_Structure<IGH_Goo>();
+            _LoopData = new GH_Structure<IGH_Goo>();
+            SolutionExpired += reactionExp;
+        }
         public override GH_Exposure Exposure
         {
             get
@@ -158,17 +166,20 @@ namespace Anemone
             DA.GetData(0, ref loopNum);
             loopNumber = loopNum;
 
-            // Both buffers are filled from input 2 onward; StartData is then merged again, while
-            // LoopData keeps only the dispatched data.
-            DataManagement.DispatchInputData(ref hold, ref DA, 2);
-            DataManagement.DispatchInputData(ref RollingConsole, ref DA, 2); 
+            // The first pass merges inputs 2 and up into StartData and sends them out; later
+            // passes send the LoopData that the loop end handed back.
+            if (Counter == 0)
+            {
+                DataManagement.MergeInputData(ref hold, ref DA, 2, this);
+                DataManagement.DispatchInputData(ref hold, ref DA, 2);
+            }
+            else
+            {
+                DataManagement.DispatchInputData(ref RollingConsole, ref DA, 2);
+            }
             StartData = hold;
 
             LoopData = RollingConsole;
-
-            DataManagement.MergeInputData(ref hold, ref DA, 2, this);
-
-            StartData = hold;
 
             // Non-short-circuit &: both sides are always evaluated. The count goes out and the
             // loop end's timer restarts only when both are present.
@@ -198,6 +209,12 @@ namespace Anemone
         private bool FindEnd()
         {
             bool bCheck = true;
+
+            if (base.Params.Output[0].Recipients.Count == 0)
+            {
+                base.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Must complete loop - outptut loop information must return back to loop for counting (3).");
+                return false;
+            }
 
             // We really can't test this component before everything is wired up...
             if (base.Params.Output[0].Recipients[0].Attributes.Parent?.DocObject.ComponentGuid != GuidsBase.Anemone04.ClassicLoopEnd)

@@ -14,6 +14,36 @@ namespace Anemone
 	[StandardModule]
 	public sealed class CustomRendering
 	{
+		/// <summary>
+		/// Draws the wires into the component's link input (input 0) as dashed green lines, 3
+		/// units wide or wider when zoomed out.
+		/// </summary>
+		internal static void RenderLinkWire(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel, GH_Component component)
+		{
+			List<IGH_Param> inputs = GetInputParams(GetParamServer(component));
+			if (channel != GH_CanvasChannel.Wires || inputs.Count == 0)
+			{
+				return;
+			}
+
+			PointF end = GetInputGrip(GetAttributes(inputs[0]));
+			float width = Math.Max(3f, (float)(3.0 / SquareRoot(GetZoom(GetViewport(canvas)))));
+			foreach (IGH_Param source in GetSources(inputs[0]))
+			{
+				PointF start = GetOutputGrip(GetAttributes(source));
+				if (!IsConnectionVisible(GetPainter(canvas), start, end))
+				{
+					continue;
+				}
+
+				using (GraphicsPath path = CreateConnectionPath(start, end, GH_WireDirection.right, GH_WireDirection.left))
+				using (Pen pen = new Pen(Color.FromArgb(128, 210, 50), width) { DashPattern = new float[] { 5f, 1f } })
+				{
+					graphics.DrawPath(pen, path);
+				}
+			}
+		}
+
 		internal static GH_ComponentParamServer GetParamServer(GH_Component component)
 		{
 			return component.Params;

@@ -13,8 +13,9 @@ namespace Anemone
     static class DataManagement
     {
         /// <summary>
-        /// Copies every branch of Anydata into RecData under its path with Counter prepended.
-        /// Anydata itself is never modified, because a duplicate is read.
+        /// Copies every branch of Anydata into RecData under its path with Counter put after the
+        /// first index, which names the output the branch goes to. Anydata itself is never
+        /// modified, because a duplicate is read.
         /// </summary>
         public static void RecordData(ref GH_Structure<IGH_Goo> Anydata, ref GH_Structure<IGH_Goo> RecData, int Counter)
         {
@@ -35,7 +36,7 @@ namespace Anemone
             {
                 pthes = new GH_Path(dupli.Paths[i]);
                 p = new GH_Path(dupli.Paths[i]);
-                p = p.PrependElement(Counter);
+                p = p.CullFirstElement().PrependElement(Counter).PrependElement(pthes.get_Dimension(0));
 
                 // Nesting of existing paths
                 if (RecData.PathExists(p))

@@ -29,6 +29,13 @@ namespace Anemone
 
 		private LoopStart MyLoopStart;
 
+		public LoopEnd()
+			: base("Speedy Loop End", "Loop End", "Runs the loop from its Speedy Loop Start on a copy of the document and outputs the final or the recorded data.", "Anemone", "Loops")
+		{
+			LoopData = new GH_Structure<IGH_Goo>();
+			RecordedData = new GH_Structure<IGH_Goo>();
+		}
+
 		public override Guid ComponentGuid => Anemone04.SpeedyLoopEnd;
 
 		protected override System.Drawing.Bitmap Internal_Icon_24x24
@@ -122,6 +129,8 @@ namespace Anemone
 		{
 			pManager.AddParameter(new LinkParameter());
 			pManager.AddBooleanParameter("r_Redo", "r_Redo", "r_Redo", GH_ParamAccess.item, false);
+			// The link carries no data, so it is optional like the stop flag.
+			base.Params.Input[0].Optional = true;
 			base.Params.Input[1].Optional = true;
 			pManager.AddGenericParameter("q_LoopData", "q_LoopData", "q_LoopData", GH_ParamAccess.tree);
 		}

@@ -23,6 +23,12 @@ namespace Anemone
         private GH_Structure<IGH_Goo> _LoopData;
         private int _Counter;
 
+        public LoopInput()
+            : base("Loop Input", "Loop In", "Opens the body of an out-of-core loop: the iteration and the data that is looped.", "Anemone", "Loops")
+        {
+            _LoopData = new GH_Structure<IGH_Goo>();
+        }
+
         public override Guid ComponentGuid
         {
             get
@@ -87,6 +93,10 @@ namespace Anemone
         #endregion //Methods
 
         #region I/O
+
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+        }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {

@@ -12,6 +12,12 @@ namespace Anemone
         private bool _ExitLoop;
         private LoopInput MyLoopStart;
 
+        public LoopOutput()
+            : base("Loop Output", "Loop Out", "Closes the body of an out-of-core loop: the data handed to the next pass and the exit flag.", "Anemone", "Loops")
+        {
+            _LoopData = new GH_Structure<IGH_Goo>();
+        }
+
         public override Guid ComponentGuid
         {
             get
@@ -98,6 +104,12 @@ namespace Anemone
         {
             pManager.AddParameter(new LinkParameter());
 
+            pManager.AddBooleanParameter("External control for breaking loop",
+                                         "ExitLoop",
+                                         "set to True to break a loop early",
+                                         GH_ParamAccess.item,
+                                         false);
+
             Param_GenericObject AnyParameter = new Param_GenericObject();
             //register an input parameter for anything
             pManager.AddParameter(AnyParameter,
@@ -105,13 +117,7 @@ namespace Anemone
                                   "LoopData",
                                   "Cached data for entire loop",
                                   GH_ParamAccess.tree);
-
-            pManager.AddBooleanParameter("External control for breaking loop",
-                                         "ExitLoop",
-                                         "set to True to break a loop early",
-                                         GH_ParamAccess.item,
-                                         false);
-            // Index 0 is the link and index 1 is ExitLoop. The LoopData input added in between is
+            // Index 0 is the link and index 1 is ExitLoop. The LoopData input after them is
             // therefore index 2 and stays required.
             pManager[0].Optional = true;
             pManager[1].Optional = true;
@@ -134,6 +140,8 @@ namespace Anemone
                 DA.GetData<bool>(1, ref ExitMe);
                 this.ExitLoop = ExitMe;
                 loopTree = this.LoopData;
+                // Each pass hands on only its own data.
+                loopTree.Clear();
                 // Data inputs begin at index 2, after the link and the exit flag.
                 DataManagement.MergeInputData(ref loopTree, ref DA, 2, this);
                 this.LoopData = loopTree;
@@ -141,11 +149,15 @@ namespace Anemone
 
         }
 
+        protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
+        {
+        }
+
         public bool CanInsertParameter(GH_ParameterSide side, int index)
         {
             // Indices 0 and 1 are the fixed link and exit flag, so new data inputs can only go
             // after them.
-            if (side == GH_ParameterSide.input && index > 1)
+            if (side == GH_ParameterSide.Input && index > 1)
             {
                 return true;
             }
@@ -160,7 +172,7 @@ namespace Anemone
         {
             // At least one data input must remain. With three inputs (link, flag, one data),
             // removal is refused.
-            if (side == GH_ParameterSide.input && index > 1 && Params.Input.Count > 3)
+            if (side == GH_ParameterSide.Input && index > 1 && Params.Input.Count > 3)
             {
                 return true;
             }

@@ -22,6 +22,12 @@ public class LoopStart : GH_Component, IGH_VariableParameterComponent
 
 	internal int Counter;
 
+	public LoopStart()
+		: base("Speedy Loop Start", "Loop Start", "Starts a loop that its Speedy Loop End runs on a copy of the document.", "Anemone", "Loops")
+	{
+		LoopData = new GH_Structure<IGH_Goo>();
+	}
+
 	public override Guid ComponentGuid => GuidsBase.Anemone04.SpeedyLoopStart;
 
 	protected override Bitmap Internal_Icon_24x24 => Resources.Loop_Start_Fast;

@@ -184,7 +184,7 @@ namespace Anemone
         {
             while (true)
             {
-                pManager.AddIntegerParameter(My.Resources.Strings.run_Count_NickName, My.Resources.Strings.run_Count_Name, My.Resources.Strings.run_Count_Desc, GH_ParamAccess.item, 0);
+                pManager.AddIntegerParameter(My.Resources.Strings.run_Count_Name, My.Resources.Strings.run_Count_NickName, My.Resources.Strings.run_Count_Desc, GH_ParamAccess.item, 0);
                 break;
             }
         }
@@ -331,7 +331,7 @@ namespace Anemone
                     if (ls != null & le != null) break;
                 }
             }
-            else
+            if (OutCount != 2)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, My.Resources.Strings.run_Msg_MinInOut_Desc);
             }

@@ -9,6 +9,11 @@ namespace Anemone
     {
         internal string pass;
 
+        public SetPassword()
+            : base("Set Password", "Password", "Sets the password that opening the out-of-core loop's body asks for.", "Anemone", "Loops")
+        {
+        }
+
         public override Guid ComponentGuid => GuidsBase.Anemone04.OutOfCorePassword;
 
         protected override Bitmap Internal_Icon_24x24 => My.Resources.Resources.Lock_Loop;
@@ -38,9 +43,13 @@ namespace Anemone
                 GH_ParamAccess.item);
         }
 
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+        }
+
         public override bool Read(GH_IReader reader)
         {
-            pass = reader.GetString(Module1.GetParseErrorMessage<string>(unchecked((3436348086u ^ 3059944434u) - 2164163647u)));
+            pass = reader.GetString(Module1.GetCopyCheckText<string>(unchecked((3422118218u ^ 3769997483u ^ 4291042527u) + 2212077251u)));
             return base.Read(reader);
         }
 

@@ -115,6 +115,7 @@ namespace Grasshopper
         public static GH_Canvas ActiveCanvas { get; internal set; }
         public static GH_SettingsServer Settings { get; } = new GH_SettingsServer("grasshopper_kernel");
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
+        public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
 
         public static void RedrawCanvas() => ActiveCanvas?.Invalidate();
 

@@ -1,22 +1,32 @@
 // Stand-in for the host's archive chunks (GH_IO.Serialization): named values an object writes
-// when its document is saved and reads back when it is opened. Not the host's code.
+// when its document is saved and reads back when it is opened, nested chunks, and an archive
+// that holds them in a file in this stand-in's own binary layout. Not the host's code.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace GH_IO.Serialization
 {
     public interface GH_IWriter
     {
         void SetInt32(string name, int value);
+        void SetInt64(string name, long value);
+        void SetByte(string name, byte value);
+        void SetByteArray(string name, byte[] value);
         void SetBoolean(string name, bool value);
         void SetString(string name, string value);
         void SetDouble(string name, double value);
+        GH_IWriter CreateChunk(string name, int index);
     }
 
     public interface GH_IReader
     {
         bool ItemExists(string name);
         int GetInt32(string name);
+        long GetInt64(string name);
+        byte GetByte(string name);
+        byte[] GetByteArray(string name);
         bool GetBoolean(string name);
         string GetString(string name);
         double GetDouble(string name);
@@ -24,20 +34,29 @@ namespace GH_IO.Serialization
         bool TryGetBoolean(string name, ref bool value);
         bool TryGetString(string name, ref string value);
         bool TryGetDouble(string name, ref double value);
+        GH_IReader FindChunk(string name, int index);
     }
 
     public class GH_Chunk : GH_IWriter, GH_IReader
     {
         private readonly Dictionary<string, object> _items = new Dictionary<string, object>();
+        private readonly Dictionary<string, GH_Chunk> _chunks = new Dictionary<string, GH_Chunk>();
 
         public GH_Chunk(string name) { Name = name; }
 
         public string Name { get; }
 
         public void SetInt32(string name, int value) => _items[name] = value;
+        public void SetInt64(string name, long value) => _items[name] = value;
+        public void SetByte(string name, byte value) => _items[name] = value;
+        public void SetByteArray(string name, byte[] value) => _items[name] = value;
         public void SetBoolean(string name, bool value) => _items[name] = value;
         public void SetString(string name, string value) => _items[name] = value;
         public void SetDouble(string name, double value) => _items[name] = value;
+
+        public GH_IWriter CreateChunk(string name, int index) => _chunks[name + "#" + index] = new GH_Chunk(name);
+
+        public GH_IReader FindChunk(string name, int index) => _chunks.TryGetValue(name + "#" + index, out GH_Chunk c) ? c : null;
 
         public bool ItemExists(string name) => _items.ContainsKey(name);
 
@@ -48,6 +67,9 @@ namespace GH_IO.Serialization
         }
 
         public int GetInt32(string name) => Get<int>(name);
+        public long GetInt64(string name) => Get<long>(name);
+        public byte GetByte(string name) => Get<byte>(name);
+        public byte[] GetByteArray(string name) => Get<byte[]>(name);
         public bool GetBoolean(string name) => Get<bool>(name);
         public string GetString(string name) => Get<string>(name);
         public double GetDouble(string name) => Get<double>(name);
@@ -63,5 +85,113 @@ namespace GH_IO.Serialization
         public bool TryGetBoolean(string name, ref bool value) => TryGet(name, ref value);
         public bool TryGetString(string name, ref string value) => TryGet(name, ref value);
         public bool TryGetDouble(string name, ref double value) => TryGet(name, ref value);
+
+        private static readonly Type[] Kinds = { typeof(int), typeof(long), typeof(byte), typeof(byte[]), typeof(bool), typeof(string), typeof(double) };
+
+        /// <summary>Each item as name, kind and value, then each nested chunk as its key and contents.</summary>
+        internal void Save(BinaryWriter w)
+        {
+            w.Write(_items.Count);
+            foreach (KeyValuePair<string, object> item in _items)
+            {
+                w.Write(item.Key);
+                w.Write(item.Value == null ? -1 : Array.IndexOf(Kinds, item.Value.GetType()));
+                switch (item.Value)
+                {
+                    case null: break;
+                    case int i: w.Write(i); break;
+                    case long l: w.Write(l); break;
+                    case byte b: w.Write(b); break;
+                    case byte[] bytes: w.Write(bytes.Length); w.Write(bytes); break;
+                    case bool b: w.Write(b); break;
+                    case string s: w.Write(s); break;
+                    case double d: w.Write(d); break;
+                }
+            }
+            w.Write(_chunks.Count);
+            foreach (KeyValuePair<string, GH_Chunk> chunk in _chunks)
+            {
+                w.Write(chunk.Key);
+                w.Write(chunk.Value.Name);
+                chunk.Value.Save(w);
+            }
+        }
+
+        internal static GH_Chunk Load(BinaryReader r, string name)
+        {
+            var chunk = new GH_Chunk(name);
+            for (int n = r.ReadInt32(); n > 0; n--)
+            {
+                string key = r.ReadString();
+                switch (r.ReadInt32())
+                {
+                    case -1: chunk._items[key] = null; break;
+                    case 0: chunk._items[key] = r.ReadInt32(); break;
+                    case 1: chunk._items[key] = r.ReadInt64(); break;
+                    case 2: chunk._items[key] = r.ReadByte(); break;
+                    case 3: chunk._items[key] = r.ReadBytes(r.ReadInt32()); break;
+                    case 4: chunk._items[key] = r.ReadBoolean(); break;
+                    case 5: chunk._items[key] = r.ReadString(); break;
+                    case 6: chunk._items[key] = r.ReadDouble(); break;
+                    default: throw new InvalidDataException("Unknown item kind in chunk " + name);
+                }
+            }
+            for (int n = r.ReadInt32(); n > 0; n--)
+            {
+                string key = r.ReadString();
+                chunk._chunks[key] = Load(r, r.ReadString());
+            }
+            return chunk;
+        }
+    }
+
+    /// <summary>Objects written into named chunks, kept in memory, as bytes or in a file.</summary>
+    public class GH_Archive
+    {
+        private static readonly byte[] Magic = { (byte)'G', (byte)'H', (byte)'S', (byte)'1' };
+        private GH_Chunk _root = new GH_Chunk("Archive");
+
+        public bool AppendObject(GH_ISerializable obj, string name)
+        {
+            return obj.Write(_root.CreateChunk(name, 0));
+        }
+
+        public bool ExtractObject(GH_ISerializable obj, string name)
+        {
+            GH_IReader chunk = _root.FindChunk(name, 0);
+            return chunk != null && obj.Read(chunk);
+        }
+
+        public byte[] Serialize_Binary()
+        {
+            using (var stream = new MemoryStream())
+            using (var w = new BinaryWriter(stream))
+            {
+                w.Write(Magic);
+                _root.Save(w);
+                w.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        public bool Deserialize_Binary(byte[] data)
+        {
+            if (data == null || data.Length < Magic.Length || !data.Take(Magic.Length).SequenceEqual(Magic)) return false;
+            using (var r = new BinaryReader(new MemoryStream(data)))
+            {
+                r.ReadBytes(Magic.Length);
+                _root = GH_Chunk.Load(r, "Archive");
+            }
+            return true;
+        }
+
+        public bool WriteToFile(string path, bool overwrite, bool createBackup)
+        {
+            if (File.Exists(path) && !overwrite) return false;
+            File.WriteAllBytes(path, Serialize_Binary());
+            return true;
+        }
+
+        public bool ReadFromFile(string path) => File.Exists(path) && Deserialize_Binary(File.ReadAllBytes(path));
     }
 }

@@ -49,8 +49,14 @@ namespace Grasshopper.Kernel
 
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
 
+        private IGH_Attributes _parent;
+
         /// <summary>The attributes of the component a parameter belongs to; null for top-level objects.</summary>
-        public IGH_Attributes Parent { get; set; }
+        public IGH_Attributes Parent
+        {
+            get => _parent ?? ((Owner as ISolvedParam)?.Owner)?.Attributes;
+            set => _parent = value;
+        }
 
         public virtual PointF InputGrip => new PointF(Bounds.Left, Bounds.Top + Bounds.Height / 2);
 
@@ -77,6 +83,9 @@ namespace Grasshopper.Kernel.Attributes
     public class GH_ComponentAttributes : GH_Attributes<IGH_Component>
     {
         public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
+
+        /// <summary>The body between the input and output parameter columns.</summary>
+        public RectangleF ContentBox => RectangleF.FromLTRB(Bounds.Left + 30, Bounds.Top, Bounds.Right - 30, Bounds.Bottom);
 
         /// <summary>Body height follows the longer side's parameter count.</summary>
         protected override void Layout()

@@ -36,15 +36,46 @@ namespace Grasshopper.Kernel
 
     public class GH_ComponentParamServer
     {
+        private readonly GH_Component _owner;
+
+        internal GH_ComponentParamServer(GH_Component owner) { _owner = owner; }
+
         public List<IGH_Param> Input { get; } = new List<IGH_Param>();
         public List<IGH_Param> Output { get; } = new List<IGH_Param>();
 
-        public bool RegisterInputParam(IGH_Param param) { Input.Add(param); return true; }
-        public bool RegisterOutputParam(IGH_Param param) { Output.Add(param); return true; }
-        public bool RegisterInputParam(IGH_Param param, int index) { Input.Insert(index, param); return true; }
-        public bool RegisterOutputParam(IGH_Param param, int index) { Output.Insert(index, param); return true; }
+        private IGH_Param Own(IGH_Param param)
+        {
+            if (param is ISolvedParam solved) solved.Owner = _owner;
+            return param;
+        }
+
+        public bool RegisterInputParam(IGH_Param param) { Input.Add(Own(param)); return true; }
+        public bool RegisterOutputParam(IGH_Param param) { Output.Add(Own(param)); return true; }
+        public bool RegisterInputParam(IGH_Param param, int index) { Input.Insert(index, Own(param)); return true; }
+        public bool RegisterOutputParam(IGH_Param param, int index) { Output.Insert(index, Own(param)); return true; }
         public bool UnregisterInputParameter(IGH_Param param) => Input.Remove(param);
         public bool UnregisterOutputParameter(IGH_Param param) => Output.Remove(param);
+
+        /// <summary>With isolate, the parameter's wires are taken off as well.</summary>
+        public bool UnregisterInputParameter(IGH_Param param, bool isolate)
+        {
+            if (isolate) param.RemoveAllSources();
+            return Input.Remove(param);
+        }
+
+        public bool UnregisterOutputParameter(IGH_Param param, bool isolate)
+        {
+            if (isolate) foreach (IGH_Param r in param.Recipients.ToList()) r.Sources.Remove(param);
+            if (isolate) param.Recipients.Clear();
+            return Output.Remove(param);
+        }
+
+        /// <summary>Tells the canvas that parameters were added or removed.</summary>
+        public void OnParametersChanged()
+        {
+            _owner.Attributes.ExpireLayout();
+            Instances.RedrawCanvas();
+        }
     }
 
     public abstract class GH_Component : GH_ActiveObject, IGH_Component
@@ -52,6 +83,7 @@ namespace Grasshopper.Kernel
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory)
         {
+            Params = new GH_ComponentParamServer(this);
             RegisterInputParams(new GH_InputParamManager(this, Params.Input));
             RegisterOutputParams(new GH_OutputParamManager(this, Params.Output));
             CreateAttributes();
@@ -80,7 +112,7 @@ namespace Grasshopper.Kernel
 
         public virtual void BakeGeometry(Rhino.RhinoDoc doc, Rhino.DocObjects.ObjectAttributes att, List<Guid> obj_ids) { }
 
-        public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
+        public GH_ComponentParamServer Params { get; }
 
         /// <summary>The text shown under the component.</summary>
         public string Message { get; set; }
@@ -139,6 +171,21 @@ namespace Grasshopper.Kernel
 
             public HashSet<int> HiddenPreviews { get; } = new HashSet<int>();
             public IGH_Param this[int index] => _list[index];
+
+            /// <summary>Registers a parameter made elsewhere, with its own names.</summary>
+            public int AddParameter(IGH_Param param)
+            {
+                if (param is ISolvedParam solved) solved.Owner = _owner;
+                _list.Add(param);
+                return _list.Count - 1;
+            }
+
+            public void AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
+            {
+                param.Name = name; param.NickName = nickname; param.Description = description;
+                param.Access = access;
+                AddParameter(param);
+            }
 
             protected int Add<T>(GH_PersistentParam<T> param, string name, string nickname, string description, GH_ParamAccess access, object[] defaults)
                 where T : class, IGH_Goo
@@ -299,6 +346,7 @@ namespace Grasshopper.Kernel
 
             public bool SetDataTree(int index, IGH_Structure tree)
             {
+                if (index < 0 || index >= _owner.Params.Output.Count) return false;
                 foreach (GH_Path path in tree.Paths)
                     foreach (object item in tree.get_Branch(path)) Append(index, path, item);
                 return true;

@@ -86,6 +86,12 @@ namespace Grasshopper.Kernel.Data
 
         public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
 
+        /// <summary>Appends every branch of the other tree to the branch of the same path.</summary>
+        public void MergeStructure(GH_Structure<T> other)
+        {
+            foreach (GH_Path p in other.Paths) AppendRange(other.get_Branch(p), p);
+        }
+
         /// <summary>A copy with the same paths and the items duplicated.</summary>
         public GH_Structure<T> Duplicate()
         {

@@ -29,6 +29,7 @@ namespace Grasshopper.Kernel
         string SubCategory { get; set; }
         IGH_Attributes Attributes { get; }
         GH_Document OnPingDocument();
+        void ExpireSolution(bool recompute);
     }
 
     /// <summary>The names and place on the ribbon of an object type.</summary>
@@ -54,20 +55,16 @@ namespace Grasshopper.Kernel
 
     public delegate void SolutionExpiredEventHandler(IGH_DocumentObject sender, GH_SolutionExpiredEventArgs e);
 
-    public abstract class GH_DocumentObject : IGH_DocumentObject
+    public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
     {
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
-        {
-            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
-        }
+            : base(name, nickname, description, category, subCategory) { }
 
         public abstract Guid ComponentGuid { get; }
         public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
-        public string Name { get; set; }
-        public string NickName { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
+
+        /// <summary>Only objects that take part in solutions have one to expire.</summary>
+        public virtual void ExpireSolution(bool recompute) { }
 
         protected virtual Bitmap Icon => null;
         protected virtual Bitmap Internal_Icon_24x24 => Icon;
@@ -123,13 +120,26 @@ namespace Grasshopper.Kernel
 
         public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
 
-        public static ToolStripMenuItem Menu_AppendTextItem(ToolStrip menu, string text, GUI.GH_MenuTextBox.KeyDownEventHandler keyDown,
+        public static ToolStripTextBox Menu_AppendTextItem(ToolStrip menu, string text, GUI.GH_MenuTextBox.KeyDownEventHandler keyDown,
             GUI.GH_MenuTextBox.TextChangedEventHandler textChanged, bool lockOnFocus)
         {
             var box = new GUI.GH_MenuTextBox((ToolStripDropDown)menu, text, lockOnFocus);
             if (keyDown != null) box.KeyDown += keyDown;
             if (textChanged != null) box.TextChanged += textChanged;
-            return null;
+            return box.TextBox;
+        }
+
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, Image icon)
+        {
+            ToolStripMenuItem item = Menu_AppendItem(menu, text, click, true, false);
+            item.Image = icon;
+            return item;
+        }
+
+        /// <summary>A text box holding the object's nickname; typing renames it.</summary>
+        public void Menu_AppendObjectName(ToolStripDropDown menu)
+        {
+            Menu_AppendTextItem(menu, NickName, null, (box, text) => NickName = text, true);
         }
 
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text) => Menu_AppendItem(menu, text, null, true, false);
@@ -144,7 +154,12 @@ namespace Grasshopper.Kernel
             return item;
         }
 
-        public static void Menu_AppendSeparator(ToolStrip menu) => menu.Items.Add(new ToolStripSeparator());
+        public static ToolStripSeparator Menu_AppendSeparator(ToolStrip menu)
+        {
+            var separator = new ToolStripSeparator();
+            menu.Items.Add(separator);
+            return separator;
+        }
     }
 
     public abstract class GH_ActiveObject : GH_DocumentObject
@@ -167,6 +182,13 @@ namespace Grasshopper.Kernel
 
         public void ClearRuntimeMessages() => _messages.Clear();
 
+        /// <summary>One disabled item per runtime message.</summary>
+        public void Menu_AppendRuntimeMessages(ToolStripDropDown menu)
+        {
+            foreach (KeyValuePair<GH_RuntimeMessageLevel, string> m in _messages)
+                Menu_AppendItem(menu, m.Key + ": " + m.Value, null, false);
+        }
+
         /// <summary>Raised when the object's solution is expired.</summary>
         public event SolutionExpiredEventHandler SolutionExpired;
 
@@ -179,12 +201,23 @@ namespace Grasshopper.Kernel
         internal bool Expired { get; set; } = true;
 
         /// <summary>Drops the solved data of this object and all downstream of it; with recompute, the document solves again.</summary>
-        public virtual void ExpireSolution(bool recompute)
+        public override void ExpireSolution(bool recompute)
         {
             GH_Document doc = OnPingDocument();
-            if (doc != null) doc.ExpireDownstream(this); else ClearData();
-            SolutionExpired?.Invoke(this, new GH_SolutionExpiredEventArgs(recompute));
+            if (doc != null) doc.ExpireDownstream(this);
+            else { Expired = true; ClearData(); OnSolutionExpired(recompute); }
             if (recompute) doc?.NewSolution(false);
+        }
+
+        internal void OnSolutionExpired(bool recompute) => SolutionExpired?.Invoke(this, new GH_SolutionExpiredEventArgs(recompute));
+
+        /// <summary>Solves the object now if it waits to be solved, as the solution does.</summary>
+        internal void SolveIfExpired()
+        {
+            if (!Expired || Locked) return;
+            Expired = false;
+            CollectData();
+            ComputeData();
         }
         public abstract void CollectData();
         public abstract void ComputeData();

@@ -7,9 +7,15 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
 
 namespace Grasshopper.Kernel
 {
+    public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
+
+    public enum GH_ParamWireDisplay { @default, faint, hidden }
+
     public interface IGH_Param : IGH_DocumentObject
     {
         GH_ParamAccess Access { get; set; }
@@ -18,6 +24,8 @@ namespace Grasshopper.Kernel
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
         IGH_Structure VolatileData { get; }
+        GH_SolutionPhase Phase { get; }
+        GH_ParamWireDisplay WireDisplay { get; set; }
         void AddSource(IGH_Param source);
         void AddVolatileDataTree(IGH_Structure tree);
         void RemoveAllSources();
@@ -28,8 +36,10 @@ namespace Grasshopper.Kernel
     /// <summary>What the solution needs of a parameter, whatever its data type.</summary>
     internal interface ISolvedParam
     {
-        GH_Component Owner { get; }
+        GH_Component Owner { get; set; }
         void AppendVolatile(GH_Path path, object item);
+        void WritePersistent(GH_IO.Serialization.GH_IWriter writer);
+        void ReadPersistent(GH_IO.Serialization.GH_IReader reader);
     }
 
     public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param, ISolvedParam where T : class, IGH_Goo
@@ -41,6 +51,24 @@ namespace Grasshopper.Kernel
         protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
             : base(name, nickname, description, category, subCategory) { Access = access; }
 
+        protected GH_Param(IGH_InstanceDescription tag)
+            : this(tag.Name, tag.NickName, ((GH_InstanceDescription)tag).Description, tag.Category, tag.SubCategory, GH_ParamAccess.item) { }
+
+        /// <summary>Blank while the object that fills the parameter waits to be solved.</summary>
+        public GH_SolutionPhase Phase => ((GH_ActiveObject)Owner ?? this).Expired ? GH_SolutionPhase.Blank : GH_SolutionPhase.Computed;
+
+        public GH_ParamWireDisplay WireDisplay { get; set; }
+
+        public void Menu_AppendDisconnectWires(ToolStripDropDown menu) =>
+            Menu_AppendItem(menu, "Disconnect", (s, e) => { RemoveAllSources(); ExpireSolution(true); }, SourceCount > 0);
+
+        public void Menu_AppendWireDisplay(ToolStripDropDown menu)
+        {
+            ToolStripMenuItem wires = Menu_AppendItem(menu, "Wire Display");
+            foreach (GH_ParamWireDisplay display in new[] { GH_ParamWireDisplay.@default, GH_ParamWireDisplay.faint, GH_ParamWireDisplay.hidden })
+                Menu_AppendItem(wires.DropDown, display.ToString(), (s, e) => { WireDisplay = display; Instances.RedrawCanvas(); }, true, WireDisplay == display);
+        }
+
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
         public IList<IGH_Param> Sources => _sources;
@@ -49,7 +77,7 @@ namespace Grasshopper.Kernel
         public IGH_Structure VolatileData => m_data;
 
         /// <summary>The component this parameter belongs to; null for a free-standing one.</summary>
-        public GH_Component Owner { get; internal set; }
+        public GH_Component Owner { get; set; }
 
         public void AddSource(IGH_Param source)
         {
@@ -75,6 +103,9 @@ namespace Grasshopper.Kernel
         {
             ClearData();
             if (_sources.Count == 0) { CollectPersistentData(); return; }
+            // A source still waiting to be solved is solved first, with what feeds it.
+            foreach (IGH_Param source in _sources)
+                ((GH_ActiveObject)(source as ISolvedParam)?.Owner ?? (GH_ActiveObject)source).SolveIfExpired();
             foreach (IGH_Param source in _sources)
                 foreach (GH_Path path in source.VolatileData.Paths)
                     foreach (object item in source.VolatileData.get_Branch(path))
@@ -84,6 +115,10 @@ namespace Grasshopper.Kernel
         public override void ComputeData() { }
 
         protected virtual void CollectPersistentData() { }
+
+        public virtual void WritePersistent(GH_IO.Serialization.GH_IWriter writer) { }
+
+        public virtual void ReadPersistent(GH_IO.Serialization.GH_IReader reader) { }
 
         public void AppendVolatile(GH_Path path, object item) => m_data.Append(Convert(item), path);
 
@@ -125,6 +160,39 @@ namespace Grasshopper.Kernel
                 PersistentData.Append(goo, new GH_Path(0));
             }
             return ok;
+        }
+
+        /// <summary>Each item's path and its plain value: a number, text or true/false.</summary>
+        public override void WritePersistent(GH_IO.Serialization.GH_IWriter writer)
+        {
+            var items = PersistentData.Paths.SelectMany(p => PersistentData.get_Branch(p).Select(item => (p, item?.ScriptVariable()))).ToList();
+            writer.SetInt32("PersistentCount", items.Count);
+            for (int i = 0; i < items.Count; i++)
+            {
+                writer.SetString("PersistentPath" + i, string.Join(";", items[i].p.Indices));
+                switch (items[i].Item2)
+                {
+                    case int n: writer.SetInt32("Persistent" + i, n); break;
+                    case double d: writer.SetDouble("Persistent" + i, d); break;
+                    case bool b: writer.SetBoolean("Persistent" + i, b); break;
+                    case string s: writer.SetString("Persistent" + i, s); break;
+                }
+            }
+        }
+
+        public override void ReadPersistent(GH_IO.Serialization.GH_IReader reader)
+        {
+            int count = 0;
+            if (!reader.TryGetInt32("PersistentCount", ref count)) return;
+            PersistentData.Clear();
+            for (int i = 0; i < count; i++)
+            {
+                int n = 0; double d = 0; bool b = false; string s = null;
+                object value = reader.TryGetInt32("Persistent" + i, ref n) ? n : reader.TryGetDouble("Persistent" + i, ref d) ? d
+                    : reader.TryGetBoolean("Persistent" + i, ref b) ? b : reader.TryGetString("Persistent" + i, ref s) ? (object)s : null;
+                int[] path = reader.GetString("PersistentPath" + i).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+                PersistentData.Append(Convert(value), new GH_Path(path));
+            }
         }
 
         protected override void CollectPersistentData()

@@ -65,6 +65,14 @@ namespace Rhino.Geometry
         public static double Multiply(Vector3d a, Vector3d b) => a * b;
         public bool IsValid => !double.IsNaN(X) && !double.IsNaN(Y) && !double.IsNaN(Z) && !double.IsInfinity(X) && !double.IsInfinity(Y) && !double.IsInfinity(Z);
 
+        /// <summary>The angle from a to b turning about the plane's normal, from 0 to 2 pi.</summary>
+        public static double VectorAngle(Vector3d a, Vector3d b, Plane plane)
+        {
+            Vector3d n = plane.ZAxis;
+            double angle = Math.Atan2(CrossProduct(a, b) * n, a * b);
+            return angle < 0 ? angle + 2 * Math.PI : angle;
+        }
+
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
             new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
@@ -1156,6 +1164,8 @@ namespace Rhino.Geometry
     public static class RhinoMath
     {
         public const double ZeroTolerance = 2.3283064365386963e-10;
+
+        public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
     }
 
     /// <summary>Text on a plane as the viewport draws it; its box is 0.6 of the height a character wide.</summary>
