@@ -1,4 +1,5 @@
-// The host example: it loads the plug-in assembly as the host does, runs every
+// The host example: it loads the plug-in assembly as the host does (its object types go to the
+// component server), runs every
 // GH_AssemblyPriority in it and opens the editor window (whose canvas raises CanvasCreated).
 // "solve COMPONENT NAME=VALUE ..." instead places one component in a new document, sets its
 // inputs from text (list items separated by ';'), solves, and prints the outputs and messages.
@@ -22,6 +23,7 @@ internal static class Program
             return Solve(types, args.Skip(1).ToArray());
 
         Application.EnableVisualStyles();
+        Grasshopper.Instances.ComponentServer.LoadAssembly(plugin);
         foreach (Type t in types.Where(t => typeof(GH_AssemblyPriority).IsAssignableFrom(t) && !t.IsAbstract))
             Console.WriteLine(t.FullName + ": " + ((GH_AssemblyPriority)Activator.CreateInstance(t)).PriorityLoad());
         var editor = new GH_DocumentEditor();

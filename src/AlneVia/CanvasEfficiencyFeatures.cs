@@ -12,6 +12,7 @@ using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Geometry;
+using WildBoar;
 
 namespace AlneVia
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using WildBoar;
 
 namespace AlneVia
 {
@@ -20,6 +21,7 @@ namespace AlneVia
         /// The tab hands back this control itself, so each call returns the same instance.
         /// </summary>
         public Control CreateContent() { return this; }   // <- ホストはUserControl自体をタブにする
+        public void OnTabShown() { }
 
         public MenuLayoutTab()
         {

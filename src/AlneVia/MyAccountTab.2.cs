@@ -1,7 +1,8 @@
 using System;
 using System.Windows.Forms;
+using WildBoarEx.Runtime;
 
-namespace AlneVia
+namespace WildBoar
 {
     public partial class MyAccountTab : UserControl, IManagerTab
     {
@@ -25,17 +26,17 @@ namespace AlneVia
                 if (string.IsNullOrEmpty(text))
                 {
                     this._oldPwd.Focus();
-                    this.SetPwdStatus(WB_Messages.CurrentPasswordRequired, success: false);
+                    this.SetPwdStatus(WB_Messages.CurrentPasswordRequired, ok: false);
                 }
                 else if (text2 != text3)
                 {
                     this._newPwd2.Focus();
-                    this.SetPwdStatus(WB_Messages.PasswordsDoNotMatch, success: false);
+                    this.SetPwdStatus(WB_Messages.PasswordsDoNotMatch, ok: false);
                 }
                 else if (text == text2)
                 {
                     this._newPwd.Focus();
-                    this.SetPwdStatus(WB_Messages.NewPasswordSameAsCurrent, success: false);
+                    this.SetPwdStatus(WB_Messages.NewPasswordSameAsCurrent, ok: false);
                 }
                 else
                 {
@@ -62,13 +63,13 @@ namespace AlneVia
                         if (!IsPasswordAcceptable(text2))
                         {
                             this._newPwd.Focus();
-                            this.SetPwdStatus(WB_Messages.PasswordTooWeak, success: false);
+                            this.SetPwdStatus(WB_Messages.PasswordTooWeak, ok: false);
                             return;
                         }
                         this._busyPwd = true;
                         this._btnChangePwd.Enabled = false;
                         this._btnChangePwd.Text = Module1.nif<string>(unchecked((3175747723u - 3615798429u) ^ 891479108u));
-                        this.SetPwdStatus("Changing password\u2026", success: false);
+                        this.SetPwdStatus("Changing password\u2026", ok: false);
                         // A blank session ServerUrl falls back to the default server.
                         string serverUrl = string.IsNullOrWhiteSpace(authSessionData.ServerUrl) ? KeepAliveAnchor.DefaultServerUrl : authSessionData.ServerUrl;
                         AuthResult pwd = await AuthClient2.ChangePasswordAsync(serverUrl, authSessionData.Token, KeepAliveAnchor.GetClientId(), text, text2);
@@ -76,14 +77,14 @@ namespace AlneVia
                         // present, otherwise a generic one.
                         if (pwd.Status != 0)
                         {
-                            this.SetPwdStatus(string.IsNullOrEmpty(pwd.ErrorMessage) ? WB_Messages.UnableToChangePassword : pwd.ErrorMessage, success: false);
+                            this.SetPwdStatus(string.IsNullOrEmpty(pwd.ErrorMessage) ? WB_Messages.UnableToChangePassword : pwd.ErrorMessage, ok: false);
                             KeepAliveAnchor.Debug("ChangePassword retry auth parse=" + pwd.Status.ToString() + " msg=" + pwd.ErrorMessage);
                             return;
                         }
                         // Inputs are cleared only on success, so after a failure the user can
                         // correct and retry without retyping.
                         this.ClearPwdInputs();
-                        this.SetPwdStatus(string.Empty, success: false);
+                        this.SetPwdStatus(string.Empty, ok: false);
                         RefreshState();
                         KeepAliveAnchor.Debug(Module1.nkf<string>(unchecked((2908709549u - 2971786891u) ^ 2163502628u ^ 2163502628u)) + authSessionData.Username);
                         KeepAliveAnchor.Touch();
@@ -93,7 +94,7 @@ namespace AlneVia
             }
             catch (Exception ex)
             {
-                this.SetPwdStatus(Module1.niv<string>(unchecked((2057115532u + 1550936688u - 2645204614u) ^ 3345408646u ^ 3345408646u)) + ex.Message, success: false);
+                this.SetPwdStatus(Module1.niv<string>(unchecked((2057115532u + 1550936688u - 2645204614u) ^ 3345408646u ^ 3345408646u)) + ex.Message, ok: false);
                 KeepAliveAnchor.Debug(Module1.nkk<string>(unchecked((1800970288u - 1691787824u + 1464425998u - 4036379432u) ^ 557907407u ^ 557907407u)) + ex.Message);
             }
             finally

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Rhino;
 
-namespace AlneVia
+namespace WildBoar
 {
     public partial class MyAccountTab : UserControl, IManagerTab
     {

@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using Grasshopper.GUI.Ribbon;
 
-namespace AlneVia
+namespace WildBoar
 {
 	public static partial class PluginBarManager
 	{

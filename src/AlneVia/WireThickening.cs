@@ -3,6 +3,7 @@ using Grasshopper;
 using Grasshopper.GUI.Canvas;
 using System;
 using System.Windows.Forms;
+using WildBoar;
 
 namespace AlneVia {
 	public static class WireThickening {

@@ -112,7 +112,7 @@ namespace WildBoar
 
         private void OnLoginClick(object s, EventArgs e) { DoLogin(); }
         private void OnLogoutClick(object s, EventArgs e) { DoLogout(); }
-        private void OnCheckUpdateClick(object s, EventArgs e) { CheckUpdateAsync(); }
+
         private void OnDoUpdateClick(object s, EventArgs e) { DoUpdateAsync(); }
         private void OnIgnoreVersionClick(object s, EventArgs e) { IgnoreVersion(); }
         private void OnChangePasswordClick(object s, EventArgs e) { ChangePasswordAsync(); }

@@ -8,7 +8,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Font = System.Drawing.Font;
-using UpdateClient;
+using static WildBoar.UpdateClient;
 
 namespace WildBoar
 {

@@ -9,7 +9,7 @@ namespace WildBoar
     {
         /// <summary>
         /// Idempotent: a second call returns early, so only one timer ever exists. Every tick
-        /// re-runs ApplyDev at WatchdogIntervalMs, so the layout is reasserted after the host
+        /// re-runs ApplySavedConfig at WatchdogIntervalMs, so the layout is reasserted after the host
         /// changes tabs.
         /// </summary>
         private static void StartWatchdog()
@@ -17,11 +17,11 @@ namespace WildBoar
             if (_watchdog != null) return;
             try
             {
-                // A Windows Forms timer raises Tick on the UI thread, which keeps ApplyDev on the
+                // A Windows Forms timer raises Tick on the UI thread, which keeps ApplySavedConfig on the
                 // same thread as the ribbon.
                 _watchdog = new System.Windows.Forms.Timer();
                 _watchdog.Interval = WatchdogIntervalMs;
-                _watchdog.Tick += delegate { ApplyDev(); };
+                _watchdog.Tick += delegate { ApplySavedConfig(); };
                 _watchdog.Start();
             }
             catch { }

@@ -23,6 +23,7 @@ namespace WildBoar
 		private Button _btnReset;
 		public string Title { get { return "İstatistik Etiketi Verileri"; } }
 		public Control CreateContent() { return this; }
+		public void OnTabShown() { }
 
 		public PluginBarTab()
 		{

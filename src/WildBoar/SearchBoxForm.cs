@@ -13,6 +13,7 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using Point = System.Drawing.Point;
 
 namespace WildBoar
 {

@@ -47,9 +47,9 @@ namespace WildBoar
                     continue;
                 }
 
-                // The separator string here comes from a separate call than the one used in the
-                // counting pass; the two must produce the same key or this lookup fails.
-                string bare = typeName + Module1.njf<string>(2163144274u) + (item.ToolTipText ?? string.Empty);
+                // The separator string here must be the one used in the counting pass, or this
+                // lookup fails.
+                string bare = typeName + Module1.ResolveFallbackKey<string>(275758497u) + (item.ToolTipText ?? string.Empty);
                 if (bareCounts[bare] == 1)
                 {
                     result.Add(bare);
@@ -75,6 +75,13 @@ namespace WildBoar
             if (!string.IsNullOrWhiteSpace(item.ToolTipText)) return item.ToolTipText;
             if (!string.IsNullOrWhiteSpace(item.Text)) return item.Text;
             return item.GetType().Name;
+        }
+
+        /// <summary>Who put the item there: the plug-in tags the items it adds, the host's carry no tag.</summary>
+        public static string GetSourceName(ToolStripItem item)
+        {
+            if (item == null) return string.Empty;
+            return item.Tag is string ? BoarNames.Sln : "Grasshopper";
         }
 
         private static string TypeName(ToolStripItem item)

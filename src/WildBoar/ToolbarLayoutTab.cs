@@ -28,6 +28,7 @@ namespace WildBoar
         public string Title => "ツールバー";
 
         public Control CreateContent() => this;
+        public void OnTabShown() { }
 
         public ToolbarLayoutTab()
         {

@@ -13,6 +13,7 @@ using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
+using AlneVia;
 
 namespace WildBoar
 {

@@ -27,7 +27,7 @@ namespace WildBoar
                     }
                     catch { }
 
-                    InstallEntryButton(attempt + 1);
+                    DeferredInstall(editor, attempt);
                 };
                 timer.Start();
             }

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Grasshopper;
 using WildBoar.Properties;
+using AlneVia;
 
 namespace WildBoar
 {
@@ -138,7 +139,7 @@ namespace WildBoar
             ToolbarController.LoadEnabledState();
             AliasManager.RestoreAliases();
             BuildIntegrity.Verify();
-            DeployCleanup.CleanupOnStartup();
+            UpdateInstaller.CleanupOnStartup();
             Log(Module1.ResolveLogPrefix<string>(unchecked(1060813928u + 1691887366u - 95844901u - 90722332u) ^ 3608019086u ^ 3608019086u) + toolbar.GetType().Name +
                 Module1.GetCopyCheckText<string>(unchecked(376533276u - 1986720196u) ^ 980519641u) + toolbar.Items.Count +
                 Module1.ResolveLogSuffix<string>(unchecked(1648463017u + 1750931201u)));

@@ -103,7 +103,7 @@ namespace WildBoar
                     // Created lazily on first request and then reused; a Windows Forms Timer ticks
                     // on the UI thread, so Apply can touch the toolbar directly.
                     _debounce = new Timer { Interval = 300 };
-                    _debounce.Tick += (s, e) => Apply();
+                    _debounce.Tick += EntryHandlers.Instance.OnDebounceTick;
                 }
                 // Stopping before starting restarts the 300 ms countdown, so a burst of changes
                 // collapses into one Apply that runs 300 ms after the last event.

@@ -7,6 +7,7 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Microsoft.Win32;
+using WildBoarEx.Runtime;
 
 namespace WildBoar
 {

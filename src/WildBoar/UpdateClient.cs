@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using WildBoarEx.Runtime;
 namespace WildBoar
 {
     internal static partial class UpdateClient

@@ -7,11 +7,11 @@ namespace WildBoar
     // Shared, persistent state machine for the badge lifecycle.
     // States: None (hidden), Available, ReadyToApply,
     //         Ignored (hidden for a specific version).
-    static class UpdateState
+    static partial class UpdateState
     {
-        internal enum Phase { None, Available, ReadyToApply, Ignored }
+        internal enum Phase { None, Available, ReadyToApply, Ignored, Checking, Downloading, Error }
 
-        internal static Phase CurrentPhase { get; private set; }
+        internal static Phase CurrentPhase { get; set; }
         internal static string LatestVersion { get; private set; }
         internal static string Notes { get; private set; }
         internal static string UrlPath { get; private set; }

@@ -448,7 +448,7 @@ namespace WildBoar
                 {
                     try
                     {
-                        currentState.WriteVisible(value: true);
+                        currentState.WriteVisible(visible: true);
                     }
                     catch
                     {

@@ -9,7 +9,7 @@ namespace WildBoarEx.Runtime
     public static partial class KeepAliveAnchor
     {
         /// <summary>Raised when the stored session is forgotten.</summary>
-        public static event EventHandler OnSessionCleared;
+        public static event Action OnSessionCleared;
 
         /// <summary>The session the last sign-in left, or null while nobody is signed in.</summary>
         public static AuthSessionData tui()
@@ -17,6 +17,6 @@ namespace WildBoarEx.Runtime
             return Logger.LoadSession();
         }
 
-        internal static void RaiseSessionCleared() => OnSessionCleared?.Invoke(null, EventArgs.Empty);
+        internal static void RaiseSessionCleared() => OnSessionCleared?.Invoke();
     }
 }

@@ -14,3 +14,6 @@ namespace Rhino.Geometry.Collections { internal static class NamespaceMarker { }
 namespace Rhino.Input.Custom { internal static class NamespaceMarker { } }
 namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceMarker { } }
 namespace Grasshopper.Kernel.Components { internal static class NamespaceMarker { } }
+namespace Grasshopper.GUI.Ethereal { internal static class NamespaceMarker { } }
+namespace Grasshopper.Special { internal static class NamespaceMarker { } }
+namespace Rhino.PlugIns { internal static class NamespaceMarker { } }

@@ -2,6 +2,7 @@
 // the canvas toolbar and the canvas, which announces its canvas as the host does. Not the
 // host's code.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -11,52 +12,154 @@ using Grasshopper.Kernel;
 
 namespace Grasshopper.GUI.Canvas
 {
-    public class GH_Canvas : Control
+    public partial class GH_Canvas : Control
     {
         public GH_Canvas()
         {
             BackColor = Color.FromArgb(212, 208, 200);
             DoubleBuffered = true;
+            Viewport = new GH_Viewport { Owner = this };
         }
 
-        public GH_Document Document { get; set; }
+        private GH_Document _document;
+        private readonly List<IGH_CanvasValidator> _validators = new List<IGH_CanvasValidator>();
 
-        public GH_Viewport Viewport { get; } = new GH_Viewport();
+        public delegate void DocumentChangedEventHandler(GH_Canvas sender, GH_CanvasDocumentChangedEventArgs e);
+        public delegate void CanvasPaintEventHandler(GH_Canvas sender);
+        public delegate void DocumentObjectsEventHandler(GH_Document sender, GH_DocObjectEventArgs e);
+
+        public event DocumentChangedEventHandler DocumentChanged;
+        public event CanvasPaintEventHandler CanvasPaintBegin;
+        public event DocumentObjectsEventHandler Document_ObjectsAdded;
+        public event DocumentObjectsEventHandler Document_ObjectsDeleted;
+
+        /// <summary>The document shown; setting another one tells DocumentChanged.</summary>
+        public GH_Document Document
+        {
+            get => _document;
+            set
+            {
+                if (value == _document) return;
+                GH_Document old = _document;
+                if (old != null) { old.ObjectsAdded -= OnObjectsAdded; old.ObjectsDeleted -= OnObjectsDeleted; }
+                _document = value;
+                if (value != null) { value.ObjectsAdded += OnObjectsAdded; value.ObjectsDeleted += OnObjectsDeleted; }
+                DocumentChanged?.Invoke(this, new GH_CanvasDocumentChangedEventArgs(old, value));
+                Invalidate();
+            }
+        }
+
+        public bool IsDocument => _document != null;
+
+        private void OnObjectsAdded(GH_Document doc, GH_DocObjectEventArgs e) => Document_ObjectsAdded?.Invoke(doc, e);
+        private void OnObjectsDeleted(GH_Document doc, GH_DocObjectEventArgs e) => Document_ObjectsDeleted?.Invoke(doc, e);
+
+        public GH_Viewport Viewport { get; }
 
         public GH_Painter Painter => new GH_Painter(this);
+
+        /// <summary>The gesture that gets the mouse before the objects do.</summary>
+        public Interaction.IGH_MouseInteraction ActiveInteraction { get; set; }
+
+        public event EventHandler ViewportChanged;
+
+        /// <summary>Tells that the view moved or zoomed.</summary>
+        public void OnViewportChanged() => ViewportChanged?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>The object under the mouse that the canvas talks to.</summary>
+        public IGH_DocumentObject ActiveObject { get; set; }
+
+        public void AddValidator(IGH_CanvasValidator validator)
+        {
+            if (validator is GH_CanvasValidator v) v.Canvas = this;
+            _validators.Add(validator);
+        }
+
+        public void RemoveValidator(IGH_CanvasValidator validator) => _validators.Remove(validator);
 
         /// <summary>The graphics of the paint pass under way.</summary>
         public Graphics Graphics { get; private set; }
 
+        /// <summary>Draws the wires, then the objects, then the overlay, in canvas units.</summary>
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
             if (Document == null) return;
+            CanvasPaintBegin?.Invoke(this);
             Graphics = e.Graphics;
-            foreach (GH_CanvasChannel channel in new[] { GH_CanvasChannel.Objects, GH_CanvasChannel.Overlay })
+            Graphics.TranslateTransform(Viewport.Tx, Viewport.Ty);
+            Graphics.ScaleTransform(Viewport.Zoom, Viewport.Zoom);
+            if (GH_Skin.canvas_grid.A > 0)
+                using (var pen = new Pen(GH_Skin.canvas_grid))
+                {
+                    RectangleF seen = new RectangleF(Viewport.UnprojectPoint(PointF.Empty), new SizeF(Width / Viewport.Zoom, Height / Viewport.Zoom));
+                    for (float x = (float)Math.Floor(seen.Left / 50) * 50; x < seen.Right; x += 50) Graphics.DrawLine(pen, x, seen.Top, x, seen.Bottom);
+                    for (float y = (float)Math.Floor(seen.Top / 50) * 50; y < seen.Bottom; y += 50) Graphics.DrawLine(pen, seen.Left, y, seen.Right, y);
+                }
+            foreach (GH_CanvasChannel channel in new[] { GH_CanvasChannel.Wires, GH_CanvasChannel.Objects, GH_CanvasChannel.Overlay })
                 foreach (IGH_DocumentObject obj in Document.Objects)
                     obj.Attributes.RenderToCanvas(this, channel);
+            Graphics.ResetTransform();
             Graphics = null;
+        }
+
+        /// <summary>The active interaction answers first; one that lets go is destroyed.</summary>
+        private GH_ObjectResponse ToInteraction(Func<Interaction.IGH_MouseInteraction, GH_CanvasMouseEvent, GH_ObjectResponse> respond, MouseEventArgs e)
+        {
+            Interaction.IGH_MouseInteraction active = ActiveInteraction;
+            if (active == null) return GH_ObjectResponse.Ignore;
+            GH_ObjectResponse response = respond(active, new GH_CanvasMouseEvent(Viewport, e));
+            if (response == GH_ObjectResponse.Release)
+            {
+                active.Destroy();
+                if (ActiveInteraction == active) ActiveInteraction = null;
+            }
+            return response;
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
             if (Document == null) return;
-            var ev = new GH_CanvasMouseEvent(e.Button, e.Location);
+            if (ToInteraction((i, ev) => i.RespondToMouseDown(this, ev), e) != GH_ObjectResponse.Ignore) return;
+            var ev2 = new GH_CanvasMouseEvent(Viewport, e);
             foreach (IGH_DocumentObject obj in Document.Objects.Reverse())
-                if (obj.Attributes.Bounds.Contains(e.Location) && obj.Attributes.RespondToMouseDown(this, ev) != GH_ObjectResponse.Ignore)
+                if (obj.Attributes.Bounds.Contains(ev2.CanvasLocation) && obj.Attributes.RespondToMouseDown(this, ev2) != GH_ObjectResponse.Ignore)
                 {
                     Invalidate();
                     return;
                 }
         }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            ToInteraction((i, ev) => i.RespondToMouseMove(this, ev), e);
+        }
+
+        /// <summary>A right click on the canvas opens the canvas menu unless a validator refuses it.</summary>
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            if (ToInteraction((i, ev) => i.RespondToMouseUp(this, ev), e) != GH_ObjectResponse.Ignore) return;
+            if (e.Button != MouseButtons.Right || Document == null) return;
+            PointF pt = Viewport.UnprojectPoint(e.Location);
+            if (_validators.OfType<GH_CanvasValidator>().All(v => v.CanShowCanvasMenu(pt)))
+            {
+                CanvasMenu = new ContextMenuStrip();
+                CanvasMenu.Items.Add(new ToolStripMenuItem("Canvas") { Enabled = false });
+                CanvasMenu.Show(this, e.Location);
+            }
+        }
+
+        /// <summary>The canvas menu last opened.</summary>
+        public ContextMenuStrip CanvasMenu { get; private set; }
     }
 }
 
 namespace Grasshopper.GUI.Ribbon
 {
-    public class GH_Ribbon : UserControl
+    public partial class GH_Ribbon : UserControl
     {
         public GH_Ribbon() { Height = 96; BackColor = SystemColors.Control; }
     }
@@ -76,13 +179,17 @@ namespace Grasshopper.GUI
             var menu = new MenuStrip { Dock = DockStyle.Top };
             foreach (string title in new[] { "&File", "&Edit", "&View", "&Display", "&Solution", "&Help" })
                 menu.Items.Add(new ToolStripMenuItem(title) { Name = title.Replace("&", "") + "Menu" });
-            ((ToolStripMenuItem)menu.Items[3]).DropDownItems.Add(new ToolStripMenuItem("Show Tooltip") { Name = "Show Tooltip", CheckOnClick = true, Checked = true });
+            var display = (ToolStripMenuItem)menu.Items[3];
+            foreach (string item in new[] { "Canvas Widgets", "Draw Icons", "Draw Fancy Wires", "Show Tooltip", "Canvas Preview" })
+                display.DropDownItems.Add(new ToolStripMenuItem(item) { Name = item, CheckOnClick = true, Checked = true });
             // Docked controls stack from the last added: the menu on top, then ribbon, then toolbar.
             Controls.Add(Canvas);
             Controls.Add(CanvasToolbar);
             Controls.Add(Ribbon);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            Ribbon.PopulateRibbon();
+            Instances.ComponentServer.RibbonChanged += (s, e) => Ribbon.PopulateRibbon();
             Instances.DocumentEditor = this;
             Instances.ActiveCanvas = Canvas;
             Instances.OnCanvasCreated(Canvas);
@@ -103,7 +210,7 @@ namespace Grasshopper.GUI
 
 namespace Grasshopper
 {
-    public static class Instances
+    public static partial class Instances
     {
         public delegate void CanvasCreatedEventHandler(GH_Canvas canvas);
         public delegate void CanvasDestroyedEventHandler(GH_Canvas canvas);

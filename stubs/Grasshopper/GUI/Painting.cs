@@ -4,15 +4,27 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using Grasshopper.Kernel;
 
 namespace Grasshopper.GUI.Canvas
 {
     public enum GH_WireDirection { left, right }
 
-    public class GH_Viewport
+    public partial class GH_Viewport
     {
         public float Zoom { get; set; } = 1f;
-        public PointF Tx { get; set; }
+        public float ZoomInverse => 1f / Zoom;
+
+        /// <summary>Where the canvas origin shows on the control: screen = canvas * Zoom + (Tx, Ty).</summary>
+        public int Tx { get; set; }
+        public int Ty { get; set; }
+
+        public PointF UnprojectPoint(PointF screen) => new PointF((screen.X - Tx) / Zoom, (screen.Y - Ty) / Zoom);
+
+        public PointF ProjectPoint(PointF canvas) => new PointF(canvas.X * Zoom + Tx, canvas.Y * Zoom + Ty);
+
+        public RectangleF ProjectRectangle(RectangleF canvas) =>
+            new RectangleF(ProjectPoint(canvas.Location), new SizeF(canvas.Width * Zoom, canvas.Height * Zoom));
 
         /// <summary>The canvas rectangle the control shows.</summary>
         public RectangleF VisibleRegion { get; set; } = new RectangleF(-1e5f, -1e5f, 2e5f, 2e5f);
@@ -30,6 +42,20 @@ namespace Grasshopper.GUI.Canvas
             RectangleF box = RectangleF.FromLTRB(Math.Min(start.X, end.X), Math.Min(start.Y, end.Y), Math.Max(start.X, end.X), Math.Max(start.Y, end.Y));
             box.Inflate(50, 50);
             return box.IntersectsWith(_canvas.Viewport.VisibleRegion);
+        }
+
+        public delegate void ConnectionDrawer(Graphics graphics, PointF outGrip, PointF inGrip, IGH_Param source, IGH_Param target);
+
+        /// <summary>What draws each wire in the paint pass; a plug-in may put its own in place.</summary>
+        public static ConnectionDrawer WireDrawer { get; set; } = DrawDefaultConnection;
+
+        /// <summary>A 2-unit grey curve; none for a target whose wires are hidden.</summary>
+        public static void DrawDefaultConnection(Graphics graphics, PointF outGrip, PointF inGrip, IGH_Param source, IGH_Param target)
+        {
+            if (target.WireDisplay == GH_ParamWireDisplay.hidden) return;
+            using (GraphicsPath path = ConnectionPath(outGrip, inGrip, GH_WireDirection.right, GH_WireDirection.left))
+            using (var pen = new Pen(Color.FromArgb(target.WireDisplay == GH_ParamWireDisplay.faint ? 60 : 150, Color.Black), 2f))
+                graphics.DrawPath(pen, path);
         }
 
         /// <summary>A wire: a cubic curve leaving each grip horizontally in its direction.</summary>

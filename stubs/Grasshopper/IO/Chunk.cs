@@ -18,6 +18,7 @@ namespace GH_IO.Serialization
         void SetString(string name, string value);
         void SetDouble(string name, double value);
         GH_IWriter CreateChunk(string name, int index);
+        void SetGuid(string name, Guid value);
     }
 
     public interface GH_IReader
@@ -35,6 +36,8 @@ namespace GH_IO.Serialization
         bool TryGetString(string name, ref string value);
         bool TryGetDouble(string name, ref double value);
         GH_IReader FindChunk(string name, int index);
+        Guid GetGuid(string name);
+        int ChunkCount { get; }
     }
 
     public class GH_Chunk : GH_IWriter, GH_IReader
@@ -59,6 +62,10 @@ namespace GH_IO.Serialization
         public GH_IReader FindChunk(string name, int index) => _chunks.TryGetValue(name + "#" + index, out GH_Chunk c) ? c : null;
 
         public bool ItemExists(string name) => _items.ContainsKey(name);
+
+        public void SetGuid(string name, Guid value) => _items[name] = value.ToString();
+        public Guid GetGuid(string name) => new Guid(GetString(name));
+        public int ChunkCount => _chunks.Count;
 
         private T Get<T>(string name)
         {

@@ -18,6 +18,7 @@ namespace Grasshopper.Kernel
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e);
         IGH_Attributes Parent { get; set; }
+        IGH_Attributes GetTopLevel { get; }
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
@@ -58,13 +59,31 @@ namespace Grasshopper.Kernel
             set => _parent = value;
         }
 
-        public virtual PointF InputGrip => new PointF(Bounds.Left, Bounds.Top + Bounds.Height / 2);
+        /// <summary>The component's attributes for a parameter of one, else these.</summary>
+        public IGH_Attributes GetTopLevel => Parent ?? this;
 
-        public virtual PointF OutputGrip => new PointF(Bounds.Right, Bounds.Top + Bounds.Height / 2);
+        /// <summary>A component's parameter sits on its edge, one 20-unit row per parameter.</summary>
+        private PointF Grip(bool input)
+        {
+            if (Parent?.DocObject is IGH_Component c)
+            {
+                int row = (input ? c.Params.Input : c.Params.Output).IndexOf(Owner as IGH_Param);
+                if (row >= 0) return new PointF(input ? Parent.Bounds.Left : Parent.Bounds.Right, Parent.Bounds.Top + 14 + 20 * row);
+            }
+            return new PointF(input ? Bounds.Left : Bounds.Right, Bounds.Top + Bounds.Height / 2);
+        }
 
+        public virtual PointF InputGrip => Grip(true);
+
+        public virtual PointF OutputGrip => Grip(false);
+
+        /// <summary>A parameter draws the wires from its sources; any object draws its box.</summary>
         protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            if (channel != GH_CanvasChannel.Objects) return;
+            if (channel == GH_CanvasChannel.Wires && Owner is IGH_Param target)
+                foreach (IGH_Param source in target.Sources)
+                    GH_Painter.WireDrawer(graphics, source.Attributes.OutputGrip, InputGrip, source, target);
+            if (channel != GH_CanvasChannel.Objects || Parent != null) return;
             graphics.FillRectangle(Brushes.Gainsboro, Bounds);
             graphics.DrawRectangle(Selected ? Pens.Green : Pens.Black, Bounds.X, Bounds.Y, Bounds.Width, Bounds.Height);
             graphics.DrawString(Owner.NickName ?? "", SystemFonts.DefaultFont, Brushes.Black, Bounds.X + 4, Bounds.Y + 4);
@@ -86,6 +105,14 @@ namespace Grasshopper.Kernel.Attributes
 
         /// <summary>The body between the input and output parameter columns.</summary>
         public RectangleF ContentBox => RectangleF.FromLTRB(Bounds.Left + 30, Bounds.Top, Bounds.Right - 30, Bounds.Bottom);
+
+        /// <summary>A component's wires are those into its inputs.</summary>
+        protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
+        {
+            if (channel == GH_CanvasChannel.Wires)
+                foreach (IGH_Param p in Owner.Params.Input) p.Attributes.RenderToCanvas(canvas, channel);
+            base.Render(canvas, graphics, channel);
+        }
 
         /// <summary>Body height follows the longer side's parameter count.</summary>
         protected override void Layout()
@@ -113,6 +140,17 @@ namespace Grasshopper.GUI
             Button = button;
             CanvasLocation = canvasLocation;
         }
+
+        public GH_CanvasMouseEvent(GH_Viewport viewport, MouseEventArgs e)
+            : this(e.Button, viewport.UnprojectPoint(e.Location))
+        {
+            ControlX = e.X;
+            ControlY = e.Y;
+        }
+
+        /// <summary>Where the mouse is on the control, in pixels.</summary>
+        public int ControlX { get; }
+        public int ControlY { get; }
 
         public MouseButtons Button { get; }
         public PointF CanvasLocation { get; }

@@ -78,7 +78,7 @@ namespace Grasshopper.Kernel
         }
     }
 
-    public abstract class GH_Component : GH_ActiveObject, IGH_Component
+    public abstract class GH_Component : GH_ActiveObject, IGH_Component, IGH_PreviewObject
     {
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory)
@@ -107,6 +107,12 @@ namespace Grasshopper.Kernel
 
         /// <summary>The box the component's preview needs.</summary>
         public virtual Rhino.Geometry.BoundingBox ClippingBox => Rhino.Geometry.BoundingBox.Empty;
+
+        /// <summary>Whether the preview is turned off.</summary>
+        public bool Hidden { get; set; }
+
+        /// <summary>A component previews when it has something to draw.</summary>
+        public virtual bool IsPreviewCapable => ClippingBox.IsValid;
 
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
 

@@ -73,6 +73,9 @@ namespace Grasshopper.Kernel.Data
         }
 
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
+
+        /// <summary>Appends to the last branch, or to {0} when there is none.</summary>
+        public void Append(T data) => Append(data, _paths.Count > 0 ? _paths[_paths.Count - 1] : new GH_Path(0));
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
         public List<T> get_DataList(int index) => _branches[_paths[index]];
         public List<T> get_DataList(GH_Path path) => get_Branch(path);

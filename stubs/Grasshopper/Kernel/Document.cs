@@ -7,7 +7,7 @@ using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel
 {
-    public class GH_Document : GH_IO.GH_ISerializable, IDisposable
+    public partial class GH_Document : GH_IO.GH_ISerializable, IDisposable
     {
         private readonly List<IGH_DocumentObject> _objects = new List<IGH_DocumentObject>();
 
@@ -19,6 +19,7 @@ namespace Grasshopper.Kernel
             if (obj == null || _objects.Contains(obj)) return false;
             if (index < 0 || index > _objects.Count) _objects.Add(obj); else _objects.Insert(index, obj);
             if (obj is GH_DocumentObject own) { own.Document = this; own.AddedToDocument(this); }
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
             if (update) NewSolution(false);
             return true;
         }
@@ -27,6 +28,7 @@ namespace Grasshopper.Kernel
         {
             if (!_objects.Remove(obj)) return false;
             if (obj is GH_DocumentObject own) { own.RemovedFromDocument(this); own.Document = null; }
+            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
             if (update) NewSolution(false);
             return true;
         }
@@ -170,6 +172,9 @@ namespace Grasshopper.Kernel
             sources[p] = chunk.GetString("Sources");
             (p as ISolvedParam)?.ReadPersistent(chunk);
         }
+
+        public event GUI.Canvas.GH_Canvas.DocumentObjectsEventHandler ObjectsAdded;
+        public event GUI.Canvas.GH_Canvas.DocumentObjectsEventHandler ObjectsDeleted;
 
         public GH_UndoUtil UndoUtil => new GH_UndoUtil(this);
         public GH_UndoServer UndoServer { get; } = new GH_UndoServer();

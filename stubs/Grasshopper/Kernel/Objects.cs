@@ -94,7 +94,7 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Records an undo step of that name in the object's document.</summary>
-        public void RecordUndoEvent(string name) => Document?.UndoServer.Push(name);
+        public void RecordUndoEvent(string name) => OnPingDocument()?.UndoServer.Push(name);
 
         /// <summary>What the object keeps in a saved document.</summary>
         public virtual bool Write(GH_IWriter writer)
@@ -162,7 +162,7 @@ namespace Grasshopper.Kernel
         }
     }
 
-    public abstract class GH_ActiveObject : GH_DocumentObject
+    public abstract class GH_ActiveObject : GH_DocumentObject, IGH_ActiveObject
     {
         private readonly List<KeyValuePair<GH_RuntimeMessageLevel, string>> _messages = new List<KeyValuePair<GH_RuntimeMessageLevel, string>>();
 
@@ -232,26 +232,26 @@ namespace Grasshopper.Kernel
 namespace Grasshopper.Kernel
 {
     /// <summary>What the component server tells of a component type without making one.</summary>
-    public interface IGH_InstanceDescription
+    public partial interface IGH_InstanceDescription
     {
         string Name { get; }
         string NickName { get; }
         string Category { get; }
         string SubCategory { get; }
+        string Description { get; }
     }
 
     /// <summary>One component type the component server offers.</summary>
-    public interface IGH_ObjectProxy
+    public partial interface IGH_ObjectProxy
     {
         Guid Guid { get; }
         IGH_InstanceDescription Desc { get; }
     }
 
     /// <summary>The component types loaded from plug-ins.</summary>
-    public class GH_ComponentServer
+    public partial class GH_ComponentServer
     {
         private readonly Dictionary<string, Bitmap> _categoryIcons = new Dictionary<string, Bitmap>();
-        private readonly Dictionary<Guid, string> _aliases = new Dictionary<Guid, string>();
 
         public List<IGH_ObjectProxy> ObjectProxies { get; } = new List<IGH_ObjectProxy>();
 
@@ -259,15 +259,6 @@ namespace Grasshopper.Kernel
 
         public Bitmap GetCategoryIcon(string category) => _categoryIcons.TryGetValue(category, out Bitmap icon) ? icon : null;
 
-        /// <summary>The alias typed on the canvas for the component with that id; empty when none is set.</summary>
-        public string GetAlias(Guid id) => _aliases.TryGetValue(id, out string alias) ? alias : "";
-
-        public bool SetAlias(string alias, Guid id)
-        {
-            if (string.IsNullOrEmpty(alias)) return _aliases.Remove(id);
-            _aliases[id] = alias;
-            return true;
-        }
     }
 }
 

@@ -29,6 +29,8 @@ namespace Grasshopper.Kernel
         void AddSource(IGH_Param source);
         void AddVolatileDataTree(IGH_Structure tree);
         void RemoveAllSources();
+        void RemoveSource(IGH_Param source);
+        void RecordUndoEvent(string name);
         void CollectData();
         void ClearData();
     }
@@ -79,10 +81,18 @@ namespace Grasshopper.Kernel
         /// <summary>The component this parameter belongs to; null for a free-standing one.</summary>
         public GH_Component Owner { get; set; }
 
+        /// <summary>A component's parameter belongs to the component's document.</summary>
+        public override GH_Document OnPingDocument() => Owner?.OnPingDocument() ?? base.OnPingDocument();
+
         public void AddSource(IGH_Param source)
         {
             _sources.Add(source);
             source.Recipients.Add(this);
+        }
+
+        public void RemoveSource(IGH_Param source)
+        {
+            if (_sources.Remove(source)) source.Recipients.Remove(this);
         }
 
         public void RemoveAllSources()

@@ -6,7 +6,7 @@ using Grasshopper.Kernel.Types;
 
 namespace Grasshopper.Kernel.Special
 {
-    public class GH_Panel : GH_Param<GH_String>
+    public partial class GH_Panel : GH_Param<GH_String>
     {
         public GH_Panel() : base("Panel", "Panel", "A text note", "Params", "Input", GH_ParamAccess.item) { }
 

@@ -30,6 +30,9 @@ namespace Rhino
         public LayerTable Layers { get; }
         public ObjectTable Objects { get; }
         public ViewTable Views { get; }
+
+        /// <summary>Whether the document changed since it was saved.</summary>
+        public bool Modified { get; set; }
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
 
         public ObjectAttributes CreateDefaultAttributes() => new ObjectAttributes();
@@ -39,6 +42,9 @@ namespace Rhino
     {
         public int RedrawCount { get; private set; }
         public void Redraw() => RedrawCount++;
+
+        /// <summary>The view the host shows; the stand-in has one.</summary>
+        public Display.RhinoView ActiveView { get; } = new Display.RhinoView();
     }
 
     public static partial class RhinoApp
@@ -282,6 +288,24 @@ namespace Rhino.Display
     public class RhinoViewport
     {
         public Vector3d CameraDirection { get; set; } = new Vector3d(0, 0, -1);
+
+        /// <summary>What the view shows, in model units.</summary>
+        public BoundingBox Extents { get; private set; } = BoundingBox.Empty;
+
+        public bool ZoomBoundingBox(BoundingBox box)
+        {
+            if (!box.IsValid) return false;
+            Extents = box;
+            return true;
+        }
+    }
+
+    public class RhinoView
+    {
+        public RhinoViewport ActiveViewport { get; } = new RhinoViewport();
+
+        public void Redraw() => RedrawCount++;
+        public int RedrawCount { get; private set; }
     }
 
     /// <summary>Stand-in for the viewport's drawing: it records what is drawn, one line per call.</summary>

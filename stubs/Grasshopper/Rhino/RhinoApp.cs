@@ -9,6 +9,9 @@ namespace Rhino
         /// <summary>The host's main window, as far as work is handed to its thread.</summary>
         public static MainWindow MainApplicationWindow { get; } = new MainWindow();
 
+        /// <summary>The handle of the window the editor sits in.</summary>
+        public static IntPtr MainWindowHandle() => Grasshopper.Instances.DocumentEditor?.Handle ?? IntPtr.Zero;
+
         public sealed class MainWindow
         {
             /// <summary>Runs the method on the UI thread, as a window's Invoke does; a null method throws.</summary>

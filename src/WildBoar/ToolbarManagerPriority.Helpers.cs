@@ -1,0 +1,12 @@
+using Grasshopper;
+
+namespace WildBoar
+{
+    public partial class ToolbarManagerPriority
+    {
+        internal static void SubscribeCanvasCreated(Instances.CanvasCreatedEventHandler handler)
+        {
+            Instances.CanvasCreated += handler;
+        }
+    }
+}
