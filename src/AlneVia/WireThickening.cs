@@ -69,7 +69,7 @@ namespace AlneVia {
 					// The first real change also switches the feature on and persists that state.
 					if (!Enabled) {
 						SetEnabled(true);
-						MiniFeatureStateStore.Save("wire-thicken", true);
+						MiniFeatureStateStore.Save("선 레이어에 있을 시", true);
 					} else {
 						Control canvas = Instances.ActiveCanvas;
 						if (canvas != null) canvas.Refresh();

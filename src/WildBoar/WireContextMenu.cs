@@ -61,7 +61,7 @@ namespace WildBoar
             // An unchanged value returns early, so there is no save and no redraw.
             if (_enabled == enabled) return;
             _enabled = enabled;
-            MiniFeatureStateStore.Save("导线右键菜单", enabled);
+            MiniFeatureStateStore.Save("Wire Right-Click Menu", enabled);
             try { Grasshopper.Instances.ActiveCanvas?.Refresh(); } catch { }
         }
 

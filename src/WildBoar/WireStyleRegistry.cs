@@ -344,8 +344,11 @@ namespace WildBoar
             }
         }
 
+        /// <summary>The document whose styles are loaded.</summary>
+        private static Grasshopper.Kernel.GH_Document _doc;
+
         /// <summary>
-        /// Writes every record to one shared file and replaces its previous contents. Records
+        /// Writes every record to one shared file, beside the records of other documents. Records
         /// lacking a source or target are skipped. Any I/O or XML failure is swallowed, so styling
         /// calls never throw because of the disk.
         /// </summary>
@@ -354,6 +357,16 @@ namespace WildBoar
             try
             {
                 var root = new System.Xml.Linq.XElement("WireStyles");
+                // Entries of other documents stay in the shared file.
+                if (System.IO.File.Exists(StylePath))
+                    foreach (System.Xml.Linq.XElement old in System.Xml.Linq.XElement.Load(StylePath).Elements("Entry"))
+                    {
+                        System.Guid.TryParse((string)old.Attribute("Src"), out System.Guid oldSrc);
+                        System.Guid.TryParse((string)old.Attribute("Tgt"), out System.Guid oldTgt);
+                        if ((_doc == null || FindParam(_doc, oldSrc) == null)
+                            && !_entries.Exists(e => e.Src != null && e.Tgt != null && e.Src.InstanceGuid == oldSrc && e.Tgt.InstanceGuid == oldTgt))
+                            root.Add(new System.Xml.Linq.XElement(old));
+                    }
                 foreach (Entry e in _entries)
                 {
                     if (e.Src == null || e.Tgt == null)
@@ -390,6 +403,7 @@ namespace WildBoar
             {
                 _entries.Clear();
                 _coordIndex.Clear();
+                _doc = doc;
                 if (doc == null)
                     return;
                 if (!System.IO.File.Exists(StylePath))

@@ -44,6 +44,9 @@ namespace Grasshopper.Kernel
         protected virtual void Layout() { }
 
         public void PerformLayout() { Layout(); _laidOut = true; }
+
+        /// <summary>Lays out now unless that was done since the last ExpireLayout.</summary>
+        internal void EnsureLayout() { if (!_laidOut) PerformLayout(); }
         public void ExpireLayout() => _laidOut = false;
 
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
@@ -67,6 +70,7 @@ namespace Grasshopper.Kernel
         {
             if (Parent?.DocObject is IGH_Component c)
             {
+                (Parent as GH_Attributes<IGH_Component>)?.EnsureLayout();
                 int row = (input ? c.Params.Input : c.Params.Output).IndexOf(Owner as IGH_Param);
                 if (row >= 0) return new PointF(input ? Parent.Bounds.Left : Parent.Bounds.Right, Parent.Bounds.Top + 14 + 20 * row);
             }
