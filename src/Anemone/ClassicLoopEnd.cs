@@ -28,7 +28,7 @@ namespace Anemone
         private bool stopLoop;
 
         public ClassicLoopEnd()
-            : base("Loop End", "Loop End", "Ends a loop: hands each pass's data back to its Loop Start and outputs the final or the recorded data.", "Anemone", "Loops")
+            : base("Loop End", "Loop End", "Ends a loop: hands each pass's data back to its Loop Start and outputs the final or the recorded data.", "Anemone", "Anemone Loops")
         {
             _AnyData = new GH_Structure<IGH_Goo>();
             recData = new GH_Structure<IGH_Goo>();

@@ -23,7 +23,7 @@ namespace Anemone
         private ClassicLoopEnd MyLoopEnd;
 
         public ClassicLoopStart()
-            : base("Loop Start", "Loop Start", "Starts a loop: the loop number, the pass count and the data going round.", "Anemone", "Loops")
+            : base("Loop Start", "Loop Start", "Starts a loop: the loop number, the pass count and the data going round.", "Anemone", "Anemone Loops")
         {
             _StartData = new GH_Structure<IGH_Goo>();
             _LoopData = new GH_Structure<IGH_Goo>();

@@ -30,7 +30,7 @@ namespace Anemone
 		private LoopStart MyLoopStart;
 
 		public LoopEnd()
-			: base("Speedy Loop End", "Loop End", "Runs the loop from its Speedy Loop Start on a copy of the document and outputs the final or the recorded data.", "Anemone", "Loops")
+			: base("Speedy Loop End", "Loop End", "Runs the loop from its Speedy Loop Start on a copy of the document and outputs the final or the recorded data.", "Anemone", "Anemone Loops")
 		{
 			LoopData = new GH_Structure<IGH_Goo>();
 			RecordedData = new GH_Structure<IGH_Goo>();

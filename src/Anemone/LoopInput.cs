@@ -24,7 +24,7 @@ namespace Anemone
         private int _Counter;
 
         public LoopInput()
-            : base("Loop Input", "Loop In", "Opens the body of an out-of-core loop: the iteration and the data that is looped.", "Anemone", "Loops")
+            : base("Loop Input", "Loop In", "Opens the body of an out-of-core loop: the iteration and the data that is looped.", "Anemone", "Anemone Loops")
         {
             _LoopData = new GH_Structure<IGH_Goo>();
         }

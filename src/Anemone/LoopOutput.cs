@@ -13,7 +13,7 @@ namespace Anemone
         private LoopInput MyLoopStart;
 
         public LoopOutput()
-            : base("Loop Output", "Loop Out", "Closes the body of an out-of-core loop: the data handed to the next pass and the exit flag.", "Anemone", "Loops")
+            : base("Loop Output", "Loop Out", "Closes the body of an out-of-core loop: the data handed to the next pass and the exit flag.", "Anemone", "Anemone Loops")
         {
             _LoopData = new GH_Structure<IGH_Goo>();
         }

@@ -23,7 +23,7 @@ public class LoopStart : GH_Component, IGH_VariableParameterComponent
 	internal int Counter;
 
 	public LoopStart()
-		: base("Speedy Loop Start", "Loop Start", "Starts a loop that its Speedy Loop End runs on a copy of the document.", "Anemone", "Loops")
+		: base("Speedy Loop Start", "Loop Start", "Starts a loop that its Speedy Loop End runs on a copy of the document.", "Anemone", "Anemone Loops")
 	{
 		LoopData = new GH_Structure<IGH_Goo>();
 	}

@@ -8,7 +8,7 @@ namespace Anemone
     public partial class RunLoop
     {
         public RunLoop()
-            : base("Out of Core Loop", "Run Loop", "Runs the loop body saved in another file: its Loop Input and Loop Output set this component's ports.", "Anemone", "Loops")
+            : base("Out of Core Loop", "Run Loop", "Runs the loop body saved in another file: its Loop Input and Loop Output set this component's ports.", "Anemone", "Anemone Loops")
         {
             _LoopData = new GH_Structure<IGH_Goo>();
             RecordedData = new GH_Structure<IGH_Goo>();

@@ -10,7 +10,7 @@ namespace Anemone
         internal string pass;
 
         public SetPassword()
-            : base("Set Password", "Password", "Sets the password that opening the out-of-core loop's body asks for.", "Anemone", "Loops")
+            : base("Set Password", "Password", "Sets the password that opening the out-of-core loop's body asks for.", "Anemone", "Anemone Loops")
         {
         }
 

@@ -23,7 +23,7 @@ namespace WildBoar
             // An unchanged state returns early, skipping both the save and the toolbox pass.
             if (_enabled == enabled) return;
             _enabled = enabled;
-            MiniFeatureStateStore.Save("wb.anemone.switch", enabled);
+            MiniFeatureStateStore.Save("Anemone Switch", enabled);
             Apply();
         }
 

@@ -98,12 +98,13 @@ namespace WildBoar
 			return null;
 		}
 
+		/// <summary>The switched-off file is the active one with OffSuffix added.</summary>
 		private static string OffPath()
 		{
-			string text = ComponentsDir();
+			string text = ActivePath();
 			if (text != null)
 			{
-				return CombinePath(text, Module1.nil<string>(466539898u));
+				return text + OffSuffix;
 			}
 			return null;
 		}

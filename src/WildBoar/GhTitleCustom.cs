@@ -181,7 +181,7 @@ namespace WildBoar
                         if (Enabled)
                         {
                             SetEnabled(false);
-                            MiniFeatureStateStore.Save("window_title_enabled", false);
+                            MiniFeatureStateStore.Save("컴포넌트 텍스트 사용자화", false);
                         }
                         return;
                     }
@@ -191,7 +191,7 @@ namespace WildBoar
                     if (!Enabled)
                     {
                         SetEnabled(true);
-                        MiniFeatureStateStore.Save("window_title_enabled", true);
+                        MiniFeatureStateStore.Save("컴포넌트 텍스트 사용자화", true);
                     }
                     else
                     {

@@ -170,7 +170,7 @@ namespace WildBoar
                     Instances.Settings.SetValue(WidthKey, value);
                     // Any accepted width also switches the feature on and saves that state.
                     _enabled = true;
-                    MiniFeatureStateStore.Save("zoombox_widener", true);
+                    MiniFeatureStateStore.Save("돋보기 박스 너비 증가", true);
                     ZoomBoxWidener.Apply();
                 }
                 catch { }

@@ -80,7 +80,10 @@ namespace Grasshopper.GUI.Canvas.Interaction
 
         public PointF Location { get; }
 
-        public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;
+        /// <summary>The menu stays open after the click that opened it and closes with the next press.</summary>
+        public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Handled;
+
+        public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;
     }
 }
 
