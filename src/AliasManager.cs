@@ -536,7 +536,7 @@ public static class AliasManager
             // Proxies is read through reflection and enumerated without a fixed type, and only
             // items that implement IGH_ObjectProxy are kept.
             var prop = typeof(GH_ComponentServer).GetProperty(
-                "Proxies", BindingFlags.Instance | BindingFlags.Public);
+                "ObjectProxies", BindingFlags.Instance | BindingFlags.Public);
 
             if (prop == null) return;
 

@@ -209,8 +209,17 @@ public class AliasManagerForm : Form
                         // itself, and everything after '=' loses its surrounding spaces and
                         // leading '*'. For example, "wbalias//pt = *Point" gives the alias
                         // "wbalias//pt" and the search text "Point".
-                        if (!l.StartsWith("wbalias//")) continue;
                         int eq = l.IndexOf('=');
+                        // A line as the export writes it, "alias = <Name>{guid}", names its
+                        // component by id.
+                        int open = l.IndexOf('{'), close = l.IndexOf('}');
+                        if (!l.StartsWith("wbalias//") && eq > 0 && open > eq && close > open && Guid.TryParse(l.Substring(open + 1, close - open - 1), out Guid id))
+                        {
+                            AliasManager.SaveAlias(l.Substring(0, eq).Trim(), id, l.Substring(eq + 1, open - eq - 1).Trim().Trim('<', '>').Trim());
+                            cnt++;
+                            continue;
+                        }
+                        if (!l.StartsWith("wbalias//")) continue;
                         if (eq < 0) continue;
                         string ali = l.Substring(0, eq).Trim();
                         string gp = l.Substring(eq + 1).Trim().TrimStart('*').Trim();

@@ -112,6 +112,8 @@ public class SearchPopup : Form
             // The popup is shown only while the editor is visible and the command line is enabled,
             // and it is re-positioned each time it appears.
             b.editor.VisibleChanged += new EventHandler(b.OnEditorVisibleChanged);
+            // The editor outlives the popup, so the popup takes its handlers off when it goes.
+            Disposed += (s, e) => { b.editor.VisibleChanged -= b.OnEditorVisibleChanged; b.editor.Move -= OnEditorMove; b.editor.Resize -= OnEditorResize; };
         }
 
         PositionNearEditor();

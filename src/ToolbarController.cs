@@ -183,12 +183,13 @@ public static partial class ToolbarController
                 {
                     string alias = dlg.EnteredText;
 
-                    // An empty entry clears the server alias, and the empty alias is still
-                    // recorded.
+                    // An empty entry clears the alias from the server and the alias file, and
+                    // the server's aliases are saved, so it stays gone after a restart.
                     if (string.IsNullOrEmpty(alias))
                     {
                         // 清空
-                        Grasshopper.Instances.ComponentServer.SetAlias("", obj.ComponentGuid);
+                        AliasManager.RemoveAlias(AliasManager.GetAliasForGuid(obj.ComponentGuid) ?? "");
+                        Grasshopper.Instances.ComponentServer.SaveAliases();
                     }
                     // 记录（本地持久化）
                     AliasManager.SaveAlias(alias, obj.ComponentGuid, originalName);

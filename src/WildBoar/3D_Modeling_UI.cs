@@ -302,7 +302,7 @@ namespace WildBoar
             // toggle.
             if (_enabled == enabled) return;
             _enabled = enabled;
-            MiniFeatureStateStore.Save("加强版搜索框", enabled);
+            MiniFeatureStateStore.Save("Double-Click Search", enabled);
             // The button is synced here for changes that come from outside a toolbar click; when
             // the click itself called this, Checked already matches.
             try { if (_toolbarBtn != null && !_toolbarBtn.IsDisposed) _toolbarBtn.Checked = enabled; } catch { }

@@ -314,6 +314,7 @@ namespace Grasshopper.Kernel.Parameters
     public class Param_Point : GH_PersistentParam<GH_Point>
     {
         public Param_Point() : base("Point", "Pt", "Points", "Params", "Geometry", GH_ParamAccess.item) { }
-        public override Guid ComponentGuid => new Guid("4babef26-7adc-4b98-9e7d-21fcfeedc827");
+        /// <summary>The id the plug-in names for the point parameter.</summary>
+        public override Guid ComponentGuid => new Guid("fbac3e32-f100-4292-8692-77240a42fd1a");
     }
 }

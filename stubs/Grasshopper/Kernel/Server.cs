@@ -58,8 +58,10 @@ namespace Grasshopper.Kernel
 
         private static string AliasFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Grasshopper", "aliases.txt");
 
+        /// <summary>The host's own object types are offered from the start; the aliases saved last time are read.</summary>
         public GH_ComponentServer()
         {
+            LoadAssembly(typeof(GH_ComponentServer).Assembly);
             if (!File.Exists(AliasFile)) return;
             foreach (string line in File.ReadAllLines(AliasFile))
             {
