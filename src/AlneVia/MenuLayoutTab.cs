@@ -105,6 +105,9 @@ namespace AlneVia
             // the top edge above the master switch panel; changing the order of these Add calls
             // changes how the bars stack.
             Controls.Add(_topPanel);
+            // The Fill list goes to the front of the order, so it is docked last and takes only
+            // the room the bars leave.
+            _list.BringToFront();
 
             // The controls start enabled or disabled to match the stored switch, the same value
             // the master checkbox shows.

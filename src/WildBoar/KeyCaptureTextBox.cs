@@ -142,7 +142,7 @@ namespace WildBoar
                 case "OemQuestion":
                     return "?";
                 case "OemSemicolon":
-                    return "+";
+                    return ";";
                 case "OemOpenBrackets":
                     return "[";
                 case "OemCloseBrackets":

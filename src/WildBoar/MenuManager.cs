@@ -59,7 +59,7 @@ namespace WildBoar
 
         public static void SetEnabled(bool enabled)
         {
-            BarManagerSwitches.Set("Switch_ToolbarCurve", enabled);
+            BarManagerSwitches.Set("MenuLayout", enabled);
             Log(enabled ? "已启用" : "已禁用");
             // Disabling stops any pending reapply before restoring, so a queued tick cannot
             // reorder the menu again after the restore.
@@ -326,9 +326,10 @@ namespace WildBoar
                 if (states == null) return;
                 System.Collections.Generic.List<System.Windows.Forms.ToolStripItem> items
                     = new System.Collections.Generic.List<System.Windows.Forms.ToolStripItem>();
+                System.Collections.Generic.List<MenuItemState> kept = new System.Collections.Generic.List<MenuItemState>();
                 foreach (MenuItemState state in states)
                 {
-                    if (state != null && state.Item != null) items.Add(state.Item);
+                    if (state != null && state.Item != null) { items.Add(state.Item); kept.Add(state); }
                 }
                 // Identities are computed over the new order. Duplicate suffixes therefore follow
                 // the saved order, and ApplySavedConfig will resolve them the same way once that
@@ -341,7 +342,7 @@ namespace WildBoar
                     entries.Add(new ToolbarLayoutEntry
                     {
                         Identity = identities[i],
-                        Visible = states[i].Visible,
+                        Visible = kept[i].Visible,
                         Order = i
                     });
                 }

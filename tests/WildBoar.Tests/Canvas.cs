@@ -54,6 +54,22 @@ internal static class Canvas
         try { action(); } finally { timer.Stop(); }
     }
 
+    /// <summary>Answers every message box that opens while the action runs by pressing the named button.</summary>
+    public static void Answer(string button, Action action)
+    {
+        var timer = new Timer { Interval = 100 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().FullName.Contains("MessageBox")).ToList())
+                Descendants(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+        };
+        timer.Start();
+        try { action(); } finally { timer.Stop(); }
+    }
+
+    private static System.Collections.Generic.IEnumerable<Control> Descendants(Control root) =>
+        root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
     /// <summary>Lets queued timers and posted calls run for a while.</summary>
     public static void Pump(int ms)
     {
