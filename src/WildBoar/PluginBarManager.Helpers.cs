@@ -12,7 +12,8 @@ namespace WildBoar
         /// <summary>Turns the plug-in bar on (the saved layout) or off (the host's own order).</summary>
         public static void SetEnabled(bool enabled)
         {
-            BarManagerSwitches.Set("wild_boar_statistics", enabled);
+            // The key the install at load and the tab read.
+            BarManagerSwitches.Set(Module1.ResolveSwitchKey<string>(unchecked(3180077236u - 1876704501u - 2728920932u) ^ 449278842u ^ 449278842u), enabled);
             if (enabled)
             {
                 Install();

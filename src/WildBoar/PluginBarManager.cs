@@ -80,6 +80,8 @@ namespace WildBoar
                 TakeOriginalSnapshot();
                 ApplySavedConfig();
                 StartWatchdog();
+                // The saved order is held while the ribbon repaints.
+                EnsureRenderHook(ribbon);
                 Log("Installed");
             }
             catch (Exception ex)

@@ -102,7 +102,7 @@ namespace WildBoar
 
 			// This call needs the buttons and _topPanel to be assigned already. That is why it
 			// comes after they are built.
-			SetContentEnabled(BarManagerSwitches.IsEnabled("wild_boar_statistics"));
+			SetContentEnabled(BarManagerSwitches.IsEnabled(Module1.ResolveSwitchKey<string>(unchecked(3180077236u - 1876704501u - 2728920932u) ^ 449278842u ^ 449278842u)));
 			RebuildRows();
 		}
 		private Panel BuildMasterSwitchPanel()
@@ -132,7 +132,7 @@ namespace WildBoar
 				AutoSize = true,
 				Dock = DockStyle.Left,
 				Text = "Wild Boar şeridi açık",
-				Checked = BarManagerSwitches.IsEnabled("wild_boar_statistics")
+				Checked = BarManagerSwitches.IsEnabled(Module1.ResolveSwitchKey<string>(unchecked(3180077236u - 1876704501u - 2728920932u) ^ 449278842u ^ 449278842u))
 			};
 			// The checkbox is added after the Fill label, so it docks first on the left and the
 			// label fills the rest of the width.

@@ -183,9 +183,9 @@ namespace Grasshopper.GUI
             CanvasToolbar.Items.Add(new ToolStripButton("Preview") { Name = "previewMode" });
             var menu = new MenuStrip { Dock = DockStyle.Top };
             foreach (string title in new[] { "&File", "&Edit", "&View", "&Display", "&Solution", "&Help" })
-                menu.Items.Add(new ToolStripMenuItem(title) { Name = title.Replace("&", "") + "Menu" });
+                menu.Items.Add(new ToolStripMenuItem(title) { Name = title });
             var display = (ToolStripMenuItem)menu.Items[3];
-            foreach (string item in new[] { "Canvas Widgets", "Draw Icons", "Draw Fancy Wires", "Show Tooltip", "Canvas Preview" })
+            foreach (string item in new[] { "Canvas Widgets", "Draw Icons", "Show Tooltip", "Draw Fancy Wires", "Canvas Preview" })
                 display.DropDownItems.Add(new ToolStripMenuItem(item) { Name = item, CheckOnClick = true, Checked = true });
             // Docked controls stack from the last added: the menu on top, then ribbon, then toolbar.
             Controls.Add(Canvas);
