@@ -23,12 +23,12 @@ namespace WildBoar
             {
                 var lblInfo = new Label { Text = "Выберите настройки для сброса:", Dock = DockStyle.Top, Padding = new Padding(16, 14, 16, 8), AutoSize = true, Font = cbFont };
                 var table = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 1, AutoSize = true, Padding = new Padding(24, 4, 16, 8) };
-                AddCheckRow(table, "Панель инструментов (WildBoar.csv)", "удаляются только панели с WB API");
-                AddCheckRow(table, "Панель плагинов (WildBoarPluginBar.csv)", "пользовательские панели не затрагиваются");
-                AddCheckRow(table, "Меню WildBoar (WildBoarMenu.csv)", "восстановятся настройки по умолчанию");
-                AddCheckRow(table, "Горячие клавиши (WildBoarShortcut.cs)", "пользовательские клавиши не затрагиваются");
-                AddCheckRow(table, "Кэш мини-фич (ribbon.wb)", "после сброса скачается актуальная версия");
-                AddCheckRow(table, "Быстрый запуск (quicklaunch_*.wbc)", "связи типов файлов с плагинами, настроенные вручную");
+                AddCheckRow(table, Module1.ResolveLogPrefix<string>(unchecked((2908007351u ^ 2911741455u) - 1996327010u) ^ 78853069u ^ 78853069u), "удаляются только панели с WB API");
+                AddCheckRow(table, Module1.nie<string>(unchecked((707914415u ^ 3174229171u) + 613731506u - 3056069039u)), "пользовательские панели не затрагиваются");
+                AddCheckRow(table, Module1.njj<string>(unchecked(137060696u - 3500098767u + 3198972455u) ^ 703437015u ^ 703437015u), "восстановятся настройки по умолчанию");
+                AddCheckRow(table, Module1.GetDigitsSettingKey<string>(unchecked((2630260554u ^ 4070127999u) - 2513987091u) ^ 367631198u ^ 367631198u), "пользовательские клавиши не затрагиваются");
+                AddCheckRow(table, Module1.niq<string>(unchecked(886886885u - 1021902559u)), "после сброса скачается актуальная версия");
+                AddCheckRow(table, Module1.nir<string>(unchecked(1611808220u - 1238727613u)), "связи типов файлов с плагинами, настроенные вручную");
 
                 // With RightToLeft flow, the first button added sits rightmost, so Cancel appears
                 // to the right of OK.

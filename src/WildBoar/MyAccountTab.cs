@@ -378,7 +378,7 @@ namespace WildBoar
             };
 
             _btnChangePwd = new Button { Text = "Change", Width = 100, Height = 28, Font = _font };
-            _btnChangePwd.Click += OnChangePasswordClick;
+            _btnChangePwd.Click += OnChangePassword;
 
             _pwdStatus = new Label
             {

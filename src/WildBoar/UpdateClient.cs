@@ -143,7 +143,8 @@ namespace WildBoar
             {
                 // FetchString folds every HTTP failure into null, so a rate limit during the check
                 // is reported as NetworkError.
-                string json = await UpdateClient.FetchString(UpdateClient.PrimaryServerUrl(), Module1.FetchText<string>(3110566707u ^ 3607210841u ^ 3277441731u ^ 3277441731u), 3);
+                // The manifest's place on the server is the path the client names for it.
+                string json = await UpdateClient.FetchString(UpdateClient.PrimaryServerUrl(), UpdateClient.ManifestPath, 3);
                 if (json == null)
                 {
                     res.Status = UpdateClient.CheckStatus.NetworkError;
