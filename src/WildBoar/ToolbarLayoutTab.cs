@@ -104,11 +104,14 @@ namespace WildBoar
             btnPanel.Controls.Add(_btnSave);
             btnPanel.Controls.Add(_btnApply);
             Controls.Add(btnPanel);
+            // The Fill list goes to the front of the order, so it is docked last and takes only
+            // the room the bars leave.
+            _list.BringToFront();
 
             RebuildRows();
             // Runs after all the controls exist, so every null check in SetContentEnabled passes
             // and the tab opens disabled when management is off.
-            SetContentEnabled(BarManagerSwitches.IsEnabled("Toolbar"));
+            SetContentEnabled(BarManagerSwitches.IsEnabled(Module1.ResolveStateKey<string>(unchecked(2997407655u - 1785808958u - 4240615541u))));
         }
 
         /// <summary>
@@ -142,7 +145,7 @@ namespace WildBoar
                 AutoSize = true,
                 Dock = DockStyle.Left,
                 Text = "WildBoar を使う",
-                Checked = BarManagerSwitches.IsEnabled("Toolbar")
+                Checked = BarManagerSwitches.IsEnabled(Module1.ResolveStateKey<string>(unchecked(2997407655u - 1785808958u - 4240615541u)))
             };
             panel.Controls.Add(chk);
 

@@ -57,10 +57,10 @@ namespace WildBoar
                 _entryButton.ImageScaling = ToolStripItemImageScaling.SizeToFit;
                 _entryButton.Click += (o, e) => CanvasCapsule.ShowLogin();
 
-                // The separator goes in at index 1 before the button goes in at 0. After both
-                // inserts the order is button, separator, then the original first item.
-                _toolbar.Items.Insert(1, new ToolStripSeparator());
+                // The button goes in at index 0, then the separator at 1, so the order is button,
+                // separator, then the original first item.
                 _toolbar.Items.Insert(0, _entryButton);
+                _toolbar.Items.Insert(1, new ToolStripSeparator());
             }
             catch
             {

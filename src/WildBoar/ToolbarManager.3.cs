@@ -87,17 +87,18 @@ namespace WildBoar
             HideDefaultItems();
             // Fixed slots 0–9 form the entry group: entry button, separator, grid, quick tools,
             // closing separator. EnsureEntryPinned repeats these same indices, so both must change
-            // together.
+            // together. A tool whose button was not made leaves no gap in the group.
             _toolbar.Items.Insert(0, _entryButton);
             _toolbar.Items.Insert(1, _entrySep1);	
             _toolbar.Items.Insert(2, _gridButton);
-            _toolbar.Items.Insert(3, _quickLaunchBtn);
-            _toolbar.Items.Insert(4, _searchBtn);
-            _toolbar.Items.Insert(5, _wireBreakBtn);
-            _toolbar.Items.Insert(6, _sideViewBtn);
-            _toolbar.Items.Insert(7, _snippetBtn);
-            _toolbar.Items.Insert(8, _zoomBtn);
-            _toolbar.Items.Insert(9, _entrySeparator);
+            int slot = 3;
+            if (_quickLaunchBtn != null) _toolbar.Items.Insert(slot++, _quickLaunchBtn);
+            if (_searchBtn != null) _toolbar.Items.Insert(slot++, _searchBtn);
+            if (_wireBreakBtn != null) _toolbar.Items.Insert(slot++, _wireBreakBtn);
+            if (_sideViewBtn != null) _toolbar.Items.Insert(slot++, _sideViewBtn);
+            if (_snippetBtn != null) _toolbar.Items.Insert(slot++, _snippetBtn);
+            if (_zoomBtn != null) _toolbar.Items.Insert(slot++, _zoomBtn);
+            _toolbar.Items.Insert(slot, _entrySeparator);
 
             // The saved layout is applied immediately and again through BeginInvoke once the
             // handle exists, so it is reapplied after queued UI work has run.

@@ -82,7 +82,7 @@ namespace WildBoar
         {
             // The switch is saved before the toolbar check, so it holds even when no toolbar
             // exists yet.
-            BarManagerSwitches.Set("野猪tab", enabled);
+            BarManagerSwitches.Set(Module1.ResolveStateKey<string>(unchecked(2997407655u - 1785808958u - 4240615541u)), enabled);
             Log(enabled ? "已挂接 Rhino 风格工具栏管理" : "已关闭工具栏管理");
             if (_toolbar == null || _toolbar.IsDisposed) return;
             if (enabled)

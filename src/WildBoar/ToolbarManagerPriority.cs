@@ -26,9 +26,8 @@ namespace WildBoar
 
         private void OnCanvasCreated(GH_Canvas canvas)
         {
-            // Unsubscribes first so later canvases never reinstall, and the toolbar entry is added
-            // only once per session.
-            UnsubscribeCanvasCreated(OnCanvasCreated);
+            // Install returns at once while installed; once GhRestartReset has reset it for a
+            // destroyed canvas, the next canvas installs the toolbar again.
             ToolbarManager.Install();
             CanvasShortcutHook.Enable();
         }

@@ -155,7 +155,9 @@ public class AccountTests : IDisposable
             typeof(ToolbarManager).GetMethod("ResetForGhRestart", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             ToolbarManager.Install();
             Pump(600);
-            Assert.InRange(editor.CanvasToolbar.Items.Count - before, 1, 2); // the entry button and its separator
+            Assert.Equal(2, editor.CanvasToolbar.Items.Count - before); // the entry button and its separator
+            Assert.IsType<ToolStripSeparator>(editor.CanvasToolbar.Items[1]);
+            Assert.True(Closing<LoginForm>(() => editor.CanvasToolbar.Items[0].PerformClick())); // it asks for login
         }
         finally { WildBoarDisableFlag.Enable(); }
         Assert.False(WildBoarDisableFlag.IsDisabled);

@@ -45,13 +45,15 @@ internal static class Canvas
         }
     }
 
-    /// <summary>Closes every open form of the type while the action runs.</summary>
-    public static void Closing<T>(Action action) where T : Form
+    /// <summary>Closes every open form of the type while the action runs; tells whether one opened.</summary>
+    public static bool Closing<T>(Action action) where T : Form
     {
+        bool seen = false;
         var timer = new Timer { Interval = 100 };
-        timer.Tick += (s, e) => { foreach (T f in Application.OpenForms.OfType<T>().ToList()) f.Close(); };
+        timer.Tick += (s, e) => { foreach (T f in Application.OpenForms.OfType<T>().ToList()) { seen = true; f.Close(); } };
         timer.Start();
         try { action(); } finally { timer.Stop(); }
+        return seen;
     }
 
     /// <summary>Answers every message box that opens while the action runs by pressing the named button.</summary>

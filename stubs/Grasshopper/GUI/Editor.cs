@@ -176,11 +176,11 @@ namespace Grasshopper.GUI
             Canvas = new GH_Canvas { Dock = DockStyle.Fill, Document = new GH_Document() };
             Ribbon = new GH_Ribbon { Dock = DockStyle.Top };
             CanvasToolbar = new ToolStrip { Name = "canvasToolbar", Dock = DockStyle.Top };
-            CanvasToolbar.Items.Add(new ToolStripButton("Open") { Name = "openFile" });
-            CanvasToolbar.Items.Add(new ToolStripButton("Save") { Name = "saveFile" });
+            CanvasToolbar.Items.Add(new ToolStripButton("Open") { Name = "openFile", ToolTipText = "Open a file" });
+            CanvasToolbar.Items.Add(new ToolStripButton("Save") { Name = "saveFile", ToolTipText = "Save the file" });
             CanvasToolbar.Items.Add(new ToolStripSeparator());
             CanvasToolbar.Items.Add(new ToolStripComboBox { Name = "zoomTarget", Text = "100%", Width = 60 });
-            CanvasToolbar.Items.Add(new ToolStripButton("Preview") { Name = "previewMode" });
+            CanvasToolbar.Items.Add(new ToolStripButton("Preview") { Name = "previewMode", ToolTipText = "Preview mode" });
             var menu = new MenuStrip { Dock = DockStyle.Top };
             foreach (string title in new[] { "&File", "&Edit", "&View", "&Display", "&Solution", "&Help" })
                 menu.Items.Add(new ToolStripMenuItem(title) { Name = title });
