@@ -18,7 +18,10 @@ internal static class Program
     private static int Main(string[] args)
     {
         Assembly plugin = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WildBoar.dll"));
-        Type[] types = plugin.GetTypes();
+        Type[] types;
+        // Types built on WPF don't load under Mono; the rest of the plug-in does.
+        try { types = plugin.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
         if (args.Length > 0 && args[0] == "solve")
             return Solve(types, args.Skip(1).ToArray());
 

@@ -8,18 +8,26 @@ using Xunit;
 
 public class ResourceTests
 {
+    /// <summary>The plug-in's types that load here: those built on WPF don't under Mono.</summary>
+    private static System.Collections.Generic.IEnumerable<System.Type> LoadableTypes(Assembly a)
+    {
+        try { return a.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+    }
+
     [Fact]
     public void EveryEmbeddedImageAndTypedResourceLoads()
     {
         Assembly plugin = typeof(WB_Component).Assembly;
-        string[] sets = plugin.GetManifestResourceNames().Where(n => n.EndsWith(".resources")).ToArray();
+        // Not the compiled WPF pages (.g.resources).
+        string[] sets = plugin.GetManifestResourceNames().Where(n => n.EndsWith(".resources") && !n.EndsWith(".g.resources")).ToArray();
         Assert.Equal(5, sets.Length);
         foreach (string name in sets)
             using (var reader = new ResourceReader(plugin.GetManifestResourceStream(name)))
                 foreach (DictionaryEntry entry in reader)
                     Assert.True(entry.Value is Bitmap || entry.Value is Icon, name + " " + entry.Key);
 
-        foreach (System.Type type in plugin.GetTypes().Where(t => t.Name == "Resources"))
+        foreach (System.Type type in LoadableTypes(plugin).Where(t => t.Name == "Resources"))
             foreach (PropertyInfo p in type.GetProperties(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(p => p.PropertyType != typeof(ResourceManager) && p.PropertyType != typeof(System.Globalization.CultureInfo)))
                 Assert.NotNull(p.GetValue(null));
     }
@@ -27,7 +35,7 @@ public class ResourceTests
     [Fact]
     public void EveryJoinedComponentHasItsIconAndAGuidThatParses()
     {
-        var types = typeof(WB_Component).Assembly.GetTypes()
+        var types = LoadableTypes(typeof(WB_Component).Assembly)
             .Where(t => typeof(Grasshopper.Kernel.GH_Component).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(System.Type.EmptyTypes) != null).ToList();
         Assert.True(types.Count >= 25, types.Count.ToString());
         foreach (System.Type type in types)

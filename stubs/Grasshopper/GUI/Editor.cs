@@ -30,6 +30,8 @@ namespace Grasshopper.GUI.Canvas
 
         public event DocumentChangedEventHandler DocumentChanged;
         public event CanvasPaintEventHandler CanvasPaintBegin;
+        /// <summary>Raised once the objects are drawn, while the graphics is still in canvas units.</summary>
+        public event CanvasPaintEventHandler CanvasPostPaintObjects;
         public event DocumentObjectsEventHandler Document_ObjectsAdded;
         public event DocumentObjectsEventHandler Document_ObjectsDeleted;
 
@@ -99,6 +101,7 @@ namespace Grasshopper.GUI.Canvas
             foreach (GH_CanvasChannel channel in new[] { GH_CanvasChannel.Wires, GH_CanvasChannel.Objects, GH_CanvasChannel.Overlay })
                 foreach (IGH_DocumentObject obj in Document.Objects)
                     obj.Attributes.RenderToCanvas(this, channel);
+            CanvasPostPaintObjects?.Invoke(this);
             Graphics.ResetTransform();
             Graphics = null;
         }
@@ -129,11 +132,20 @@ namespace Grasshopper.GUI.Canvas
                     Invalidate();
                     return;
                 }
+            // Pressing an object that did not answer starts the host's own drag.
+            if (e.Button == MouseButtons.Left && Document.Objects.Any(o => o.Attributes.Bounds.Contains(ev2.CanvasLocation)))
+                ActiveInteraction = new Interaction.GH_DragInteraction(this, ev2);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
+            // A hovered object sized by its edges is the one the canvas talks to while the mouse is at an edge.
+            if (e.Button == MouseButtons.None && ActiveInteraction == null && Document != null)
+            {
+                PointF at = Viewport.UnprojectPoint(e.Location);
+                ActiveObject = Document.Objects.LastOrDefault(o => o.Attributes is Kernel.Attributes.IGH_Sizable s && s.InSizingZone(at));
+            }
             ToInteraction((i, ev) => i.RespondToMouseMove(this, ev), e);
         }
 
@@ -167,7 +179,7 @@ namespace Grasshopper.GUI.Ribbon
 
 namespace Grasshopper.GUI
 {
-    public class GH_DocumentEditor : Form
+    public partial class GH_DocumentEditor : Form
     {
         public GH_DocumentEditor()
         {
@@ -188,7 +200,10 @@ namespace Grasshopper.GUI
             foreach (string item in new[] { "Canvas Widgets", "Draw Icons", "Show Tooltip", "Draw Fancy Wires", "Canvas Preview" })
                 display.DropDownItems.Add(new ToolStripMenuItem(item) { Name = item, CheckOnClick = true, Checked = true });
             // Docked controls stack from the last added: the menu on top, then ribbon, then toolbar.
-            Controls.Add(Canvas);
+            // The canvas sits in a panel of its own, as the host's does.
+            var canvasPanel = new Panel { Dock = DockStyle.Fill };
+            canvasPanel.Controls.Add(Canvas);
+            Controls.Add(canvasPanel);
             Controls.Add(CanvasToolbar);
             Controls.Add(Ribbon);
             Controls.Add(menu);

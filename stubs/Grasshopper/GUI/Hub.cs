@@ -211,7 +211,7 @@ namespace Grasshopper.GUI
         public const TextRenderingHint GH_CrispText = TextRenderingHint.ClearTypeGridFit;
     }
 
-    public static class GH_GraphicsUtil
+    public static partial class GH_GraphicsUtil
     {
         /// <summary>Marks an obsolete type's icon with a red stroke.</summary>
         public static void RenderObjectOverlay(Graphics g, IGH_ObjectProxy proxy, Rectangle icon)

@@ -124,6 +124,12 @@ namespace GH_IO.Serialization
             }
         }
 
+        protected void CopyFrom(GH_Chunk other)
+        {
+            foreach (KeyValuePair<string, object> item in other._items) _items[item.Key] = item.Value;
+            foreach (KeyValuePair<string, GH_Chunk> chunk in other._chunks) _chunks[chunk.Key] = chunk.Value;
+        }
+
         internal static GH_Chunk Load(BinaryReader r, string name)
         {
             var chunk = new GH_Chunk(name);
@@ -149,6 +155,29 @@ namespace GH_IO.Serialization
                 chunk._chunks[key] = Load(r, r.ReadString());
             }
             return chunk;
+        }
+    }
+
+    /// <summary>A chunk of its own, outside any archive, written as XML text and read back from it.</summary>
+    public class GH_LooseChunk : GH_Chunk
+    {
+        public GH_LooseChunk(string name) : base(name) { }
+
+        public void SetDrawingColor(string name, System.Drawing.Color value) => SetInt32(name, value.ToArgb());
+        public System.Drawing.Color GetDrawingColor(string name) => System.Drawing.Color.FromArgb(GetInt32(name));
+
+        /// <summary>The chunk's items in the stand-in's binary layout, as base-64 text in one element.</summary>
+        public string Serialize_Xml()
+        {
+            var bytes = new MemoryStream();
+            using (var w = new BinaryWriter(bytes)) Save(w);
+            return new System.Xml.Linq.XElement("chunk", new System.Xml.Linq.XAttribute("name", Name), Convert.ToBase64String(bytes.ToArray())).ToString();
+        }
+
+        public void Deserialize_Xml(string xml)
+        {
+            byte[] bytes = Convert.FromBase64String(System.Xml.Linq.XElement.Parse(xml).Value);
+            using (var r = new BinaryReader(new MemoryStream(bytes))) CopyFrom(Load(r, Name));
         }
     }
 

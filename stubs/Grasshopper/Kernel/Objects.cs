@@ -55,7 +55,7 @@ namespace Grasshopper.Kernel
 
     public delegate void SolutionExpiredEventHandler(IGH_DocumentObject sender, GH_SolutionExpiredEventArgs e);
 
-    public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
+    public abstract partial class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
     {
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory) { }

@@ -73,7 +73,7 @@ namespace Grasshopper.Kernel
         /// <summary>What the host does when it loads a plug-in: one proxy per public object type it can make.</summary>
         public void LoadAssembly(Assembly assembly)
         {
-            foreach (Type t in assembly.GetTypes())
+            foreach (Type t in LoadableTypes(assembly))
             {
                 if (t.IsAbstract || !t.IsPublic || !typeof(GH_DocumentObject).IsAssignableFrom(t) || t.GetConstructor(Type.EmptyTypes) == null) continue;
                 try
@@ -85,10 +85,17 @@ namespace Grasshopper.Kernel
             }
         }
 
+        /// <summary>The assembly's types that load here; those built on a framework this machine lacks (WPF under Mono) are left out.</summary>
+        internal static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+        }
+
         /// <summary>The plug-in's own description: the first GH_AssemblyInfo type in the assembly.</summary>
         internal static GH_AssemblyInfo AssemblyInfoOf(Assembly assembly)
         {
-            Type info = assembly.GetTypes().FirstOrDefault(t => !t.IsAbstract && typeof(GH_AssemblyInfo).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null);
+            Type info = LoadableTypes(assembly).FirstOrDefault(t => !t.IsAbstract && typeof(GH_AssemblyInfo).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null);
             return info == null ? null : (GH_AssemblyInfo)Activator.CreateInstance(info);
         }
 

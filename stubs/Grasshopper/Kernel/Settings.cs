@@ -32,13 +32,16 @@ namespace Grasshopper.Kernel
 
         public string GetValue(string key, string fallback) => Get(key, fallback, s => s);
         public bool GetValue(string key, bool fallback) => Get(key, fallback, bool.Parse);
-        public int GetValue(string key, int fallback) => Get(key, fallback, s => int.Parse(s, CultureInfo.InvariantCulture));
+        // A whole number written as a double reads back as an int.
+        public int GetValue(string key, int fallback) => Get(key, fallback, s => (int)double.Parse(s, CultureInfo.InvariantCulture));
+        public System.Drawing.Color GetValue(string key, System.Drawing.Color fallback) => Get(key, fallback, s => System.Drawing.Color.FromArgb(int.Parse(s, CultureInfo.InvariantCulture)));
         public double GetValue(string key, double fallback) => Get(key, fallback, s => double.Parse(s, CultureInfo.InvariantCulture));
 
         public void SetValue(string key, string value) => Set(key, value ?? "");
         public void SetValue(string key, bool value) => Set(key, value.ToString());
         public void SetValue(string key, int value) => Set(key, value.ToString(CultureInfo.InvariantCulture));
         public void SetValue(string key, double value) => Set(key, value.ToString("R", CultureInfo.InvariantCulture));
+        public void SetValue(string key, System.Drawing.Color value) => Set(key, value.ToArgb().ToString(CultureInfo.InvariantCulture));
 
         public void DeleteValue(string key)
         {

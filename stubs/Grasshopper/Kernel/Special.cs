@@ -14,7 +14,7 @@ namespace Grasshopper.Kernel.Special
 
         public string UserText { get; set; } = "";
 
-        public override void CreateAttributes() => m_attributes = new GH_Attributes<GH_Panel>(this);
+        public override void CreateAttributes() => m_attributes = new Attributes.GH_ResizableAttributes<GH_Panel>(this);
 
         protected override void CollectPersistentData() => m_data.Append(new GH_String(UserText), new GH_Path(0));
     }

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace norneVik.Rhino.SnappingGecko
 {
     /// <summary>
-    /// Only tells equal from unequal: every unequal pair returns 1 whichever argument is larger, so
-    /// Compare(a,b) and Compare(b,a) both give 1 and sorting with it yields no meaningful order.
+    /// Orders as the keys do, but never answers 0: an equal key ranks after the ones already
+    /// there, so a sorted list takes duplicate keys.
     /// </summary>
     public class EqualityComparer<T> : IComparer<T> where T : IComparable
     {
@@ -16,9 +16,9 @@ namespace norneVik.Rhino.SnappingGecko
             // Throws NullReferenceException when x is a null reference.
             int nOrder = x.CompareTo(y);
             if (nOrder == 0)
-                return 0;
-            else
                 return 1;
+            else
+                return nOrder;
         }
         #endregion
     }

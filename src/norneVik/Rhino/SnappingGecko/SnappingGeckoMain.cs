@@ -253,24 +253,29 @@ namespace norneVik.Rhino.SnappingGecko
             sgSnapToEdgesMenuItem.Checked = SnapSettings.Instance.SnapToEdges;
             sgSnapToCentersMenuItem.Checked = SnapSettings.Instance.SnapToCenters;
             sgSnapToWiresMenuItem.Checked = SnapSettings.Instance.SnapToWires;
+            // The kinds are greyed while the global toggle is off.
+            sgSnapToEdgesMenuItem.Enabled = sgSnapToCentersMenuItem.Enabled = sgSnapToWiresMenuItem.Enabled = SnapSettings.Instance.GlobalToggle;
         }
 
         private void SgSnapToWiresMenuItem_Click(object sender, EventArgs e)
         {
             if (sender is ToolStripMenuItem menuItem)
                 SnapSettings.Instance.SnapToWires = menuItem.Checked;
+            ToggleSnappingGecko(Activated);
         }
 
         private void SgSnapToCentersMenuItem_Click(object sender, EventArgs e)
         {
             if (sender is ToolStripMenuItem menuItem)
                 SnapSettings.Instance.SnapToCenters = menuItem.Checked;
+            ToggleSnappingGecko(Activated);
         }
 
         private void SgSnapToEdgesMenuItem_Click(object sender, EventArgs e)
         {
             if (sender is ToolStripMenuItem menuItem)
                 SnapSettings.Instance.SnapToEdges = menuItem.Checked;
+            ToggleSnappingGecko(Activated);
         }
 
         private void SgGlobalToggleMenuItem_Click(object sender, EventArgs e)
@@ -279,6 +284,8 @@ namespace norneVik.Rhino.SnappingGecko
                 return;
 
             SnapSettings.Instance.GlobalToggle = menuItem.Checked;
+            // The canvas is hooked or let go as snapping turns on or off.
+            ToggleSnappingGecko(Activated);
 
             // The per-kind items are greyed out while the global toggle is off, but their stored
             // values are kept.

@@ -27,12 +27,11 @@ namespace norneVik.Rhino.SnappingGecko.Settings
         public bool GlobalToggle
         {
             get => _GlobalToggle;
-            // Unlike the other setters, this one only raises the event. The value reaches the host
-            // settings on the next SaveSettings call from any other setter or from ResetSettings.
             set
             {
                 _GlobalToggle = value;
                 OnPropertyChanged(nameof(GlobalToggle));
+                SaveSettings();
             }
         }
         private bool _GlobalToggle;

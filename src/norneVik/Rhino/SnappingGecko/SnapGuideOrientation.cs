@@ -1,0 +1,9 @@
+namespace norneVik.Rhino.SnappingGecko
+{
+    /// <summary>A horizontal guide holds a Y, a vertical one an X.</summary>
+    public enum SnapGuideOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}
