@@ -35,8 +35,6 @@ public class AccountTests : IDisposable
     private static string Token(uint key) =>
         (string)typeof(WB_Component).Assembly.GetType("Module1").GetMethod("Token", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "#" + key });
 
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
     private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
     [Fact]
@@ -152,7 +150,7 @@ public class AccountTests : IDisposable
             Assert.True(WildBoarDisableFlag.IsDisabled);
             var editor = new GH_DocumentEditor();
             int before = editor.CanvasToolbar.Items.Count;
-            typeof(ToolbarManager).GetMethod("ResetForGhRestart", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            ToolbarManager.ResetForGhRestart();
             ToolbarManager.Install();
             Pump(600);
             Assert.Equal(2, editor.CanvasToolbar.Items.Count - before); // the entry button and its separator

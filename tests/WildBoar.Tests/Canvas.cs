@@ -63,14 +63,15 @@ internal static class Canvas
         timer.Tick += (s, e) =>
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().FullName.Contains("MessageBox")).ToList())
-                Descendants(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+                All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
         };
         timer.Start();
         try { action(); } finally { timer.Stop(); }
     }
 
-    private static System.Collections.Generic.IEnumerable<Control> Descendants(Control root) =>
-        root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+    /// <summary>Every control inside the root, at any depth.</summary>
+    public static System.Collections.Generic.IEnumerable<Control> All(Control root) =>
+        root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     /// <summary>Lets queued timers and posted calls run for a while.</summary>
     public static void Pump(int ms)

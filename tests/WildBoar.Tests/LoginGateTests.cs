@@ -6,6 +6,7 @@ using AlneVia;
 using Grasshopper;
 using WildBoar;
 using Xunit;
+using static Canvas;
 using static Solver;
 
 /// <summary>The login gate against the stand-in sign-in server, which refuses everyone.</summary>
@@ -20,8 +21,6 @@ public class LoginGateTests : IDisposable
         Instances.Settings.DeleteValue("WildBoar:AuthServer");
         _server.Dispose();
     }
-
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     /// <summary>Runs the gate, answering its form with the user name and password; gives what the form said.</summary>
     private static (bool passed, string said) TryGate(string user, string password)

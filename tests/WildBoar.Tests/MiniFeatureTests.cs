@@ -28,8 +28,6 @@ public class MiniFeatureTests
         Instances.ComponentServer.LoadAssembly(typeof(GhMiniFeatures).Assembly);
     }
 
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
     private static void Enter(Control box) => Key(box, Keys.Return);
 
     [Fact]
@@ -183,7 +181,7 @@ public class MiniFeatureTests
     [Fact]
     public void TheToolbarCalculatorEvaluatesAsYouType()
     {
-        typeof(ToolbarManager).GetMethod("ResetForGhRestart", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        ToolbarManager.ResetForGhRestart();
         ToolbarManager.Install(); // as at load, on the editor's canvas toolbar
         Pump(600);
         ToolbarCalculator.SetEnabled(true);

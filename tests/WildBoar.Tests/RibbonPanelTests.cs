@@ -15,11 +15,6 @@ using static Canvas;
 /// <summary>Ribbon tabs, canvas widgets, the side panel and the display menu item on a stand-in editor.</summary>
 public class RibbonPanelTests
 {
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-    private static void Reset(Type manager) =>
-        manager.GetMethod("ResetForGhRestart", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-
     private static void Click(Control c) =>
         typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty });
 
@@ -29,7 +24,7 @@ public class RibbonPanelTests
         Instances.ComponentServer.LoadAssembly(typeof(GhMiniFeatures).Assembly);
         var editor = new GH_DocumentEditor();
         editor.Ribbon.PopulateRibbon();
-        Reset(typeof(PluginBarManager));
+        PluginBarManager.ResetForGhRestart();
         PluginBarManager.RestoreDefaults();
         PluginBarManager.SetEnabled(true);
         List<string> before = editor.Ribbon.Tabs.Select(t => t.NameFull).ToList();
@@ -69,7 +64,7 @@ public class RibbonPanelTests
     public void WidgetVisibilityIsSavedAndAppliedWhenTheListIsMade()
     {
         var editor = new GH_DocumentEditor();
-        Reset(typeof(WidgetLayoutManager));
+        WidgetLayoutManager.ResetForGhRestart();
         WidgetLayoutManager.Install();
         List<WidgetItemState> states = WidgetLayoutManager.GetCurrentStates();
         states.Single(s => s.Name == "Compass").Visible = false;
@@ -78,7 +73,7 @@ public class RibbonPanelTests
 
         // A new canvas makes its own list; the saved visibility is applied to it.
         var next = new GH_DocumentEditor();
-        Reset(typeof(WidgetLayoutManager));
+        WidgetLayoutManager.ResetForGhRestart();
         WidgetLayoutManager.Install();
         List<IGH_Widget> made = next.Canvas.Widgets;
         Pump(500);

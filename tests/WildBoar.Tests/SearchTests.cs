@@ -28,8 +28,6 @@ public class SearchTests
         Instances.ComponentServer.LoadAssembly(typeof(GhMiniFeatures).Assembly);
     }
 
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
     /// <summary>Double-clicks empty canvas, types into the search box that opens and presses Enter.</summary>
     private int _clickY = 0;
 

@@ -21,8 +21,6 @@ public class ShortcutMenuTests
     private readonly GH_DocumentEditor _editor = new GH_DocumentEditor();
     private GH_Canvas Cv => _editor.Canvas;
 
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
     private static CanvasShortcutEntry Entry(string id) => CanvasShortcutRegistry.Entries.Single(e => e.Id == id);
 
     [Fact]
@@ -97,16 +95,13 @@ public class ShortcutMenuTests
         Assert.Equal(Keys.None, Entry("align_top").Key);
     }
 
-    private static void Reset(Type manager) =>
-        manager.GetMethod("ResetForGhRestart", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-
     [Fact]
     public void TheMenuLayoutIsSavedReappliedAfterADocumentChangeAndSwitchedFromTheTab()
     {
         _editor.Show();
         try
         {
-            Reset(typeof(MenuManager));
+            MenuManager.ResetForGhRestart();
             MenuConfigDelete();
             MenuManager.Install();
             List<MenuItemState> states = MenuManager.GetCurrentStates();

@@ -20,7 +20,7 @@ public class ToolbarHubTests : IDisposable
     {
         Instances.ComponentServer.LoadAssembly(typeof(ToolbarManager).Assembly);
         ToolbarLayoutConfig.Delete();
-        typeof(ToolbarManager).GetMethod("ResetForGhRestart", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        ToolbarManager.ResetForGhRestart();
         _priority.PriorityLoad();
     }
 
@@ -37,8 +37,6 @@ public class ToolbarHubTests : IDisposable
         Pump(600);
         return editor;
     }
-
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     private static Button ButtonOf(Control root, string text) => All(root).OfType<Button>().First(b => b.Text == text);
 
