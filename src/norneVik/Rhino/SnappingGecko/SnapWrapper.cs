@@ -74,10 +74,11 @@ namespace norneVik.Rhino.SnappingGecko
         {
             SnapSettings s = SnapSettings.Instance;
             if (canvas.Document == null) return;
+            RectangleF visible = VisibleCanvas(canvas);
             foreach (IGH_DocumentObject obj in canvas.Document.Objects)
             {
                 RectangleF b = obj.Attributes.Bounds;
-                if (_moved.Contains(obj.Attributes) || !b.IntersectsWith(VisibleCanvas(canvas))) continue;
+                if (_moved.Contains(obj.Attributes) || !b.IntersectsWith(visible)) continue;
                 if (s.SnapToEdges) _snaps.AddGuidesFromBounds(b, s.SnapToEdges_Distance, s.SnapToEdges_Pen);
                 if (s.SnapToCenters) _snaps.AddPivotGuides(Centre(b), b, s.SnapToCenters_Distance, s.SnapToCenters_Pen);
             }
@@ -118,8 +119,9 @@ namespace norneVik.Rhino.SnappingGecko
                 var horizontal = new SortedList<float, KeyValuePair<SnapGuide, SnapGuide>>(new EqualityComparer<float>());
                 var vertical = new SortedList<float, KeyValuePair<SnapGuide, SnapGuide>>(new EqualityComparer<float>());
                 float zoom = sender.Viewport.Zoom, radius = (float)SnapSettings.Instance.SnapRadius;
-                _snaps.FindHorizontalGuides(e.CanvasLocation, VisibleCanvas(sender), zoom, radius, delta, ref horizontal);
-                _snaps.FindVerticalGuides(e.CanvasLocation, VisibleCanvas(sender), zoom, radius, delta, ref vertical);
+                RectangleF visible = VisibleCanvas(sender);
+                _snaps.FindHorizontalGuides(e.CanvasLocation, visible, zoom, radius, delta, ref horizontal);
+                _snaps.FindVerticalGuides(e.CanvasLocation, visible, zoom, radius, delta, ref vertical);
                 _wireSnaps.FindGuides(zoom, delta, ref horizontal);
                 if (horizontal.Count > 0)
                 {
