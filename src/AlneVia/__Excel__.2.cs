@@ -84,6 +84,8 @@ namespace WildBoar
                     int colCount = lastCol - left + 1;
 
                     var dt = new DataTable(sheetName);
+                    dt.ExtendedProperties["FirstRow"] = top;
+                    dt.ExtendedProperties["FirstColumn"] = left;
 
                     // 添加列（列名以 Excel 风格命名：A, B, C...）
                     for (int c = 0; c < colCount; c++)
@@ -125,6 +127,8 @@ namespace WildBoar
                             lastCol = firstCol + 8 - 1;
 
                         var dt = new DataTable(sheetName);
+                        dt.ExtendedProperties["FirstRow"] = firstRow;
+                        dt.ExtendedProperties["FirstColumn"] = firstCol;
 
                         for (int c = firstCol; c <= lastCol; c++)
                             dt.Columns.Add(ColumnIndexToName(c - 1));

@@ -43,8 +43,8 @@ namespace WildBoar
             DA.GetData(3, ref sheetName);
 
             List<string> headers = new List<string>();
-            // The inputs at indices 4, 5 and 7 are read only when something is connected.
-            // Otherwise the defaults set above are kept.
+            // The inputs at indices 4, 5 and 7 are read only when something is connected, and 5
+            // also once a start cell was picked in the preview. Otherwise the defaults are kept.
             if (GetSourceCount(GetInputParams(GetParamServer())[4]) != 0)
             {
                 DA.GetDataList(4, headers);
@@ -56,7 +56,7 @@ namespace WildBoar
             }
 
             string startCell = "";
-            if (GetSourceCount(GetInputParams(GetParamServer())[5]) != 0)
+            if (GetSourceCount(GetInputParams(GetParamServer())[5]) != 0 || _startCellSetFromPreview)
             {
                 DA.GetData(5, ref startCell);
             }

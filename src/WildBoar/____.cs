@@ -16,6 +16,9 @@ namespace WildBoar
             // Unbinding first matters: Rows.Clear and Columns.Clear are not allowed while a
             // DataSource is set, and the rows below are added by hand.
             Grid.DataSource = null;
+            // A table that does not start at A1 says where it starts.
+            _firstRow = table.ExtendedProperties["FirstRow"] as int? ?? 1;
+            _firstCol = table.ExtendedProperties["FirstColumn"] as int? ?? 1;
             Grid.Rows.Clear();
             Grid.Columns.Clear();
 
@@ -70,9 +73,8 @@ namespace WildBoar
 
                 // 第0列：行号
                 DataGridViewTextBoxCell rowNumCell = new DataGridViewTextBoxCell();
-                // Row numbers are 1-based, while the grid index is one higher because of the
-                // header row.
-                rowNumCell.Value = r + 1;
+                // Each row is labelled with the sheet row it shows.
+                rowNumCell.Value = _firstRow + r;
                 rowNumCell.Style.BackColor = FakeHeaderBg;
                 rowNumCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
                 dgvRow.Cells.Add(rowNumCell);

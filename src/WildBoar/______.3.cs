@@ -94,12 +94,14 @@ namespace WildBoar
 
                     // If the first corner is below or right of the second, nothing is selected for
                     // that part.
-                    for (int r = row1; r <= row2; r++)
+                    // Sheet cells are found at their grid places: past the header row and column,
+                    // counted from the table's first cell.
+                    for (int r = row1 - _firstRow + 1; r <= row2 - _firstRow + 1; r++)
                     {
-                        if (r >= Grid.Rows.Count) continue;
-                        for (int c = col1; c <= col2; c++)
+                        if (r < 1 || r >= Grid.Rows.Count) continue;
+                        for (int c = col1 - _firstCol + 1; c <= col2 - _firstCol + 1; c++)
                         {
-                            if (c >= Grid.Columns.Count) continue;
+                            if (c < 1 || c >= Grid.Columns.Count) continue;
                             DataGridViewCell cell = Grid.Rows[r].Cells[c];
                             cell.Selected = true;
                         }

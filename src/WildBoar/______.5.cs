@@ -108,10 +108,9 @@ namespace WildBoar
                 {
                     return;
                 }
-                // The column index is shifted down by one before naming and the row index is used
-                // as is; for example, column 3 and row 5 give the name of column 2 followed by
-                // "5".
-                Owner._startCell = 表格预览窗口.ColumnIndexToName(GetColumnIndex(e) - 1) + GetRowIndex(e).ToString();
+                // The grid place is counted from the table's first cell; for a table starting at
+                // C3, column 2 and row 2 give "D4".
+                Owner._startCell = 表格预览窗口.ColumnIndexToName(Owner._firstCol + GetColumnIndex(e) - 2) + (Owner._firstRow + GetRowIndex(e) - 1).ToString();
                 Owner._lblStart.Text = Module1.nir<string>(unchecked(1178680945u - 508004791u) ^ 2562550163u ^ 1803400933u ^ 3513432164u ^ 3513432164u) + Owner._startCell;
                 // Copied to a local before the null check, so a handler removed between the check
                 // and the call cannot cause a null invocation.

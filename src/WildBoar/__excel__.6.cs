@@ -80,11 +80,11 @@ namespace WildBoar
                         .ToList();
                 }
 
-                string port2Name = (ReadParamItem(2) ?? "").Trim();
-                // The input 2 text must equal a listed file name exactly, ignoring case. Otherwise
-                // the first listed file is preselected.
+                // The file that input 2 resolved to, the one shown, is preselected. Otherwise the
+                // first listed file is.
+                string shownFile = Path.GetFileName(filePaths[0]);
                 string selectedFile = allFileNames.FirstOrDefault(n =>
-                                          string.Equals(n, port2Name, StringComparison.OrdinalIgnoreCase))
+                                          string.Equals(n, shownFile, StringComparison.OrdinalIgnoreCase))
                                    ?? allFileNames.FirstOrDefault() ?? "";
 
                 var (firstDt, sheets) = ReadFilePreview(filePaths[0], sheetName);

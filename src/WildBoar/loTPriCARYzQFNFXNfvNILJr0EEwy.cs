@@ -22,6 +22,7 @@ namespace WildBoar
 		private readonly CheckBox _chkSetStart;
 		private readonly Label _lblStart;
 		private string _startCell; // 当前起点单元格，null 表示 A1
+		private int _firstRow = 1, _firstCol = 1; // the sheet row and column of the table's first cell
 
 		// Windows 自然排序比较
 		[DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]

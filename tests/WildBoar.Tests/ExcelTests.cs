@@ -178,6 +178,90 @@ public class ExcelTests : IDisposable
         Assert.Equal("C5:C5", range.PersistentData.AllData(true).Single().ToString());
     }
 
+    /// <summary>Clicks the grid cell that shows the text, as the mouse does.</summary>
+    private static void ClickCell(System.Windows.Forms.DataGridView grid, string text)
+    {
+        var cell = grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().SelectMany(r => r.Cells.Cast<System.Windows.Forms.DataGridViewCell>())
+            .First(k => k.ColumnIndex > 0 && k.RowIndex > 0 && (k.Value as string) == text);
+        System.Drawing.Rectangle at = grid.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, false);
+        foreach (string what in new[] { "Down", "Up", "Click" })
+            Canvas.Mouse(grid, what, System.Windows.Forms.MouseButtons.Left, at.X + at.Width / 2, at.Y + at.Height / 2);
+    }
+
+    private static System.Windows.Forms.CheckBox Box(System.Windows.Forms.Form form, string text) =>
+        Canvas.All(form).OfType<System.Windows.Forms.CheckBox>().Single(b => b.Text == text);
+
+    [Fact]
+    public void TheStartCellPickedInTheWriterPreviewIsWhereTheNextWriteStarts()
+    {
+        var c = Write(Table(new[] { "a", "b" }));
+        Press(c, 0, 2);
+        var form = OpenForm<表格预览窗口>();
+        System.Windows.Forms.Application.DoEvents();
+        Box(form, "启用").Checked = true;
+        ClickCell(GridOf(form), "b");
+        Assert.Equal("A2", form.StartCell);
+        form.Close();
+        // The next write, with the start cell left unwired.
+        Solve(c, Items(true), Items(_folder), Items("book"), Items("S1"));
+        string path = c.Params.Output[1].VolatileData.AllData(true).Single().ToString();
+        Assert.Equal("a|a|b", Cell(path, "A1") + "|" + Cell(path, "A2") + "|" + Cell(path, "A3"));
+    }
+
+    [Fact]
+    public void TheReaderPreviewPreselectsAndKeepsTheFileTheInputNames()
+    {
+        foreach (string name in new[] { "a", "in" })
+            using (var package = new ExcelPackage(new FileInfo(Path.Combine(_folder, name + ".xlsx"))))
+            {
+                package.Workbook.Worksheets.Add("S1").Cells["A1"].Value = name;
+                package.Save();
+            }
+        var c = new 读取Excel文件();
+        Solve(c, Items(false), Items(_folder), Items("in"));
+        string preselected = null;
+        var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (s, e) =>
+        {
+            var form = OpenForm<表格预览窗口>();
+            if (form == null || !form.Visible) return;
+            timer.Stop();
+            preselected = form.SelectedFile;
+            form.Close();
+        };
+        timer.Start();
+        Press(c, 0, 2);
+        Assert.Equal("in.xlsx", preselected);
+        var file = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)c.Params.Input[2];
+        Assert.Equal("in", file.PersistentData.AllData(true).Single().ToString());
+    }
+
+    [Fact]
+    public void TheWriterPreviewNamesTheSheetCellsOfATableThatStartsAtTheStartCell()
+    {
+        var c = new 写入Excel文件();
+        var tree = (Grasshopper.Kernel.GH_PersistentParam<GH_String>)c.Params.Input[6];
+        tree.PersistentData.Clear();
+        tree.PersistentData.AppendRange(new[] { new GH_String("a"), new GH_String("b") }, new GH_Path(0));
+        tree.PersistentData.AppendRange(new[] { new GH_String("c"), new GH_String("d") }, new GH_Path(1));
+        Wire(c, 5, "C3");
+        Solve(c, Items(false), Items(_folder), Items("blank"), Items("S1"));
+        Press(c, 0, 2);
+        var form = OpenForm<表格预览窗口>();
+        try
+        {
+            System.Windows.Forms.Application.DoEvents();
+            var grid = GridOf(form);
+            // The rows are labelled with the sheet rows they show, and the start cell is the one highlighted.
+            var selected = grid.SelectedCells.Cast<System.Windows.Forms.DataGridViewCell>().Single();
+            Assert.Equal("a", selected.Value);
+            Assert.Equal("3", grid[0, selected.RowIndex].Value.ToString());
+            ClickCell(grid, "d");
+            Assert.Equal("D4", form.StartCell);
+        }
+        finally { form?.Close(); }
+    }
+
     private static System.Collections.Generic.List<System.Windows.Forms.ToolStripMenuItem> MenuOf(Grasshopper.Kernel.GH_Component c)
     {
         var menu = new System.Windows.Forms.ContextMenuStrip();
