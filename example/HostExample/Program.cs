@@ -42,10 +42,21 @@ internal static class Program
             Console.Error.WriteLine("usage: solve COMPONENT NAME=VALUE ...");
             return 2;
         }
-        GH_Component component = types
-            .Where(t => typeof(GH_Component).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
-            .Select(t => (GH_Component)Activator.CreateInstance(t))
-            .FirstOrDefault(c => c.GetType().Name == args[0] || c.Name == args[0] || c.NickName == args[0]);
+        // Only the type asked for by its class name is made; asked for by name or nickname, each
+        // type is made in turn, and one whose constructor throws is named and skipped.
+        var candidates = types.Where(t => typeof(GH_Component).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
+        if (candidates.Any(t => t.Name == args[0])) candidates = candidates.Where(t => t.Name == args[0]).ToList();
+        GH_Component component = candidates
+            .Select(t =>
+            {
+                try { return (GH_Component)Activator.CreateInstance(t); }
+                catch (TargetInvocationException e)
+                {
+                    Console.Error.WriteLine(t.FullName + " not loaded: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message);
+                    return null;
+                }
+            })
+            .FirstOrDefault(c => c != null && (c.GetType().Name == args[0] || c.Name == args[0] || c.NickName == args[0]));
         if (component == null)
         {
             Console.Error.WriteLine("no component named " + args[0]);

@@ -27,7 +27,7 @@ namespace WildBoar
             }
             catch { return false; }
         }
-        private static string ResolveFullPath(string path, string fileName, bool ensureDir = true)
+        internal static string ResolveFullPath(string path, string fileName, bool ensureDir = true)
         {
             string datePrefix = DateTime.Now.ToString(Module1.GetLabelTooltip<string>(1630318914u ^ 657925132u ^ 3964276952u));
             if (string.IsNullOrWhiteSpace(path) && string.IsNullOrWhiteSpace(fileName)) return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), datePrefix + Module1.GetInputTooltip<string>(336983312u ^ 1552138124u));
@@ -52,7 +52,7 @@ namespace WildBoar
             // e.g. "??" gives the fallback.
             foreach (char ch in invalid) b = b.Replace(ch.ToString(), ""); return string.IsNullOrWhiteSpace(b) ? fallback : b;
         }
-        private static (string Name, string Warning) ValidateAndSanitizeFileName(string raw, string fallback)
+        internal static (string Name, string Warning) ValidateAndSanitizeFileName(string raw, string fallback)
         {
             if (string.IsNullOrWhiteSpace(raw)) return (fallback, null); string clean = raw.Trim();
             char[] a = Path.GetInvalidFileNameChars(); int j = 0; char ch; for (; j < a.Length; j++) { ch = a[j]; clean = clean.Replace(ch.ToString(), ""); }

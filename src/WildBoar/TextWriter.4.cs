@@ -62,27 +62,27 @@ namespace WildBoar
 
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
-            // Holds the index that AddTextParameter returns, so the tree input is always found by
+            // Holds the index that AddTextParameter returns, so the mode input is always found by
             // the index it was added at.
-            int treeIndex;
+            int modeIndex;
             unchecked
             {
                 // The switch is an item input that defaults to false.
                 pManager.AddBooleanParameter(Module1.GetUnknownTokenMessage<string>(85746705u ^ 149774870u), Module1.GetResultText<string>(2763343964u - 3122782078u), Module1.GetUnexpectedCharMessage<string>((270776332u ^ 1702136283u) - 1030049882u), GH_ParamAccess.item, false);
                 pManager.AddTextParameter(Module1.nki<string>(4130491635u - 3597409255u), Module1.nif<string>(3096433712u - 1589822763u ^ 3371343208u ^ 3371343208u), Module1.njv<string>((590403452u ^ 1956974837u) + 1560861078u + 2978517733u), GH_ParamAccess.item, Module1.nij<string>(859083480u + 1269570541u));
                 pManager.AddTextParameter(Module1.ResolveSearchText<string>(3345974309u - 224943688u - 296893560u), Module1.GetMissingParenMessage<string>(411092498u ^ 352761167u ^ 3039289400u ^ 3039289400u), Module1.GetDigitsSettingKey<string>(3200934060u - 608006917u + 2289347482u), GH_ParamAccess.item, "");
-                pManager.AddTextParameter(Module1.GetParseErrorMessage<string>(290617834u - 2465583992u + 3507825833u), Module1.niq<string>((2489949880u ^ 3419064328u) - 253888934u), Module1.ResolveLogSuffix<string>(868605376u + 1205890442u - 3193751872u ^ 2860510467u), GH_ParamAccess.item, "");
-                // This input takes a whole data tree instead of one item per solution.
-                treeIndex = pManager.AddTextParameter(Module1.ResolveLogSuffix<string>(285885233u + 2661495599u + 584159486u + 3349176905u), Module1.GetMissingParenMessage<string>(2441486804u ^ 4097932479u ^ 2003664708u), Module1.njr<string>(1937896154u + 932534857u), GH_ParamAccess.tree);
+                pManager.AddTextParameter(Module1.GetParseErrorMessage<string>(290617834u - 2465583992u + 3507825833u), Module1.niq<string>((2489949880u ^ 3419064328u) - 253888934u), Module1.ResolveLogSuffix<string>(868605376u + 1205890442u - 3193751872u ^ 2860510467u), GH_ParamAccess.tree, "");
+                // The text input above takes a whole data tree, so one solution writes all of it.
+                modeIndex = pManager.AddTextParameter(Module1.ResolveLogSuffix<string>(285885233u + 2661495599u + 584159486u + 3349176905u), Module1.GetMissingParenMessage<string>(2441486804u ^ 4097932479u ^ 2003664708u), Module1.njr<string>(1937896154u + 932534857u), GH_ParamAccess.item);
             }
-            // Inputs 0 and 3 stay required; 1, 2 and the tree input at 4 may be left unconnected.
+            // Inputs 0 and 3 stay required; 1, 2 and the mode input at 4 may be left unconnected.
             pManager[1].Optional = true;
             pManager[2].Optional = true;
             pManager[4].Optional = true;
 
-            // The calls below give the tree input one preset text item at path {0}, first clearing
+            // The calls below give the mode input one preset text item at path {0}, first clearing
             // whatever it holds.
-            object param = pManager[treeIndex];
+            object param = pManager[modeIndex];
 
             CallSite<Func<CallSite, object, object>> getFirstMember = CallSite<Func<CallSite, object, object>>.Create(
                 Binder.GetMember(CSharpBinderFlags.None, Module1.GetErrorText<string>(unchecked((1358432056u ^ 95684301u) + 3738836022u + 742600458u) ^ 110057773u ^ 110057773u), typeof(TextWriter),

@@ -33,17 +33,17 @@ namespace WildBoar
 
             // The preview is built before validation, so it reflects the input even when the file
             // name is rejected and nothing is written.
-            _lastPreview = JoinStrings(GetNewLine(), lines);
+            _lastPreview = 表格预览窗口.JoinStrings(GetNewLine(), lines);
 
             DateTime now = DateTime.Now;
-            var (sanitizedFile, error) = ValidateAndSanitizeFileName(file, now.ToString(Module1.nit<string>(2921139676u ^ 3505092124u)));
+            var (sanitizedFile, error) = 写入Excel文件.ValidateAndSanitizeFileName(file, now.ToString(Module1.nit<string>(2921139676u ^ 3505092124u)));
             if (error != null)
             {
                 DA.SetData(0, error);
                 return;
             }
 
-            var resolved = ResolveFullPath(folder, sanitizedFile, true);
+            var resolved = 写入Excel文件.ResolveFullPath(folder, sanitizedFile, true);
             if (string.IsNullOrEmpty(resolved))
             {
                 return;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
@@ -27,5 +29,72 @@ namespace WildBoar
         private void OnPickFolderClicked(object s, EventArgs e) { PickFolder(); }
         private void OnClearClicked(object s, EventArgs e) { ClearPathSelection(); }
 
+        /// <summary>
+        /// Shows the file as the write in the current mode would leave it; nothing is written.
+        /// </summary>
+        private void DoPreview()
+        {
+            RefreshPendingState();
+            string folder = GetParentFolder(_pendingFullPath) ?? "";
+            string file = Path.GetFileName(_pendingFullPath ?? "");
+            string content = BuildPreviewText();
+            Func<string, string> preview = f => BuildWritePreview(f, folder, content, _pendingMode);
+            using (var wb = new 文本预览窗口(preview(file), null, file, folder, preview))
+                wb.ShowDialog();
+        }
+
+        /// <summary>
+        /// The new lines go first, then the file's earlier text, all in one encoding.
+        /// </summary>
+        private static void WritePrepend(string path, List<string> lines, Encoding enc)
+        {
+            string existing = File.Exists(path) ? File.ReadAllText(path, enc) : "";
+            using (StreamWriter writer = new StreamWriter(path, false, enc))
+            {
+                foreach (string line in lines)
+                    writer.WriteLine(line);
+                writer.Write(existing);
+            }
+        }
+
+        private static string GetParentFolder(string path)
+        {
+            return string.IsNullOrEmpty(path) ? null : Path.GetDirectoryName(path);
+        }
+
+        private static bool IsNullOrWhiteSpace(string text)
+        {
+            return string.IsNullOrWhiteSpace(text);
+        }
+
+        /// <summary>
+        /// The same line break the previews join with.
+        /// </summary>
+        private static string GetNewLine()
+        {
+            return "\r\n";
+        }
+
+        /// <summary>
+        /// Call sites of PickFile (A), PickFolder (B) and ReadParamItem (C), made at first use.
+        /// </summary>
+        private static class DynamicCallSitesA
+        {
+            public static CallSite<Action<CallSite, object>> SetObjectSite, SetObjectSiteAlt;
+            public static CallSite<Func<CallSite, object, object>> GetObjectSite, GetObjectSiteAlt;
+        }
+
+        private static class DynamicCallSitesB
+        {
+            public static CallSite<Action<CallSite, object>> SetObjectSiteB;
+            public static CallSite<Func<CallSite, object, object>> GetObjectSiteB;
+        }
+
+        private static class DynamicCallSitesC
+        {
+            public static CallSite<Func<CallSite, TextWriter, object, object>> GetTextSiteWithWriter;
+            public static CallSite<Func<CallSite, object, string>> GetStringSite;
+            public static CallSite<Func<CallSite, object, object>> GetObjectSiteC;
+        }
     }
 }

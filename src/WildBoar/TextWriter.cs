@@ -12,6 +12,9 @@ namespace WildBoar
 {
     public partial class TextWriter : WB_Component
     {
+        public TextWriter()
+            : base("写入文本", "WriteText", "写入文本文件：覆盖、追加或前插", "WildBoar", "Text") { }
+
         private string _pendingFullPath;
         private string _pendingMode;
         private string _lastPreview;
@@ -59,10 +62,10 @@ namespace WildBoar
             var modeStr = this.ReadParamItem(4) ?? "";
             // The timestamp is the fallback name material passed to the sanitizer, with a
             // 15-character form such as yyyyMMdd_HHmmss.
-            var (sanitized, _) = ValidateAndSanitizeFileName(
+            var (sanitized, _) = 写入Excel文件.ValidateAndSanitizeFileName(
                 rawName, DateTime.Now.ToString("yyyyMMdd_HHmmss")
             );
-            _pendingFullPath = ResolveFullPath(folder, sanitized, false);
+            _pendingFullPath = 写入Excel文件.ResolveFullPath(folder, sanitized, false);
             // A blank mode input falls back to overwrite, the same default the context menu
             // assumes.
             _pendingMode = string.IsNullOrWhiteSpace(modeStr)
@@ -132,6 +135,8 @@ namespace WildBoar
                 string m = options[i];
                 Menu_AppendItem(menu, "🔄 \u6a21\u5f0f: " + m, (s, e) =>
                 {
+                    // The choice is stored on the mode input, which the solve reads.
+                    SetParamDisplay(4, m);
                     _pendingMode = m;
                     ExpireSolution(true);
                 }, true, m == currentMode);
@@ -139,7 +144,7 @@ namespace WildBoar
 
             Menu_AppendSeparator(menu);
 
-            Menu_AppendItem(menu, "💾  执行", new EventHandler(OnClearClicked));
+            Menu_AppendItem(menu, "💾  执行", (s, e) => DoWrite());
         }
     }
 }

@@ -46,4 +46,21 @@ public class HostExampleTests
             Assert.StartsWith("long:" + Environment.NewLine + "short:" + Environment.NewLine, output);
         }
     }
+
+    [Fact]
+    public void TheTextWriterWhoseConstructorCannotBindIsNamedAndTheRestOfThePluginLoads()
+    {
+        using (Process host = Start(""))
+        {
+            string line;
+            bool open = false;
+            while (!open && (line = host.StandardOutput.ReadLine()) != null)
+                open = line == "editor open";
+            if (!host.HasExited) host.Kill();
+            string errors = host.StandardError.ReadToEnd();
+            Assert.True(open, errors);
+            // Its parameters are bound by hidden member names, so here it alone is left out.
+            Assert.Contains("WildBoar.TextWriter not loaded: RuntimeBinderException", errors);
+        }
+    }
 }

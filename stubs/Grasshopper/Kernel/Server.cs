@@ -81,7 +81,11 @@ namespace Grasshopper.Kernel
                     var proxy = new GH_ObjectProxy(t);
                     if (ObjectProxies.All(p => p.Guid != proxy.Guid)) ObjectProxies.Add(proxy);
                 }
-                catch (Exception) { } // a type that can't be made is left out, as the host does
+                catch (Exception e) // a type that can't be made is left out and named, as the host does
+                {
+                    Exception cause = e.InnerException ?? e;
+                    Console.Error.WriteLine(t.FullName + " not loaded: " + cause.GetType().Name + ": " + cause.Message);
+                }
             }
         }
 
