@@ -382,12 +382,11 @@ public static class AliasManager
                 Guid.TryParse(guidText, out componentGuid);
 
                 // The brace block is cut out before the name is taken, so "fts = <cls> {guid}"
-                // leaves "<cls>". Only the opening "<" is stripped below, which means the stored
-                // name keeps a trailing ">".
+                // leaves "<cls>", whose "<" and ">" are stripped below.
                 rest = rest.Remove(startBrace, endBrace - startBrace + 1).Trim();
             }
 
-            if (rest.StartsWith("<")) rest = rest.Substring(1).Trim();
+            if (rest.StartsWith("<")) rest = rest.Substring(1, rest.Length - (rest.EndsWith(">") ? 2 : 1)).Trim();
 
             // Lines with neither a name nor a guid are skipped
             if (string.IsNullOrEmpty(rest) && componentGuid == Guid.Empty) continue;

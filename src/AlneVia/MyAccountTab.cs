@@ -136,7 +136,8 @@ namespace WildBoar
 
                 if (ans == DialogResult.Yes)
                 {
-                    // Close Rhino
+                    // Install the staged package, then close Rhino
+                    UpdateInstaller.Apply();
                     var rhinoDoc = RhinoDoc.ActiveDoc;
                     if (rhinoDoc != null) rhinoDoc.Modified = false;
                     RhinoApp.RunScript("_Exit", false);

@@ -298,8 +298,9 @@ namespace WildBoar
         public static bool Enabled => _enabled;
         public static void SetEnabled(bool enabled)
         {
-            // An unchanged value returns early, so the state store is written only on a real
-            // toggle.
+            // Switched on, the search is installed on the canvas (once); an unchanged value then
+            // returns early, so the state store is written only on a real toggle.
+            if (enabled) Install();
             if (_enabled == enabled) return;
             _enabled = enabled;
             MiniFeatureStateStore.Save("Double-Click Search", enabled);

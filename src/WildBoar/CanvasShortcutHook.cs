@@ -39,7 +39,8 @@ namespace WildBoar
             if (entry.RequiresGhForeground && !(canvas.FindForm()?.ContainsFocus ?? false)) return;
             List<IGH_DocumentObject> selected = doc?.SelectedObjects() ?? new List<IGH_DocumentObject>();
             if (entry.NeedsSelection && selected.Count == 0) return;
-            entry.Execute(doc, selected);
+            try { entry.Execute(doc, selected); }
+            catch (System.UnauthorizedAccessException) { } // the login was refused: the action ends there
             e.Handled = true;
             e.SuppressKeyPress = true;
             canvas.Refresh();

@@ -622,10 +622,10 @@ namespace WildBoar
                     };
                 }
 
-                // +  -  *  /  \ etc.
+                // +  -  *  /  \ etc.; a "-" that starts a number is left to the number check below
                 foreach (var vk in OperatorGuids)
                 {
-                    if (text.StartsWith(vk.Key, StringComparison.OrdinalIgnoreCase))
+                    if (text.StartsWith(vk.Key, StringComparison.OrdinalIgnoreCase) && !(vk.Key == "-" && GH_Convert.ParseExpression(text, true).IsNumeric))
                     {
                         return new ImpliedObject
                         {

@@ -23,6 +23,7 @@ namespace WildBoar
             set
             {
                 _enabled = value;
+                MiniFeatureStateStore.Save("Side-Viewport Preview", value);
                 if (_installed) Apply();
                 if (_btn != null && !_btn.IsDisposed) _btn.Checked = value;
             }

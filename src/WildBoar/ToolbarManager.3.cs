@@ -127,7 +127,7 @@ namespace WildBoar
             {
                 PluginBarManager.Install();
             }
-            if (BarManagerSwitches.IsEnabled(Module1.ResolveFallbackKey<string>(4030042538u ^ 2814412422u ^ 1092692190u ^ 1092692190u)))
+            if (DoubleClickSearchBox.Enabled)
             {
                 DoubleClickSearchBox.Install();
             }

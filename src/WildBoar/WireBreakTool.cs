@@ -18,8 +18,9 @@ namespace WildBoar
         static ToolStripButton _btn;
         static bool _installed;
 
-        static string StatePath =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),"Grasshopper", "WildBoar", "wire-break.state");
+        // The one stored state of the tool: the mini feature tab's entry, which the state store
+        // restores at the start.
+        const string StateName = "Wire Alt+Click Break";
 
         public static bool Enabled { get { return _enabled; } set { _enabled = value; SaveState(); UpdateButton(); } }
 
@@ -198,16 +199,12 @@ namespace WildBoar
 
         static void LoadState()
         {
-            // Any content other than "1" reads as off, while a missing file keeps the default of
-            // on.
-            try { if (File.Exists(StatePath)) _enabled = File.ReadAllText(StatePath).Trim() == "1"; }
-            catch { _enabled = false; }
+            // A state never saved keeps the default of on.
+            _enabled = MiniFeatureStateStore.Load(StateName) ?? _enabled;
         }
         static void SaveState()
         {
-            try
-            { string d = Path.GetDirectoryName(StatePath); if (!string.IsNullOrEmpty(d)) Directory.CreateDirectory(d); File.WriteAllText(StatePath, _enabled ? "1" : "0"); }
-            catch { }
+            MiniFeatureStateStore.Save(StateName, _enabled);
         }
     }
 }

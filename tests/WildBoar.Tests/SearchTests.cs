@@ -34,8 +34,7 @@ public class SearchTests
     private void Search(string text)
     {
         _clickY += 100; // each search on fresh canvas, below what the last one placed
-        DoubleClickSearchBox.Install();
-        DoubleClickSearchBox.SetEnabled(true);
+        DoubleClickSearchBox.SetEnabled(true); // as its mini feature switches it on
         typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(Cv, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 300, _clickY, 0) });
         SearchBoxForm box = Application.OpenForms.OfType<SearchBoxForm>().Single();

@@ -359,7 +359,7 @@ namespace Grasshopper.Kernel.Special
         public void SetInitCode(string code) => UserText = code;
     }
 
-    /// <summary>A number slider: a value between a minimum and a maximum.</summary>
+    /// <summary>A number slider: a value between a minimum and a maximum, set from a number or arithmetic typed in the search box.</summary>
     public class GH_NumberSlider : Parameters.Param_Number, IGH_InitCodeAware
     {
         public static Guid SliderGuid => new Guid("57da07bd-ecab-415d-9d86-af36d7073abc");
@@ -394,8 +394,9 @@ namespace Grasshopper.Kernel.Special
                 Maximum = double.Parse(max, CultureInfo.InvariantCulture);
                 Value = val == null ? Minimum : double.Parse(val, CultureInfo.InvariantCulture);
             }
-            else if (double.TryParse(code, NumberStyles.Float, CultureInfo.InvariantCulture, out double v))
+            else if (GH_Convert.ParseExpression(code, false).IsNumeric) // a number or arithmetic on numbers
             {
+                double v = System.Convert.ToDouble(new System.Data.DataTable().Compute(code, null), CultureInfo.InvariantCulture);
                 Value = v;
                 Minimum = Math.Min(0, v);
                 Maximum = Math.Max(1, v);

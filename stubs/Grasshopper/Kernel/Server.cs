@@ -1,6 +1,7 @@
 // Stand-in for the host's component server (Grasshopper.Kernel.GH_ComponentServer): the object
 // types found in loaded plug-ins, the search over their names, the aliases typed on the canvas
-// (kept in a file beside the settings) and user objects (.ghuser files). Not the host's code.
+// (kept in a file beside the settings) and user objects (.ghuser files in the user-object folder,
+// offered like components). Not the host's code.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -58,10 +59,11 @@ namespace Grasshopper.Kernel
 
         private static string AliasFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Grasshopper", "aliases.txt");
 
-        /// <summary>The host's own object types are offered from the start; the aliases saved last time are read.</summary>
+        /// <summary>The host's own object types and the user objects are offered from the start; the aliases saved last time are read.</summary>
         public GH_ComponentServer()
         {
             LoadAssembly(typeof(GH_ComponentServer).Assembly);
+            LoadUserObjects();
             if (!File.Exists(AliasFile)) return;
             foreach (string line in File.ReadAllLines(AliasFile))
             {
@@ -164,8 +166,26 @@ namespace Grasshopper.Kernel
             File.WriteAllLines(AliasFile, _aliases.SelectMany(a => a.Value.Select(id => a.Key + "=" + id)));
         }
 
-        /// <summary>Drops the user objects whose files are gone.</summary>
-        public void ClearStaleUserObjects() => ObjectProxies.RemoveAll(p => p is GH_UserObjectProxy u && !File.Exists(u.Location));
+        private static string UserObjectFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Grasshopper", "UserObjects");
+
+        /// <summary>Offers each .ghuser file of the user-object folder that reads; one that doesn't is left out.</summary>
+        private void LoadUserObjects()
+        {
+            if (!Directory.Exists(UserObjectFolder)) return;
+            foreach (string file in Directory.GetFiles(UserObjectFolder, "*.ghuser", SearchOption.AllDirectories))
+            {
+                var uo = new GH_UserObject { Path = file };
+                try { if (uo.ReadFromFile() && uo.Description != null && ObjectProxies.All(p => p.Guid != uo.Guid)) ObjectProxies.Add(new GH_UserObjectProxy(uo)); }
+                catch (Exception) { }
+            }
+        }
+
+        /// <summary>Drops the user objects whose files are gone and reads the folder again, so new and edited ones are offered as they are now.</summary>
+        public void ClearStaleUserObjects()
+        {
+            ObjectProxies.RemoveAll(p => p is GH_UserObjectProxy);
+            LoadUserObjects();
+        }
 
         public event EventHandler RibbonChanged;
 
@@ -187,15 +207,29 @@ namespace Grasshopper.Kernel
         public Bitmap Icon => null;
         public Type Type => null;
         public Guid LibraryGuid => Guid.Empty;
-        public IGH_DocumentObject CreateInstance() => null;
+        /// <summary>The object the user object's file holds now.</summary>
+        public IGH_DocumentObject CreateInstance()
+        {
+            var uo = new GH_UserObject { Path = Location };
+            return uo.ReadFromFile() ? uo.InstantiateObject() : null;
+        }
     }
 
-    /// <summary>A user object file: its description and an id, in the stand-in's archive layout.</summary>
+    /// <summary>A user object file: its description, an id and the id of the object type it places, in the stand-in's archive layout.</summary>
     public class GH_UserObject
     {
         public string Path { get; set; }
         public GH_InstanceDescription Description { get; set; }
         public Guid Guid { get; set; } = Guid.NewGuid();
+        public Guid BaseGuid { get; set; }
+
+        /// <summary>A new object of the type the user object places, with the user object's nickname; null when that type isn't loaded.</summary>
+        public IGH_DocumentObject InstantiateObject()
+        {
+            IGH_DocumentObject obj = Instances.ComponentServer.EmitObject(BaseGuid);
+            if (obj != null && Description != null) obj.NickName = Description.NickName;
+            return obj;
+        }
 
         public bool ReadFromFile()
         {
@@ -205,24 +239,26 @@ namespace Grasshopper.Kernel
             if (!archive.ExtractObject(holder, "UserObject")) return false;
             Description = holder.Description;
             Guid = holder.Id;
+            BaseGuid = holder.BaseId;
             return true;
         }
 
         public bool SaveToFile()
         {
             var archive = new GH_Archive();
-            archive.AppendObject(new Holder { Description = Description, Id = Guid }, "UserObject");
+            archive.AppendObject(new Holder { Description = Description, Id = Guid, BaseId = BaseGuid }, "UserObject");
             return archive.WriteToFile(Path, true, false);
         }
 
         private sealed class Holder : GH_IO.GH_ISerializable
         {
             public GH_InstanceDescription Description;
-            public Guid Id;
+            public Guid Id, BaseId;
 
             public bool Write(GH_IWriter w)
             {
                 w.SetString("Id", Id.ToString());
+                w.SetString("BaseId", BaseId.ToString());
                 if (Description == null) return true;
                 w.SetString("Name", Description.Name ?? ""); w.SetString("NickName", Description.NickName ?? "");
                 w.SetString("Description", Description.Description ?? ""); w.SetString("Category", Description.Category ?? "");
@@ -233,6 +269,7 @@ namespace Grasshopper.Kernel
             public bool Read(GH_IReader r)
             {
                 Id = new Guid(r.GetString("Id"));
+                if (r.ItemExists("BaseId")) BaseId = new Guid(r.GetString("BaseId"));
                 if (r.ItemExists("Name"))
                     Description = new GH_InstanceDescription(r.GetString("Name"), r.GetString("NickName"), r.GetString("Description"), r.GetString("Category"), r.GetString("SubCategory"));
                 return true;

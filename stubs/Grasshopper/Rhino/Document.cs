@@ -80,6 +80,9 @@ namespace Rhino
                         break;
                     case "_Enter":
                         break;
+                    case "_Exit": // the host closes: here, its editor window
+                        Grasshopper.Instances.DocumentEditor?.Close();
+                        break;
                     default:
                         return false;
                 }
