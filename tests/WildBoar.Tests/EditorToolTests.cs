@@ -123,6 +123,7 @@ public class EditorToolTests : IDisposable
     public void RewritingTheAliasFileKeepsTheComponentNames()
     {
         Guid loop = new Anemone.ClassicLoopStart().ComponentGuid;
+        AliasManager.RemoveAlias("keep"); // as a run that failed may have left it
         AliasManager.SaveAlias("keep", loop, "Loop Start");
         AliasManager.SaveAlias("gone1", new Anemone.LoopGen().ComponentGuid, "LoopGen");
         AliasManager.SaveAlias("gone2", new Anemone.ClassicLoopEnd().ComponentGuid, "Loop End");

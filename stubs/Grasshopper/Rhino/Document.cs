@@ -1,7 +1,7 @@
 // Stand-in for the host's document (Rhino.RhinoDoc and its tables), plainly but for real:
 // objects added to it are kept with their attributes and layer, and the few scripted commands
-// the plug-in sends act on that table. _-Export writes the selected objects to the named file
-// in this stand-in's own plain format: one line per object, "Kind<TAB>Layer<TAB>Name<TAB>Colour"
+// the plug-in sends act on that table (_Exit closes the editor window). _-Export writes the
+// selected objects to the named file in this stand-in's own plain format: one line per object, "Kind<TAB>Layer<TAB>Name<TAB>Colour"
 // then its user strings as key=value. Not the host's code.
 using System;
 using System.Collections.Generic;
@@ -51,7 +51,8 @@ namespace Rhino
     {
         /// <summary>
         /// Runs the scripted commands the plug-in sends on the active document: _SelNone,
-        /// _-SelLayer "name", _-Export "path" and _Delete; each argument ends with _Enter.
+        /// _-SelLayer "name", _-Export "path", _Delete and _Exit (the editor window closes); each
+        /// argument ends with _Enter.
         /// </summary>
         public static bool RunScript(string script, bool echo)
         {
