@@ -171,11 +171,13 @@ public class EditorToolTests : IDisposable
             else if (manager != null) manager.Close();
         };
         timer.Start();
-        try { SnippetManager.CreateButton().PerformClick(); }
-        finally { timer.Stop(); }
-
-        Search(nick);
-        File.Delete(file);
+        try
+        {
+            SnippetManager.CreateButton().PerformClick();
+            timer.Stop();
+            Search(nick);
+        }
+        finally { timer.Stop(); File.Delete(file); }
         Assert.Single(Cv.Document.Objects.OfType<Anemone.LoopGen>(), o => o.NickName == nick);
     }
 
