@@ -151,9 +151,8 @@ namespace Anemone
                         pth = pth.PrependElement(i - firstInd);
                         pth2 = pth2.PrependElement(i - firstInd);
 
-                        // A null item is added at {offset,0} for every source branch. This means
-                        // each nested input has a {offset,0} branch.
-                        @struct.Append(null, pth2);
+                        // Every nested input has a {offset,0} branch, made without an item.
+                        @struct.EnsurePath(pth2);
                         @struct.AppendRange(container.get_DataList(j), pth);
                     }
                 }
@@ -222,7 +221,7 @@ namespace Anemone
                         pth = pth.PrependElement(i - firstInd);
                         pth2 = pth2.PrependElement(i - firstInd);
 
-                        @struct.Append(null, pth2);
+                        @struct.EnsurePath(pth2);
                         @struct.AppendRange(container.get_DataList(j), pth);
                     }
                 }
@@ -263,8 +262,8 @@ namespace Anemone
                     {
                         item1.Target - 2, 0
                     });
-                    // The null at {Target-2,0} marks the slot before the real branches are added.
-                    @struct.Append(null, item2);
+                    // The empty {Target-2,0} branch marks the slot before the real branches are added.
+                    @struct.EnsurePath(item2);
 
                     j = container.PathCount - 1;
                     // Merge Paths
@@ -278,11 +277,11 @@ namespace Anemone
                 }
                 else
                 {
-                    // An empty or missing input still gets a {Target-2,0} null branch, so its slot
+                    // An empty or missing input still gets an empty {Target-2,0} branch, so its slot
                     // exists in the merged tree.
                     item3 = new GH_Path(0);
                     item3 = item3.PrependElement(item1.Target - 2);
-                    @struct.Append(null, item3);
+                    @struct.EnsurePath(item3);
                 }
             }
             

@@ -87,6 +87,8 @@ namespace WildBoar
 
       // 创建 GH_Panel
       GH_Panel panel = new GH_Panel();
+      // Its attributes are made before they are placed.
+      panel.CreateAttributes();
       // The panel is added to the document before its text, bounds and name are set.
       doc.AddObject(panel, false);
 
@@ -109,7 +111,6 @@ namespace WildBoar
 
       // 撤销记录
       doc.UndoUtil.RecordAddObjectEvent("计时器", panel);
-      panel.CreateAttributes();
 
       Grasshopper.Instances.RedrawCanvas();
     }

@@ -22,20 +22,27 @@ public class AnemoneTests
         path + ":" + string.Join(",", p.VolatileData.get_Branch(path).Cast<object>())));
 
     [Fact]
-    public void TimeBufferPassesItsInputOnAfterTheDelay()
+    public void TimeBufferPassesItsInputOnAfterTheDelayOnEverySolution()
     {
         var c = new TimeBuffer();
         ((GH_PersistentParam<IGH_Goo>)c.Params.Input[0]).SetPersistentData("a", "b");
-        ((GH_PersistentParam<GH_Integer>)c.Params.Input[1]).SetPersistentData(50);
-        var watch = Stopwatch.StartNew();
-        Place(c).NewSolution(false);
-        Assert.True(watch.ElapsedMilliseconds >= 40);
+        ((GH_PersistentParam<GH_Integer>)c.Params.Input[1]).SetPersistentData(250);
+        GH_Document doc = Place(c);
+        for (int i = 0; i < 3; i++)
+        {
+            var watch = Stopwatch.StartNew();
+            doc.NewSolution(true);
+            Assert.InRange(watch.ElapsedMilliseconds, 230, 1000);
+        }
         Assert.Equal("{0}:a,b", Tree(c.Params.Output[0]));
     }
 
     [Fact]
     public void TimeBufferInThreadModeWithNoDelayPassesItsInputOn()
     {
+        // The expiry comes back on the editor's thread, as in the host.
+        var editor = new Grasshopper.GUI.GH_DocumentEditor();
+        editor.Show();
         var c = new TimeBuffer();
         var menu = new ContextMenuStrip();
         c.AppendMenuItems(menu);
@@ -44,7 +51,8 @@ public class AnemoneTests
         ((GH_PersistentParam<GH_Integer>)c.Params.Input[1]).SetPersistentData(0);
         Place(c).NewSolution(false);
         var watch = Stopwatch.StartNew();
-        while (c.Params.Output[0].VolatileData.DataCount == 0 && watch.Elapsed.TotalSeconds < 10) Thread.Sleep(20);
+        while (c.Params.Output[0].VolatileData.DataCount == 0 && watch.Elapsed.TotalSeconds < 10) Canvas.Pump(20);
+        editor.Close();
         Assert.Equal("{0}:a", Tree(c.Params.Output[0]));
     }
 
@@ -101,7 +109,7 @@ public class AnemoneTests
 
     private static void Set(IGH_Param p, object value) => ((dynamic)p).SetPersistentData(new[] { value });
 
-    private static string Items(IGH_Param p) => string.Join(",", p.VolatileData.AllData(true));
+    private static string Items(IGH_Param p) => string.Join(",", p.VolatileData.AllData(false).Select(g => g?.ToString() ?? "null"));
 
     private static GH_Document Wire(params (IGH_Param from, IGH_Param to)[] wires)
     {

@@ -80,7 +80,21 @@ public class SnappingTests : IDisposable
     }
 
     [Fact]
-    public void ADraggedObjectSnapsToAnEdgeWithItsGuideDrawnAndNotWhenSwitchedOff()
+    public void ADragFromEmptyCanvasLeavesTheSelectionWhereItIs()
+    {
+        Open();
+        Place(new Param_Number(), 100, 100);
+        Param_Number selected = Place(new Param_Number(), 300, 200);
+        selected.Attributes.Selected = true;
+        Mouse(Cv, "Down", MouseButtons.Left, 200, 300);
+        Mouse(Cv, "Move", MouseButtons.Left, 200, 203); // its top would be 3 off the other's
+        Mouse(Cv, "Move", MouseButtons.Left, 200, 204);
+        Mouse(Cv, "Up", MouseButtons.Left, 200, 204);
+        Assert.Equal(new PointF(300, 200), selected.Attributes.Pivot);
+    }
+
+    [Fact]
+    public void ADraggedObjectSnapsToAnEdgeWithItsGuideDrawnAndNotWhenSwitchedOffTillReset()
     {
         Open();
         Place(new Param_Number(), 100, 100);
@@ -94,6 +108,10 @@ public class SnappingTests : IDisposable
         Item("Global Toggle").PerformClick();
         Drag(320, 110, 320, 113);
         Assert.Equal(new PointF(300, 103), moved.Attributes.Pivot); // the host's own drag
+
+        SnapSettings.Instance.ResetSettings(); // as the settings page's reset does
+        Drag(320, 113, 320, 116);
+        Assert.Equal(new PointF(300, 100), moved.Attributes.Pivot);
     }
 
     [Fact]

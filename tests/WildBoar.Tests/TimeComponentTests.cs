@@ -57,7 +57,9 @@ public class TimeComponentTests
         var doc = new GH_Document();
         var timer = new TimerComponent();
         doc.AddObject(timer, false);
+        timer.Attributes.Pivot = new PointF(100, 100);
 
+        // Pressed on the canvas with snapping on, as it is by default.
         Click(timer, 0);
         Assert.NotEqual("{0}:--", Solve(timer).Tree(0));
         Assert.Equal("{0}:--", timer.Tree(1));
@@ -68,6 +70,8 @@ public class TimeComponentTests
         Click(timer, 3);
         GH_Panel panel = doc.Objects.OfType<GH_Panel>().Single();
         Assert.StartsWith("计时器历史 —— ", panel.UserText);
+        RectangleF b = timer.Attributes.Bounds;
+        Assert.Equal(new PointF(b.Right + 20, b.Top), panel.Attributes.Pivot);
         Assert.Equal(new[] { "计时器" }, doc.UndoServer.UndoNames);
 
         Click(timer, 2);

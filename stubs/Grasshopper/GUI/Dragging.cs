@@ -33,7 +33,8 @@ namespace Grasshopper.GUI.Canvas.Interaction
                 _picked.Add(new KeyValuePair<IGH_Attributes, PointF>(o.Attributes, o.Attributes.Pivot));
         }
 
-        public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Handled;
+        /// <summary>The press that starts the drag was taken when it was made; it is left to the objects.</summary>
+        public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
         {

@@ -126,14 +126,17 @@ namespace Grasshopper.GUI.Canvas
             if (Document == null) return;
             if (ToInteraction((i, ev) => i.RespondToMouseDown(this, ev), e) != GH_ObjectResponse.Ignore) return;
             var ev2 = new GH_CanvasMouseEvent(Viewport, e);
+            Interaction.IGH_MouseInteraction passed = ActiveInteraction;
             foreach (IGH_DocumentObject obj in Document.Objects.Reverse())
                 if (obj.Attributes.Bounds.Contains(ev2.CanvasLocation) && obj.Attributes.RespondToMouseDown(this, ev2) != GH_ObjectResponse.Ignore)
                 {
+                    // An interaction that let the press through ends when an object takes it.
+                    if (passed != null && ActiveInteraction == passed) { passed.Destroy(); ActiveInteraction = null; }
                     Invalidate();
                     return;
                 }
-            // Pressing an object that did not answer starts the host's own drag.
-            if (e.Button == MouseButtons.Left && Document.Objects.Any(o => o.Attributes.Bounds.Contains(ev2.CanvasLocation)))
+            // Pressing an object that did not answer starts the host's own drag, unless an interaction is on.
+            if (e.Button == MouseButtons.Left && ActiveInteraction == null && Document.Objects.Any(o => o.Attributes.Bounds.Contains(ev2.CanvasLocation)))
                 ActiveInteraction = new Interaction.GH_DragInteraction(this, ev2);
         }
 

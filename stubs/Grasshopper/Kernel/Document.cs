@@ -179,9 +179,14 @@ namespace Grasshopper.Kernel
         public GH_UndoUtil UndoUtil => new GH_UndoUtil(this);
         public GH_UndoServer UndoServer { get; } = new GH_UndoServer();
 
-        /// <summary>How long the objects took to solve in the last solution.</summary>
-        public System.TimeSpan ObjectSpan { get; private set; }
+        /// <summary>
+        /// How long the objects took to solve in the last solution; while an object solves, its own
+        /// time is left out.
+        /// </summary>
+        public System.TimeSpan ObjectSpan => new System.TimeSpan(_spans.Where(p => p.Key != _solvingNow).Sum(p => p.Value.Ticks));
 
+        private Dictionary<GH_ActiveObject, System.TimeSpan> _spans = new Dictionary<GH_ActiveObject, System.TimeSpan>();
+        private GH_ActiveObject _solvingNow;
         private bool _solving, _again;
 
         /// <summary>
@@ -193,20 +198,27 @@ namespace Grasshopper.Kernel
             if (expireAllObjects)
                 foreach (GH_ActiveObject o in _objects.OfType<GH_ActiveObject>()) o.Expired = true;
             if (_solving) { _again = true; return; }
-            var watch = System.Diagnostics.Stopwatch.StartNew();
+            var spans = new Dictionary<GH_ActiveObject, System.TimeSpan>();
             _solving = true;
             try
             {
                 do
                 {
                     _again = false;
-                    foreach (GH_ActiveObject obj in SolveOrder()) obj.SolveIfExpired();
+                    foreach (GH_ActiveObject obj in SolveOrder())
+                    {
+                        var watch = System.Diagnostics.Stopwatch.StartNew();
+                        _solvingNow = obj;
+                        obj.SolveIfExpired();
+                        spans[obj] = (spans.TryGetValue(obj, out System.TimeSpan before) ? before : System.TimeSpan.Zero) + watch.Elapsed;
+                    }
                 } while (_again);
             }
             finally
             {
                 _solving = false;
-                ObjectSpan = watch.Elapsed;
+                _solvingNow = null;
+                _spans = spans;
             }
         }
 

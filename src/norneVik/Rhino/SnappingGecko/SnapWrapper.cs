@@ -34,7 +34,8 @@ namespace norneVik.Rhino.SnappingGecko
             _drag = dragInteraction;
             _start = e.CanvasLocation;
             GH_Document doc = canvas.Document;
-            if (doc != null)
+            // The host's drag moves the selection only when the press is on an object.
+            if (doc != null && doc.Objects.Any(o => o.Attributes.Bounds.Contains(_start)))
                 _moved.AddRange(doc.Objects.Where(o => o.Attributes.Selected).Select(o => o.Attributes));
             foreach (IGH_Attributes moved in _moved)
             {
@@ -105,8 +106,8 @@ namespace norneVik.Rhino.SnappingGecko
 
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            _drag?.RespondToMouseDown(sender, e);
-            return GH_ObjectResponse.Handled;
+            // A drag lets the press through to a button under it; sizing keeps it.
+            return _drag?.RespondToMouseDown(sender, e) ?? GH_ObjectResponse.Handled;
         }
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)

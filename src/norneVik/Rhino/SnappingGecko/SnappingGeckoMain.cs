@@ -173,6 +173,8 @@ namespace norneVik.Rhino.SnappingGecko
 
             // Toggle snaps
             ToggleSnappingGecko(Activated);
+            // The canvas is hooked or let go whatever turns snapping on or off: the menu, the settings page or its reset.
+            SnapSettings.Instance.PropertyChanged += (s, e) => ToggleSnappingGecko(Activated);
 
             // Get document editor
             var docEdit = Instances.DocumentEditor;
@@ -261,21 +263,18 @@ namespace norneVik.Rhino.SnappingGecko
         {
             if (sender is ToolStripMenuItem menuItem)
                 SnapSettings.Instance.SnapToWires = menuItem.Checked;
-            ToggleSnappingGecko(Activated);
         }
 
         private void SgSnapToCentersMenuItem_Click(object sender, EventArgs e)
         {
             if (sender is ToolStripMenuItem menuItem)
                 SnapSettings.Instance.SnapToCenters = menuItem.Checked;
-            ToggleSnappingGecko(Activated);
         }
 
         private void SgSnapToEdgesMenuItem_Click(object sender, EventArgs e)
         {
             if (sender is ToolStripMenuItem menuItem)
                 SnapSettings.Instance.SnapToEdges = menuItem.Checked;
-            ToggleSnappingGecko(Activated);
         }
 
         private void SgGlobalToggleMenuItem_Click(object sender, EventArgs e)
@@ -284,8 +283,6 @@ namespace norneVik.Rhino.SnappingGecko
                 return;
 
             SnapSettings.Instance.GlobalToggle = menuItem.Checked;
-            // The canvas is hooked or let go as snapping turns on or off.
-            ToggleSnappingGecko(Activated);
 
             // The per-kind items are greyed out while the global toggle is off, but their stored
             // values are kept.
