@@ -227,6 +227,10 @@ namespace Grasshopper.GUI
             base.OnFormClosed(e);
             Instances.OnCanvasDestroyed(Canvas);
             if (Instances.DocumentEditor == this) { Instances.DocumentEditor = null; Instances.ActiveCanvas = null; }
+            // Mono's tool strip leaves the controls its items host undisposed, and finalizing one
+            // at exit can crash: they go with the editor.
+            foreach (ToolStripControlHost host in CanvasToolbar.Items.OfType<ToolStripControlHost>().ToList())
+                host.Control.Dispose();
         }
     }
 }
