@@ -173,7 +173,8 @@ namespace norneVik.Rhino.SnappingGecko
 
             // Toggle snaps
             ToggleSnappingGecko(Activated);
-            // The canvas is hooked or let go whatever turns snapping on or off: the menu, the settings page or its reset.
+            // The canvas is hooked or let go whatever turns snapping on or off: the menu, the
+            // settings page or its reset.
             SnapSettings.Instance.PropertyChanged += (s, e) => ToggleSnappingGecko(Activated);
 
             // Get document editor
