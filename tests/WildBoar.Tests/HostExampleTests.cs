@@ -29,7 +29,11 @@ public class HostExampleTests
             while (!open && (line = host.StandardOutput.ReadLine()) != null)
                 open = line == "editor open";
             if (!host.HasExited) host.Kill();
-            Assert.True(open, host.StandardError.ReadToEnd());
+            string errors = host.StandardError.ReadToEnd();
+            Assert.True(open, errors);
+            // The text writer's parameters are bound by hidden member names, so here it alone is
+            // left out, and named.
+            Assert.Contains("WildBoar.TextWriter not loaded: RuntimeBinderException", errors);
         }
     }
 
@@ -44,23 +48,6 @@ public class HostExampleTests
             Assert.Contains("Error: ", output);
             Assert.Contains("API Key required", output);
             Assert.StartsWith("long:" + Environment.NewLine + "short:" + Environment.NewLine, output);
-        }
-    }
-
-    [Fact]
-    public void TheTextWriterWhoseConstructorCannotBindIsNamedAndTheRestOfThePluginLoads()
-    {
-        using (Process host = Start(""))
-        {
-            string line;
-            bool open = false;
-            while (!open && (line = host.StandardOutput.ReadLine()) != null)
-                open = line == "editor open";
-            if (!host.HasExited) host.Kill();
-            string errors = host.StandardError.ReadToEnd();
-            Assert.True(open, errors);
-            // Its parameters are bound by hidden member names, so here it alone is left out.
-            Assert.Contains("WildBoar.TextWriter not loaded: RuntimeBinderException", errors);
         }
     }
 }
