@@ -87,6 +87,37 @@ internal static partial class NativeAuthBridge
         return (EvalCode)code;
     }
 
+    /// <summary>The key the native library derives from a pack's secret.</summary>
+    internal static byte[] DeriveKey(string secret)
+    {
+        EnsureLoaded();
+        byte[] key = new byte[32];
+        return NativeDerive(secret, key) == 0 ? key : null;
+    }
+
+    /// <summary>The data transformed under the key by the native library; null, with its code, when it refuses.</summary>
+    internal static byte[] Transform(byte[] data, byte[] key, out int code)
+    {
+        EnsureLoaded();
+        byte[] output = new byte[data.Length];
+        code = key == null ? 1 : NativeTransform(data, data.Length, key, output);
+        return code == 0 ? output : null;
+    }
+
+    /// <summary>Hands the bytes to the native library to keep; the handle points at them until released.</summary>
+    internal static IntPtr Protect(byte[] data)
+    {
+        EnsureLoaded();
+        IntPtr handle;
+        return NativeProtect(data, data.Length, out handle) == 0 ? handle : IntPtr.Zero;
+    }
+
+    internal static void Release(IntPtr handle)
+    {
+        EnsureLoaded();
+        NativeRelease(handle);
+    }
+
     /// <summary>
     /// Loads WildBoarCore.dll from beside the plug-in; throws DllNotFoundException when no
     /// candidate folder holds it.

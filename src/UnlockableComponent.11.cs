@@ -68,7 +68,7 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
             return;
         }
 
-        if (result != PackUnlocker.UnlockResult.Success)
+        if (result != PackUnlocker.UnlockResult.Ok)
         {
             System.Windows.Forms.MessageBox.Show(Module1.nji<string>(unchecked(4112480096u + 283893793u)), Module1.GetFormatPrefix<string>(2438744660u ^ 1199868121u), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
             return;

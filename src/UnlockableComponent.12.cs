@@ -30,7 +30,7 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 
 		// Packing is refused only when an existing package can be read and is not encrypted; with
 		// no package or an unreadable one, packing goes ahead.
-		bool isPlain = vqk != null && ReadPackInfo(vqk, ref info) && !info.IsEncrypted;
+		bool isPlain = packBytes != null && ReadPackInfo(packBytes, ref info) && !info.IsEncrypted;
 		if (isPlain)
 		{
 			ShowMessage(Module1.njp<string>(unchecked((566913614u + 3738180158u ^ 344222884u) + 2710739265u)),
@@ -41,7 +41,7 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 
 		PrepareState(this);
 
-		if ((object)vqj == null)
+		if ((object)document == null)
 		{
 			ShowMessage(Module1.ResolveLabel<string>(3749119225u ^ 3546565719u),
 				Module1.nkd<string>(1282457321u),
@@ -49,7 +49,7 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 			return;
 		}
 
-		// Each step below returns without a message of its own here, and vqk stays as it was until
+		// Each step below returns without a message of its own here, and packBytes stays as it was until
 		// all of them succeed.
 		if (!TryGetPaths(ref firstPath, ref secondPath))
 			return;
@@ -62,7 +62,7 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 		if (package == null)
 			return;
 
-		vqk = package;
+		packBytes = package;
 		// PrepareState runs again so the state matches the newly stored package.
 		PrepareState(this);
 	}
@@ -79,7 +79,7 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 	{
 		string cPass = null, cPass2 = null;
 
-		if ((object)vqj == null)
+		if ((object)document == null)
 		{
 			ShowMessage(Module1.nip<string>(3092346010u ^ 3809194549u),
 				Module1.nji<string>(3910702810u ^ 3050211229u ^ 3793632377u ^ 2169203976u),
@@ -103,7 +103,7 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 			return;
 
 		PrepareState(this);
-		byte[] newData = TransformWithKeys(nativeHandle, vqk, cPass, null);
+		byte[] newData = TransformWithKeys(nativeHandle, packBytes, cPass, null);
 		// FinishState runs before the null check, so the state is finished whether or not the
 		// transform succeeded.
 		FinishState(this);
@@ -116,8 +116,8 @@ public partial class UnlockableComponent : WildBoar.WB_Component, IGH_VariablePa
 			return;
 		}
 
-		// vqk is replaced only after a successful transform; on failure the old package is kept.
-		vqk = newData;
+		// packBytes is replaced only after a successful transform; on failure the old package is kept.
+		packBytes = newData;
 		IsUnlockValid(this);
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using AlneVia;
 
-public partial class UnlockableComponent : AlneVia.WB_Component, Grasshopper.Kernel.IGH_VariableParameterComponent, Grasshopper.Kernel.IGH_DocumentOwner, Grasshopper.Kernel.IGH_InstanceGuidDependent {
+public partial class UnlockableComponent : WildBoar.WB_Component, Grasshopper.Kernel.IGH_VariableParameterComponent, Grasshopper.Kernel.IGH_DocumentOwner, Grasshopper.Kernel.IGH_InstanceGuidDependent {
    /// <summary>
    /// Rebuilds hookMap so each link follows its parameter's new identifier; parameters absent from
    /// map keep their old key, so no link is dropped.

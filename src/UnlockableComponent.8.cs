@@ -30,7 +30,7 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
 			{
 				// Gives the document a fresh Guid through a non-public method; if the method is
 				// missing or the call throws, the document is returned unchanged.
-				MethodInfo method = ((UnlockableComponent)TypeFromHandle(typeof(GH_Document).TypeHandle)).FindMethod(Module1.niz<string>(1837362667u ^ 2534776442u), BindingFlags.Instance | BindingFlags.NonPublic);
+				MethodInfo method = FindMethod(TypeFromHandle(typeof(GH_Document).TypeHandle), Module1.niz<string>(1837362667u ^ 2534776442u), BindingFlags.Instance | BindingFlags.NonPublic);
 				if (MethodsDiffer(method, null))
 				{
 					InvokeMethod(method, document, new object[1] { Guid.NewGuid() });

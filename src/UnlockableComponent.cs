@@ -20,33 +20,36 @@ public partial class UnlockableComponent
     /// </summary>
     internal GH_Document OwnerDocument2 => GetFlag(this) ? this.document : (GH_Document)null;
 
-    protected override Bitmap GetIcon()
+    protected override Bitmap Icon
     {
-        // The icon is static, so one load serves every instance; a null result is retried on later
-        // calls.
-        if (UnlockableComponent.icon == null)
+        get
         {
-            try
-            {
-                UnlockableComponent.icon = this.GetBatteryImage();
-            }
-            catch
-            {
-                UnlockableComponent.icon = (Bitmap)null;
-            }
+            // The icon is static, so one load serves every instance; a null result is retried on later
+            // calls.
             if (UnlockableComponent.icon == null)
             {
-                // CreateIcon runs only when GetBatteryImage threw or returned null.
                 try
                 {
-                    UnlockableComponent.icon = this.CreateIcon();
+                    UnlockableComponent.icon = this.GetBatteryImage();
                 }
                 catch
                 {
                     UnlockableComponent.icon = (Bitmap)null;
                 }
+                if (UnlockableComponent.icon == null)
+                {
+                    // CreateIcon runs only when GetBatteryImage threw or returned null.
+                    try
+                    {
+                        UnlockableComponent.icon = CreateIcon();
+                    }
+                    catch
+                    {
+                        UnlockableComponent.icon = (Bitmap)null;
+                    }
+                }
             }
+            return UnlockableComponent.icon;
         }
-        return UnlockableComponent.icon;
     }
 }

@@ -3,7 +3,7 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel.Attributes;
 
 /// <summary>
-/// 组件外观：鼠标按下时激活所属组件。
+/// 组件外观：鼠标双击时激活所属组件；单击照常选中、拖动。
 /// </summary>
 public class WbComponentAttributes : GH_ComponentAttributes
 {
@@ -11,7 +11,7 @@ public class WbComponentAttributes : GH_ComponentAttributes
     {
     }
 
-    public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
+    public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
         ActivateOwner((UnlockableComponent)Owner);
         return GH_ObjectResponse.Handled;

@@ -89,7 +89,7 @@ namespace WildBoar
                     if (!a.IsMenuRegion(docPt)) { return false; }
                     if (a.DocObject == null) { return false; }
 
-                    if (a.DocObject is WbPackComponent)
+                    if (a.DocObject is UnlockableComponent)
                     {
                         ContextMenuStrip menu = new ContextMenuStrip();
                         if (a.DocObject.AppendMenuItems(menu) && menu.Items.Count > 0)

@@ -29,6 +29,35 @@ namespace WildBoar
         private static readonly Dictionary<GH_Canvas, Entry> Taken = new Dictionary<GH_Canvas, Entry>();
 
         /// <summary>
+        /// Takes over the canvas's DragDrop event: the handlers there are recorded and removed,
+        /// and one that looks at the drop first takes their place. Once per canvas; any failure
+        /// leaves the canvas as it was.
+        /// </summary>
+        internal static void Attach(GH_Canvas canvas)
+        {
+            try
+            {
+                if (canvas == null || Taken.ContainsKey(canvas)) return;
+                // The event's key is a private static of Control, named differently by each runtime.
+                System.Reflection.FieldInfo keyField = null;
+                foreach (string name in new[] { "EventDragDrop", "DragDropEvent" })
+                    keyField = keyField ?? typeof(Control).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                var list = (EventHandlerList)typeof(Component).GetProperty("Events", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas, null);
+                if (keyField == null || list == null) return;
+
+                Entry e = new Entry { Key = keyField.GetValue(null), List = list };
+                Delegate current = list[e.Key];
+                e.Original = current != null ? current.GetInvocationList() : new Delegate[0];
+                foreach (Delegate d in e.Original) list.RemoveHandler(e.Key, d);
+                e.Ours = (s, args) => OnDragDrop(canvas, e.Original, s, args);
+                list.AddHandler(e.Key, e.Ours);
+                canvas.AllowDrop = true;
+                Taken[canvas] = e;
+            }
+            catch { }
+        }
+
+        /// <summary>
         /// Does nothing for a null canvas or one not taken over; any failure while restoring is
         /// swallowed.
         /// </summary>
@@ -107,7 +136,7 @@ namespace WildBoar
                 PointF canvasPt = canvas.Viewport.UnprojectPoint(clientPt);
 
                 GH_UndoRecord undo = new GH_UndoRecord("载入WB电池包");
-                List<WbPackComponent> added = new List<WbPackComponent>();
+                List<UnlockableComponent> added = new List<UnlockableComponent>();
 
                 foreach (string path in files)
                 {
@@ -119,7 +148,7 @@ namespace WildBoar
                         continue;
                     }
 
-                    WbPackComponent comp = new WbPackComponent();
+                    UnlockableComponent comp = new UnlockableComponent();
                     comp.CreateAttributes();
                     // Unreadable or invalid files are reported and skipped, so a partial drop
                     // still adds the good ones.
@@ -158,16 +187,16 @@ namespace WildBoar
 
                 doc.UndoServer.PushUndoRecord(undo);
                 doc.DeselectAll();
-                foreach (WbPackComponent c in added) c.Attributes.Selected = true;
+                foreach (UnlockableComponent c in added) c.Attributes.Selected = true;
 
-                foreach (WbPackComponent c in added)
+                foreach (UnlockableComponent c in added)
                 {
                     // Password prompts come only after the components are added and selected.
-                    if (c.HasData) c.PromptPassword(null);
+                    if (!c.HasData) c.PromptPassword(null);
                 }
 
                 // 触发一次重新求解
-                foreach (WbPackComponent c in added) c.ExpireSolution(true);
+                foreach (UnlockableComponent c in added) c.ExpireSolution(true);
 
                 canvas.Refresh();
             }

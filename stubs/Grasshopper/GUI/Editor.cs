@@ -196,6 +196,7 @@ namespace Grasshopper.GUI
             var menu = new MenuStrip { Dock = DockStyle.Top };
             foreach (string title in new[] { "&File", "&Edit", "&View", "&Display", "&Solution", "&Help" })
                 menu.Items.Add(new ToolStripMenuItem(title) { Name = title });
+            menu.Items.Insert(5, new ToolStripMenuItem("E&xtensions") { Name = "extensionsToolStripMenuItem" });
             var display = (ToolStripMenuItem)menu.Items[3];
             foreach (string item in new[] { "Canvas Widgets", "Draw Icons", "Show Tooltip", "Draw Fancy Wires", "Canvas Preview" })
                 display.DropDownItems.Add(new ToolStripMenuItem(item) { Name = item, CheckOnClick = true, Checked = true });

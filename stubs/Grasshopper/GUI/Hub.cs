@@ -77,6 +77,7 @@ namespace Grasshopper.GUI.Widgets
         string Name { get; }
         bool Visible { get; set; }
         Bitmap Icon_24x24 { get; }
+        bool Contains(Point controlPoint, PointF canvasPoint);
     }
 
     public class GH_CanvasWidgetListEventArgs : EventArgs
@@ -94,6 +95,11 @@ namespace Grasshopper.GUI.Widgets
         public string Name { get; }
         public bool Visible { get; set; } = true;
         public Bitmap Icon_24x24 => null;
+
+        /// <summary>Where it is drawn; a named widget takes no room.</summary>
+        public Rectangle Region { get; set; }
+
+        public bool Contains(Point controlPoint, PointF canvasPoint) => Region.Contains(controlPoint);
     }
 }
 
@@ -277,7 +283,11 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Marks the document as changed since it was saved.</summary>
-        public void Modified() => IsModified = true;
+        public void Modified()
+        {
+            IsModified = true;
+            Owner?.DocumentModified(this);
+        }
 
         /// <summary>The file's name without folder and extension, "unnamed" for a new document.</summary>
         public string DisplayName => string.IsNullOrEmpty(FilePath) ? "unnamed" : System.IO.Path.GetFileNameWithoutExtension(FilePath);
@@ -305,7 +315,7 @@ namespace Grasshopper.Kernel
     public enum GH_Conversion { Primary, Secondary, Both }
 
     /// <summary>Reads values from text as the host's conversions do, in the invariant culture.</summary>
-    public static class GH_Convert
+    public static partial class GH_Convert
     {
         /// <summary>"x,y,z" or "{x,y,z}".</summary>
         public static bool ToPoint3d(string text, ref Rhino.Geometry.Point3d point, GH_Conversion conversion)

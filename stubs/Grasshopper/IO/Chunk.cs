@@ -174,6 +174,18 @@ namespace GH_IO.Serialization
             return new System.Xml.Linq.XElement("chunk", new System.Xml.Linq.XAttribute("name", Name), Convert.ToBase64String(bytes.ToArray())).ToString();
         }
 
+        public byte[] Serialize_Binary()
+        {
+            var bytes = new MemoryStream();
+            using (var w = new BinaryWriter(bytes)) Save(w);
+            return bytes.ToArray();
+        }
+
+        public void Deserialize_Binary(byte[] data)
+        {
+            using (var r = new BinaryReader(new MemoryStream(data))) CopyFrom(Load(r, Name));
+        }
+
         public void Deserialize_Xml(string xml)
         {
             byte[] bytes = Convert.FromBase64String(System.Xml.Linq.XElement.Parse(xml).Value);

@@ -22,6 +22,7 @@ namespace Grasshopper.Kernel
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
+        bool IsMenuRegion(PointF point);
     }
 
     public class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
@@ -52,6 +53,9 @@ namespace Grasshopper.Kernel
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
 
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
+
+        /// <summary>Where a right click opens the object's own menu: anywhere on it.</summary>
+        public virtual bool IsMenuRegion(PointF point) => Bounds.Contains(point);
 
         private IGH_Attributes _parent;
 

@@ -16,6 +16,7 @@ namespace Grasshopper.Kernel
     public interface IGH_DataAccess
     {
         int Iteration { get; }
+        void DisableGapLogic();
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool GetData<T>(string name, ref T destination);
@@ -68,6 +69,38 @@ namespace Grasshopper.Kernel
             if (isolate) foreach (IGH_Param r in param.Recipients.ToList()) r.Sources.Remove(param);
             if (isolate) param.Recipients.Clear();
             return Output.Remove(param);
+        }
+
+        /// <summary>What a sync object holds: the wires of each parameter, by id.</summary>
+        public interface IGH_SyncObject { }
+
+        private sealed class SyncObject : IGH_SyncObject
+        {
+            internal readonly Dictionary<IGH_Param, List<IGH_Param>> Sources = new Dictionary<IGH_Param, List<IGH_Param>>();
+            internal readonly Dictionary<IGH_Param, List<IGH_Param>> Recipients = new Dictionary<IGH_Param, List<IGH_Param>>();
+        }
+
+        /// <summary>Records the wires of the parameters now registered.</summary>
+        public IGH_SyncObject EmitSyncObject()
+        {
+            var sync = new SyncObject();
+            foreach (IGH_Param p in Input.Concat(Output))
+            {
+                sync.Sources[p] = p.Sources.ToList();
+                sync.Recipients[p] = p.Recipients.ToList();
+            }
+            return sync;
+        }
+
+        /// <summary>Drops the wires of recorded parameters that are no longer registered; those still here keep theirs.</summary>
+        public void Sync(IGH_SyncObject sync)
+        {
+            var s = (SyncObject)sync;
+            foreach (IGH_Param gone in s.Sources.Keys.Where(p => !Input.Contains(p) && !Output.Contains(p)))
+            {
+                foreach (IGH_Param source in s.Sources[gone]) gone.RemoveSource(source);
+                foreach (IGH_Param r in s.Recipients[gone]) r.RemoveSource(gone);
+            }
         }
 
         /// <summary>Tells the canvas that parameters were added or removed.</summary>
@@ -270,6 +303,9 @@ namespace Grasshopper.Kernel
             public SolveAccess(GH_Component owner, int iteration, int count) { _owner = owner; Iteration = iteration; _count = count; }
 
             public int Iteration { get; }
+
+            /// <summary>The host fills gaps between the branches of a solution; this stand-in leaves none.</summary>
+            public void DisableGapLogic() { }
 
             private List<IGH_Goo> Items(int index) => _owner.Params.Input[index].VolatileData.AllData(false).ToList();
 

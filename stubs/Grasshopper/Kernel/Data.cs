@@ -48,6 +48,7 @@ namespace Grasshopper.Kernel.Data
         int DataCount { get; }
         IList get_Branch(GH_Path path);
         IEnumerable<IGH_Goo> AllData(bool skipNulls);
+        void Clear();
     }
 
     public class GH_Structure<T> : IGH_Structure where T : IGH_Goo

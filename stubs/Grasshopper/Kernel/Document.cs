@@ -64,6 +64,7 @@ namespace Grasshopper.Kernel
             archive.AppendObject(doc, "document");
             var copy = new GH_Document();
             archive.ExtractObject(copy, "document");
+            copy.DocumentID = doc.DocumentID;
             return copy;
         }
 
@@ -147,6 +148,7 @@ namespace Grasshopper.Kernel
         private static void ReadParams(GH_IReader chunk, string side, List<IGH_Param> list, GH_Component owner, Dictionary<IGH_Param, string> sources)
         {
             int count = chunk.GetInt32(side + "Count");
+            var changed = new SortedDictionary<Guid, Guid>(); // the ids the parameters were made with, and those read
             while (list.Count > count) list.RemoveAt(list.Count - 1);
             for (int k = 0; k < count; k++)
             {
@@ -157,8 +159,11 @@ namespace Grasshopper.Kernel
                     if (k < list.Count) list[k] = made; else list.Add(made);
                 }
                 ((ISolvedParam)list[k]).Owner = owner;
+                Guid madeId = list[k].InstanceGuid;
                 ReadParam(pc, list[k], sources);
+                if (madeId != list[k].InstanceGuid) changed[madeId] = list[k].InstanceGuid;
             }
+            if (changed.Count > 0) (owner as IGH_InstanceGuidDependent)?.InstanceGuidsChanged(changed);
         }
 
         private static void ReadParam(GH_IReader chunk, IGH_Param p, Dictionary<IGH_Param, string> sources)
@@ -193,6 +198,7 @@ namespace Grasshopper.Kernel
             if (expireAllObjects)
                 foreach (GH_ActiveObject o in _objects.OfType<GH_ActiveObject>()) o.Expired = true;
             if (_solving) { _again = true; return; }
+            if (!Enabled) return;
             var watch = System.Diagnostics.Stopwatch.StartNew();
             _solving = true;
             try
@@ -256,7 +262,7 @@ namespace Grasshopper.Kernel
 namespace Grasshopper.Kernel
 {
     /// <summary>The documents open in the editor.</summary>
-    public class GH_DocumentServer
+    public class GH_DocumentServer : IEnumerable<GH_Document>
     {
         private readonly List<GH_Document> _documents = new List<GH_Document>();
 
@@ -267,5 +273,9 @@ namespace Grasshopper.Kernel
         {
             if (!_documents.Contains(doc)) _documents.Add(doc);
         }
+
+        public IEnumerator<GH_Document> GetEnumerator() => _documents.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -18,7 +18,7 @@ namespace Grasshopper.Kernel
     /// <summary>Where a component shows in its ribbon panel.</summary>
     public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16 }
 
-    public interface IGH_DocumentObject
+    public interface IGH_DocumentObject : IGH_InstanceDescription
     {
         Guid ComponentGuid { get; }
         Guid InstanceGuid { get; }
@@ -30,6 +30,7 @@ namespace Grasshopper.Kernel
         IGH_Attributes Attributes { get; }
         GH_Document OnPingDocument();
         void ExpireSolution(bool recompute);
+        bool AppendMenuItems(ToolStripDropDown menu);
     }
 
     /// <summary>The names and place on the ribbon of an object type.</summary>
@@ -45,6 +46,8 @@ namespace Grasshopper.Kernel
         public string Description { get; set; }
         public string Category { get; set; }
         public string SubCategory { get; set; }
+
+        public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
     }
 
     public class GH_SolutionExpiredEventArgs : EventArgs
@@ -61,7 +64,7 @@ namespace Grasshopper.Kernel
             : base(name, nickname, description, category, subCategory) { }
 
         public abstract Guid ComponentGuid { get; }
-        public Guid InstanceGuid { get; internal set; } = Guid.NewGuid();
+        public void NewInstanceGuid() => InstanceGuid = Guid.NewGuid();
 
         /// <summary>Only objects that take part in solutions have one to expire.</summary>
         public virtual void ExpireSolution(bool recompute) { }
@@ -239,6 +242,7 @@ namespace Grasshopper.Kernel
         string Category { get; }
         string SubCategory { get; }
         string Description { get; }
+        Guid InstanceGuid { get; }
     }
 
     /// <summary>One component type the component server offers.</summary>

@@ -26,10 +26,12 @@ namespace Grasshopper.Kernel
         IGH_Structure VolatileData { get; }
         GH_SolutionPhase Phase { get; }
         GH_ParamWireDisplay WireDisplay { get; set; }
+        bool MutableNickName { get; set; }
         void AddSource(IGH_Param source);
         void AddVolatileDataTree(IGH_Structure tree);
         void RemoveAllSources();
         void RemoveSource(IGH_Param source);
+        void ReplaceSource(IGH_Param oldSource, IGH_Param newSource);
         void RecordUndoEvent(string name);
         void CollectData();
         void ClearData();
@@ -60,6 +62,9 @@ namespace Grasshopper.Kernel
         public GH_SolutionPhase Phase => ((GH_ActiveObject)Owner ?? this).Expired ? GH_SolutionPhase.Blank : GH_SolutionPhase.Computed;
 
         public GH_ParamWireDisplay WireDisplay { get; set; }
+
+        /// <summary>Whether the user may rename the parameter.</summary>
+        public bool MutableNickName { get; set; } = true;
 
         public void Menu_AppendDisconnectWires(ToolStripDropDown menu) =>
             Menu_AppendItem(menu, "Disconnect", (s, e) => { RemoveAllSources(); ExpireSolution(true); }, SourceCount > 0);
@@ -93,6 +98,15 @@ namespace Grasshopper.Kernel
         public void RemoveSource(IGH_Param source)
         {
             if (_sources.Remove(source)) source.Recipients.Remove(this);
+        }
+
+        public void ReplaceSource(IGH_Param oldSource, IGH_Param newSource)
+        {
+            int at = _sources.IndexOf(oldSource);
+            if (at < 0) return;
+            oldSource.Recipients.Remove(this);
+            _sources[at] = newSource;
+            newSource.Recipients.Add(this);
         }
 
         public void RemoveAllSources()

@@ -11,6 +11,15 @@ namespace Grasshopper.Kernel
         public int UndoCount => _names.Count;
         public IList<string> UndoNames => _names.AsReadOnly();
 
+        /// <summary>The records pushed, newest last.</summary>
+        public List<Undo.GH_UndoRecord> Records { get; } = new List<Undo.GH_UndoRecord>();
+
+        public Guid PushUndoRecord(Undo.GH_UndoRecord record)
+        {
+            Records.Add(record);
+            return Push(record.Name);
+        }
+
         internal Guid Push(string name)
         {
             _names.Add(name);
@@ -23,6 +32,14 @@ namespace Grasshopper.Kernel
         private readonly GH_Document _doc;
 
         internal GH_UndoUtil(GH_Document doc) { _doc = doc; }
+
+        /// <summary>A record of removing the objects, one action each.</summary>
+        public Undo.GH_UndoRecord CreateRemoveObjectEvent(string name, IEnumerable<IGH_DocumentObject> objects)
+        {
+            var record = new Undo.GH_UndoRecord(name);
+            foreach (IGH_DocumentObject o in objects) record.AddAction(new Undo.Actions.GH_RemoveObjectAction(o));
+            return record;
+        }
 
         public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) => _doc.UndoServer.Push(name);
     }
