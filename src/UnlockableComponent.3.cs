@@ -110,13 +110,14 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
         if (document == doc)
             return;
 
+        // The document held so far is let go before the new one takes its place.
+        RebindDocument();
         document = doc;
         if (document != null)
         {
             SetDocumentOwner(document, this);
             SetDocumentNested(document, true);
             DeselectAllObjects(document);
-            RebindDocument();
         }
 
         // Existing parameters are collected by hook before the parameter list and hook map are
