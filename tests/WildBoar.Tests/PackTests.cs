@@ -38,14 +38,17 @@ public class PackTests : IDisposable
 
     private GH_Document Doc => _editor.Canvas.Document;
 
-    /// <summary>Presses the button of that text on every dialog that opens while the action runs.</summary>
-    private static void Press(string button, Action action)
+    /// <summary>Presses a button of one of those texts on every dialog that opens while the action runs; a file dialog gets the path first.</summary>
+    private static void Press(string buttons, Action action, string path = null)
     {
         var timer = new Timer { Interval = 100 };
         timer.Tick += (s, e) =>
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                All(f).OfType<Button>().FirstOrDefault(b => b.Text == button)?.PerformClick();
+            {
+                if (path != null && f.GetType().Name == "DialogForm") All(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                All(f).OfType<Button>().FirstOrDefault(b => buttons.Split('|').Contains(b.Text.Replace("&", "")))?.PerformClick();
+            }
         };
         timer.Start();
         try { action(); } finally { timer.Stop(); }
@@ -70,6 +73,23 @@ public class PackTests : IDisposable
         sink.AddSource(gen.Params.Output[0]);
         buffer.Attributes.Selected = gen.Attributes.Selected = true;
         return (data, loop, sink);
+    }
+
+    /// <summary>Drops the files on the canvas at the control point.</summary>
+    private void Drop(int x, int y, params string[] files)
+    {
+        var data = new DataObject(DataFormats.FileDrop, files);
+        System.Drawing.Point at = _editor.Canvas.PointToScreen(new System.Drawing.Point(x, y));
+        typeof(Control).GetMethod("OnDragDrop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(_editor.Canvas, new object[] { new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+    }
+
+    /// <summary>The pack's bytes in a new file of that extension.</summary>
+    private static string File(byte[] bytes, string extension)
+    {
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pack-" + Guid.NewGuid().ToString("N").Substring(0, 8) + extension);
+        System.IO.File.WriteAllBytes(path, bytes);
+        return path;
     }
 
     [Fact]
@@ -113,5 +133,99 @@ public class PackTests : IDisposable
         Assert.Equal(pack.Data, back.Data);
         Assert.Equal(new[] { data.InstanceGuid, loop.InstanceGuid }, back.Params.Input.SelectMany(p => p.Sources).Select(p => p.InstanceGuid));
         Assert.Equal("{0}:a {2}:c", Solve(back).Tree(0));
+    }
+
+    /// <summary>A right click on the canvas, as the window system hands it to the canvas's window.</summary>
+    private void RightClick(int x, int y)
+    {
+        Type xplat = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+        Type msg = typeof(Form).Assembly.GetType("System.Windows.Forms.Msg");
+        var send = xplat.GetMethod("SendMessage", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+        foreach (int m in new[] { 0x0204, 0x0205 })
+            send.Invoke(null, new object[] { _editor.Canvas.Handle, Enum.ToObject(msg, m), IntPtr.Zero, (IntPtr)((y << 16) | x) });
+    }
+
+    [Fact]
+    public void TheCanvasMenuHasThePackItemAndTheAliasItemSetsAnAlias()
+    {
+        var gen = new LoopGen();
+        Doc.AddObject(gen, false);
+        gen.Attributes.Pivot = new System.Drawing.PointF(300, 300);
+        gen.Attributes.Selected = true;
+        RightClick(20, 20);
+        ContextMenuStrip menu = OpenMenu();
+        Assert.NotNull(menu);
+        var texts = menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToList();
+        int cluster = texts.IndexOf("Cluster");
+        Assert.Equal("打包成WB电池包…", texts[cluster + 1]);
+        Assert.True(menu.Items[cluster + 1].Enabled);
+        Assert.Equal("组件重命名", texts[cluster + 2]);
+        Assert.Equal(SnippetManager.CreateCanvasMenuItem(Doc).Text, texts[cluster + 3]);
+
+        var timer = new Timer { Interval = 100 };
+        timer.Tick += (s, e) =>
+        {
+            EntryDialog dialog = Application.OpenForms.OfType<EntryDialog>().FirstOrDefault();
+            if (dialog == null) return;
+            All(dialog).OfType<TextBox>().Single().Text = "lgpack";
+            All(dialog).OfType<Button>().Single(b => b.DialogResult == DialogResult.OK).PerformClick();
+        };
+        timer.Start();
+        try { menu.Items[cluster + 2].PerformClick(); } finally { timer.Stop(); }
+        menu.Close();
+        Assert.Equal("lgpack", Instances.ComponentServer.GetAlias(gen.ComponentGuid));
+        AliasManager.RemoveAlias("lgpack");
+    }
+
+    [Fact]
+    public void PackingWithAPasswordAndOpeningAnEncryptedPackEndInTheMissingLibrarysRefusal()
+    {
+        Wired();
+        // The selection is packed as the code does, then the encryption is refused: no pack bytes.
+        Assert.Null(ClusterFactory.CreateCluster(Doc, "secret", null));
+        UnlockableComponent pack = Doc.Objects.OfType<UnlockableComponent>().Single();
+        Assert.Null(pack.Data);
+        Assert.Equal(PackUnlocker.UnlockResult.Corrupt, pack.ApplyLicenseKey("secret"));
+
+        // A pack marked encrypted is not opened when dropped, nor with a password.
+        byte[] bytes = PackUnlocker.BuildPack(new byte[] { 1, 2, 3 }, null, null);
+        bytes[4] = 1;
+        Press("OK", () => Drop(50, 50, File(bytes, ".wbpack")));
+        Assert.Single(Doc.Objects.OfType<UnlockableComponent>());
+        var locked = new UnlockableComponent();
+        Assert.False(locked.TryLoadPack(bytes));
+        Assert.Equal(PackUnlocker.UnlockResult.Corrupt, locked.ApplyLicenseKey("secret"));
+        Assert.False(locked.HasData);
+    }
+
+    [Fact]
+    public void APlainPackFileIsImportedFromTheMenuAndDroppedOnTheCanvasAndSolves()
+    {
+        var (data, loop, sink) = Wired();
+        byte[] bytes = ClusterFactory.CreateCluster(Doc, null, null).Data;
+        Doc.DeselectAll();
+
+        // Imported: placed at the view's centre, opened (a plain pack takes an empty password) and solving.
+        ToolStripMenuItem extensions = (ToolStripMenuItem)_editor.MainMenuStrip.Items["extensionsToolStripMenuItem"];
+        Press("Open|确定|OK", () => extensions.DropDownItems[1].PerformClick(), File(bytes, ".gh"));
+        UnlockableComponent imported = Doc.Objects.OfType<UnlockableComponent>().Last();
+        Assert.True(imported.HasData);
+        Assert.True(imported.Attributes.Selected);
+        Assert.Equal(_editor.Canvas.Viewport.VisibleRegion.X + _editor.Canvas.Viewport.VisibleRegion.Width / 2, imported.Attributes.Pivot.X);
+
+        // Dropped: one component each, at the drop point.
+        string file = File(bytes, ".wbpack");
+        Press("确定|OK", () => Drop(60, 40, file, file));
+        var dropped = Doc.Objects.OfType<UnlockableComponent>().Skip(2).ToList();
+        Assert.Equal(2, dropped.Count);
+        Assert.Equal(_editor.Canvas.Viewport.UnprojectPoint(new System.Drawing.PointF(60, 40)), dropped[0].Attributes.Pivot);
+        Assert.Equal(System.IO.Path.GetFileNameWithoutExtension(file), dropped[0].NickName);
+
+        foreach (UnlockableComponent c in new[] { imported, dropped[1] })
+        {
+            c.Params.Input[0].AddSource(data);
+            c.Params.Input[1].AddSource(loop);
+            Assert.Equal("{0}:a {2}:c", Solve(c).Tree(0));
+        }
     }
 }
