@@ -47,8 +47,9 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
                 {
                     continue;
                 }
-                RegisterInput(GetComponentParams(), iGH_Param);
             }
+            // A reused parameter was taken off the list with the others, so it is registered again too.
+            RegisterInput(GetComponentParams(), iGH_Param);
             AddHookMapping(this.hookMap, iGH_Param, gH_ClusterInputHook);
             // A blank name, or one equal to the fixed placeholder text, is replaced by the hook's
             // name. Any other name the user set is kept.
@@ -79,8 +80,9 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
                 {
                     continue;
                 }
-                RegisterOutput(GetComponentParams(), iGH_Param);
             }
+            // A reused parameter was taken off the list with the others, so it is registered again too.
+            RegisterOutput(GetComponentParams(), iGH_Param);
             AddHookMapping(this.hookMap, iGH_Param, gH_ClusterOutputHook);
             SetName(iGH_Param, (IsNullOrEmptyText(GetName(iGH_Param)) || AreStringsEqual(GetName(iGH_Param), Module1.GetDigitsSettingName<string>(unchecked(1848254374u + 2048499221u) ^ 2118130544u))) ? GetDocObjectName(gH_ClusterOutputHook) : GetName(iGH_Param));
             SetNickName(iGH_Param, (IsNullOrEmptyText(GetNickName(iGH_Param)) || AreStringsEqual(GetNickName(iGH_Param), Module1.GetUnknownTokenMessage<string>(unchecked((961067542u ^ 2897038454u) + 4206475478u - 516812573u)))) ? GetDocObjectNickName(gH_ClusterOutputHook) : GetNickName(iGH_Param));

@@ -95,6 +95,19 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
         return base.Read(reader);
     }
 
+    /// <summary>The pack's own menu: the handlers its parts hold for it.</summary>
+    protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
+    {
+        Menu_AppendItem(menu, "解包到画布", (s, e) => ConvertSelectionToCluster(), GetFlag(this));
+        Menu_AppendItem(menu, "保存电池包…", OnSaveClick, packBytes != null);
+        Menu_AppendItem(menu, "加锁 / 解锁…", OnToggleLockClicked, packBytes != null);
+        Menu_AppendItem(menu, "重新打包…", OnPackClicked, document != null);
+        Menu_AppendItem(menu, "解锁…", OnUnlockClicked, document != null);
+        Menu_AppendItem(menu, "完成", OnFinishClicked);
+        Menu_AppendItem(menu, "刷新", OnFlushClicked);
+        Menu_AppendItem(menu, "重置", OnResetClicked);
+    }
+
     /// <summary>What a double click on the component does: opens the inner definition for editing.</summary>
     internal void vsl() => SyncClusterInputs();
 

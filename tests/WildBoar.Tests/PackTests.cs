@@ -148,7 +148,7 @@ public class PackTests : IDisposable
     [Fact]
     public void TheCanvasMenuHasThePackItemAndTheAliasItemSetsAnAlias()
     {
-        var gen = new LoopGen();
+        var gen = new TimeBuffer();
         Doc.AddObject(gen, false);
         gen.Attributes.Pivot = new System.Drawing.PointF(300, 300);
         gen.Attributes.Selected = true;
@@ -174,6 +174,7 @@ public class PackTests : IDisposable
         try { menu.Items[cluster + 2].PerformClick(); } finally { timer.Stop(); }
         menu.Close();
         Assert.Equal("lgpack", Instances.ComponentServer.GetAlias(gen.ComponentGuid));
+        Assert.Equal(gen.ComponentGuid, AliasManager.ResolveAliasGuid("lgpack"));
         AliasManager.RemoveAlias("lgpack");
     }
 
@@ -227,5 +228,57 @@ public class PackTests : IDisposable
             c.Params.Input[1].AddSource(loop);
             Assert.Equal("{0}:a {2}:c", Solve(c).Tree(0));
         }
+    }
+
+    /// <summary>Where the object's middle shows on the canvas control.</summary>
+    private System.Drawing.Point At(IGH_DocumentObject obj)
+    {
+        obj.Attributes.PerformLayout();
+        System.Drawing.RectangleF b = obj.Attributes.Bounds;
+        return System.Drawing.Point.Round(_editor.Canvas.Viewport.ProjectPoint(new System.Drawing.PointF(b.X + b.Width / 2, b.Y + b.Height / 2)));
+    }
+
+    [Fact]
+    public void ADoubleClickOpensAPlainPackForEditingAndTheChangesFlowBack()
+    {
+        var (data, loop, sink) = Wired();
+        GH_Document outer = Doc;
+        UnlockableComponent pack = ClusterFactory.CreateCluster(outer, null, null);
+        Assert.Equal("{0}:a {2}:c", Solve(pack).Tree(0));
+
+        System.Drawing.Point at = At(pack);
+        Mouse(_editor.Canvas, "DoubleClick", MouseButtons.Left, at.X, at.Y);
+        GH_Document inner = Doc;
+        Assert.NotSame(outer, inner);
+        Assert.Same(pack, inner.Owner);
+        LoopGen gen = inner.Objects.OfType<LoopGen>().Single();
+        Assert.Equal(3, gen.Params.Input[1].VolatileData.DataCount); // the outer inputs reach the open copy
+
+        // The wire into the generator is taken off; the host tells the owner the document changed.
+        int records = outer.UndoServer.UndoCount;
+        gen.Params.Input[1].RemoveAllSources();
+        inner.Modified();
+        Assert.Equal(records + 1, outer.UndoServer.UndoCount);
+        Assert.Equal("", Solve(pack).Tree(0));
+        _editor.Canvas.Document = outer;
+    }
+
+    [Fact]
+    public void ThePacksOwnMenuPutsItsObjectsBackOnTheCanvasWired()
+    {
+        var (data, loop, sink) = Wired();
+        UnlockableComponent pack = ClusterFactory.CreateCluster(Doc, null, null);
+        System.Drawing.Point at = At(pack);
+        RightClick(at.X, at.Y);
+        ContextMenuStrip menu = OpenMenu();
+        Assert.Equal("打包成WB电池包…", menu.Items[menu.Items.Count - 1].Text);
+        menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "解包到画布").PerformClick();
+        menu.Close();
+
+        Assert.Empty(Doc.Objects.OfType<UnlockableComponent>());
+        Assert.Single(Doc.Objects.OfType<TimeBuffer>());
+        Doc.NewSolution(true); // as the host's recompute
+        foreach (var o in Doc.Objects) { System.Console.WriteLine("OBJ " + o.GetType().Name + " " + o.InstanceGuid); if (o is IGH_Component c) foreach (var p in c.Params.Input.Concat(c.Params.Output)) System.Console.WriteLine("  P " + p.Name + " src=" + string.Join(",", p.Sources.Select(x => x.InstanceGuid)) + " rec=" + p.Recipients.Count + " data=" + p.VolatileData.DataCount); if (o is IGH_Param q) System.Console.WriteLine("  src=" + string.Join(",", q.Sources.Select(x => x.InstanceGuid))+ " data=" + q.VolatileData.DataCount); }
+        Assert.Equal("{0}:a {2}:c", string.Join(" ", sink.VolatileData.Paths.Select(p => p + ":" + string.Join(",", sink.VolatileData.get_Branch(p).Cast<object>()))));
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for more of the host's canvas (Grasshopper.GUI.Canvas): its old-style right-click
-// menu, whether it takes modifier keys and widget clicks, the screen part of its viewport, named
+// menu, double clicks on objects, whether it takes modifier keys and widget clicks, the screen part of its viewport, named
 // views, and the application-data folder. Not the host's code.
 using System;
 using System.Drawing;
@@ -16,6 +16,16 @@ namespace Grasshopper.GUI.Canvas
 
         /// <summary>Whether a widget has the mouse.</summary>
         public bool IsActiveWidget { get; set; }
+
+        /// <summary>A double click goes to the topmost object under the mouse.</summary>
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            if (Document == null) return;
+            var ev = new GH_CanvasMouseEvent(Viewport, e);
+            Kernel.IGH_DocumentObject obj = Document.Objects.LastOrDefault(o => o.Attributes.Bounds.Contains(ev.CanvasLocation));
+            if (obj != null && obj.Attributes.RespondToMouseDoubleClick(this, ev) != GH_ObjectResponse.Ignore) Invalidate();
+        }
 
         /// <summary>The canvas menu as the host builds it, not shown yet.</summary>
         public ToolStripDropDownMenu CanvasOldSchoolMenu()
