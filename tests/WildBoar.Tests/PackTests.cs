@@ -222,6 +222,15 @@ public class PackTests : IDisposable
         Assert.Equal(_editor.Canvas.Viewport.UnprojectPoint(new System.Drawing.PointF(60, 40)), dropped[0].Attributes.Pivot);
         Assert.Equal(System.IO.Path.GetFileNameWithoutExtension(file), dropped[0].NickName);
 
+        // Other drops go on to the handlers the canvas had before the plug-in took its drop over.
+        int host = 0;
+        WbPackDragDropTakeover.Detach(_editor.Canvas);
+        _editor.Canvas.DragDrop += (s, e) => host++;
+        WbPackDragDropTakeover.Attach(_editor.Canvas);
+        Drop(10, 10, File(bytes, ".txt"));
+        Assert.Equal(1, host);
+        Assert.Equal(4, Doc.Objects.OfType<UnlockableComponent>().Count());
+
         foreach (UnlockableComponent c in new[] { imported, dropped[1] })
         {
             c.Params.Input[0].AddSource(data);
