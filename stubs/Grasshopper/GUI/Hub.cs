@@ -96,10 +96,8 @@ namespace Grasshopper.GUI.Widgets
         public bool Visible { get; set; } = true;
         public Bitmap Icon_24x24 => null;
 
-        /// <summary>Where it is drawn; a named widget takes no room.</summary>
-        public Rectangle Region { get; set; }
-
-        public bool Contains(Point controlPoint, PointF canvasPoint) => Region.Contains(controlPoint);
+        /// <summary>A named widget is not drawn, so it takes no room on the canvas.</summary>
+        public bool Contains(Point controlPoint, PointF canvasPoint) => false;
     }
 }
 
@@ -282,7 +280,7 @@ namespace Grasshopper.Kernel
             foreach (IGH_DocumentObject o in Objects) o.Attributes.Selected = false;
         }
 
-        /// <summary>Marks the document as changed since it was saved.</summary>
+        /// <summary>Marks the document as changed since it was saved, and tells its owner.</summary>
         public void Modified()
         {
             IsModified = true;

@@ -222,12 +222,6 @@ namespace Grasshopper.Kernel.Undo
         public List<IGH_UndoAction> Actions { get; } = new List<IGH_UndoAction>();
 
         public void AddAction(IGH_UndoAction action) => Actions.Add(action);
-
-        /// <summary>Undoes the actions, last first.</summary>
-        public void Undo(GH_Document doc)
-        {
-            for (int i = Actions.Count - 1; i >= 0; i--) Actions[i].Undo(doc);
-        }
     }
 
     public abstract class GH_ObjectAction : IGH_UndoAction

@@ -11,14 +11,7 @@ namespace Grasshopper.Kernel
         public int UndoCount => _names.Count;
         public IList<string> UndoNames => _names.AsReadOnly();
 
-        /// <summary>The records pushed, newest last.</summary>
-        public List<Undo.GH_UndoRecord> Records { get; } = new List<Undo.GH_UndoRecord>();
-
-        public Guid PushUndoRecord(Undo.GH_UndoRecord record)
-        {
-            Records.Add(record);
-            return Push(record.Name);
-        }
+        public Guid PushUndoRecord(Undo.GH_UndoRecord record) => Push(record.Name);
 
         internal Guid Push(string name)
         {
