@@ -172,6 +172,7 @@ public class PackTests : IDisposable
         };
         timer.Start();
         try { menu.Items[cluster + 2].PerformClick(); } finally { timer.Stop(); }
+        Assert.True(Closing<LoginForm>(() => menu.Items[cluster + 1].PerformClick())); // packing asks for the login here too
         menu.Close();
         Assert.Equal("lgpack", Instances.ComponentServer.GetAlias(gen.ComponentGuid));
         Assert.Equal(gen.ComponentGuid, AliasManager.ResolveAliasGuid("lgpack"));
@@ -256,6 +257,9 @@ public class PackTests : IDisposable
         Assert.Equal("{0}:a {2}:c", Solve(pack).Tree(0));
 
         System.Drawing.Point at = At(pack);
+        Mouse(_editor.Canvas, "Down", MouseButtons.Left, at.X, at.Y); // a press still starts the host's drag
+        Assert.IsType<Grasshopper.GUI.Canvas.Interaction.GH_DragInteraction>(_editor.Canvas.ActiveInteraction);
+        Mouse(_editor.Canvas, "Up", MouseButtons.Left, at.X, at.Y);
         Mouse(_editor.Canvas, "DoubleClick", MouseButtons.Left, at.X, at.Y);
         GH_Document inner = Doc;
         Assert.NotSame(outer, inner);
