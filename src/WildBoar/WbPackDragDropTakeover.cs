@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace WildBoar
@@ -39,10 +40,10 @@ namespace WildBoar
             {
                 if (canvas == null || Taken.ContainsKey(canvas)) return;
                 // The event's key is a private static of Control, named differently by each runtime.
-                System.Reflection.FieldInfo keyField = null;
+                FieldInfo keyField = null;
                 foreach (string name in new[] { "EventDragDrop", "DragDropEvent" })
-                    keyField = keyField ?? typeof(Control).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-                var list = (EventHandlerList)typeof(Component).GetProperty("Events", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas, null);
+                    keyField = keyField ?? typeof(Control).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+                var list = (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas, null);
                 if (keyField == null || list == null) return;
 
                 Entry e = new Entry { Key = keyField.GetValue(null), List = list };
