@@ -37,14 +37,18 @@ public class TimeComponentTests
     [Fact]
     public void CreateTimeRefreshTimerSolvesTheDocumentAgain()
     {
+        // The refresh comes back on the editor's thread, as in the host.
+        var editor = new Grasshopper.GUI.GH_DocumentEditor();
+        editor.Show();
         var doc = new GH_Document();
         var c = new CreateTimeComponent();
         doc.AddObject(c, false);
         Solve(c, null, null, null, null, Items(1));
         var watch = Stopwatch.StartNew();
         while (c.RuntimeMessages(GH_RuntimeMessageLevel.Error).Count == 0 && watch.Elapsed.TotalSeconds < 10)
-            Thread.Sleep(50);
+            Canvas.Pump(20);
         doc.RemoveObject(c, false);
+        editor.Close();
         // The document's own solution runs the licence check, which refuses here.
         Assert.Contains(c.RuntimeMessages(GH_RuntimeMessageLevel.Error), m => m.Contains("API Key required"));
     }
