@@ -217,8 +217,8 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
 
     private static bool RegisterKey(string key) => Instances.Settings.GetValue(key, false);
 
-    /// <summary>The canvas is in the middle of a gesture.</summary>
-    private static bool IsBusy() => Instances.ActiveCanvas != null && Instances.ActiveCanvas.ActiveInteraction != null;
+    /// <summary>The canvas's document is solving. (A double click's second press may start a drag, so a gesture doesn't count.)</summary>
+    private static bool IsBusy() => Instances.ActiveCanvas?.Document?.SolutionState == GH_ProcessStep.Process;
 
     /// <summary>The canvas is being typed into.</summary>
     private static bool IsFlagEnabled() => Instances.ActiveCanvas != null && !Instances.ActiveCanvas.ModifiersEnabled;

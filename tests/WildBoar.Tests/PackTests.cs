@@ -67,6 +67,8 @@ public class PackTests : IDisposable
         var gen = new LoopGen();
         var sink = new Param_GenericObject();
         foreach (IGH_DocumentObject o in new IGH_DocumentObject[] { data, loop, buffer, gen, sink }) Doc.AddObject(o, false);
+        buffer.Attributes.Pivot = new System.Drawing.PointF(320, 120);
+        gen.Attributes.Pivot = new System.Drawing.PointF(450, 120);
         buffer.Params.Input[0].AddSource(data);
         gen.Params.Input[0].AddSource(loop);
         gen.Params.Input[1].AddSource(buffer.Params.Output[0]);
@@ -110,8 +112,12 @@ public class PackTests : IDisposable
         Assert.Null(compute);
         Assert.Null(edit);
         int records = Doc.UndoServer.UndoCount;
+        System.Drawing.RectangleF was = Bounds(Doc.SelectedObjects());
         UnlockableComponent pack = ClusterFactory.CreateCluster(Doc, compute, edit);
         pack.RunUnlockStateMachine();
+        System.Drawing.RectangleF stands = Bounds(new[] { pack }); // centred where the selection was
+        Assert.Equal(was.X + was.Width / 2, stands.X + stands.Width / 2, 1);
+        Assert.Equal(was.Y + was.Height / 2, stands.Y + stands.Height / 2, 1);
         Assert.True(PackUnlocker.TryReadPackInfo(pack.Data, out PackUnlocker.PackInfo info));
         Assert.False(info.IsEncrypted);
         Assert.Equal(records + 1, Doc.UndoServer.UndoCount);
@@ -131,19 +137,26 @@ public class PackTests : IDisposable
         Assert.True(saved.ExtractObject(read, "document"));
         UnlockableComponent back = read.Objects.OfType<UnlockableComponent>().Single();
         Assert.Equal(pack.Data, back.Data);
+        Assert.Equal(pack.Attributes.Pivot, back.Attributes.Pivot);
         Assert.Equal(new[] { data.InstanceGuid, loop.InstanceGuid }, back.Params.Input.SelectMany(p => p.Sources).Select(p => p.InstanceGuid));
         Assert.Equal("{0}:a {2}:c", Solve(back).Tree(0));
     }
 
-    /// <summary>A right click on the canvas, as the window system hands it to the canvas's window.</summary>
-    private void RightClick(int x, int y)
+    /// <summary>The union of the objects' laid-out boxes.</summary>
+    private static System.Drawing.RectangleF Bounds(System.Collections.Generic.IEnumerable<IGH_DocumentObject> objects) =>
+        objects.Select(o => { o.Attributes.PerformLayout(); return o.Attributes.Bounds; }).Aggregate(System.Drawing.RectangleF.Union);
+
+    /// <summary>Mouse messages at a canvas point, as the window system hands them to the canvas's window.</summary>
+    private void Send(int x, int y, params int[] messages)
     {
         Type xplat = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
         Type msg = typeof(Form).Assembly.GetType("System.Windows.Forms.Msg");
         var send = xplat.GetMethod("SendMessage", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
-        foreach (int m in new[] { 0x0204, 0x0205 })
-            send.Invoke(null, new object[] { _editor.Canvas.Handle, Enum.ToObject(msg, m), IntPtr.Zero, (IntPtr)((y << 16) | x) });
+        foreach (int m in messages)
+            send.Invoke(null, new object[] { _editor.Canvas.Handle, Enum.ToObject(msg, m), (IntPtr)(m == 0x0201 || m == 0x0203 ? 1 : 0), (IntPtr)((y << 16) | x) }); // a left press holds the left button
     }
+
+    private void RightClick(int x, int y) => Send(x, y, 0x0204, 0x0205);
 
     [Fact]
     public void TheCanvasMenuHasThePackItemAndTheAliasItemSetsAnAlias()
@@ -207,13 +220,14 @@ public class PackTests : IDisposable
         byte[] bytes = ClusterFactory.CreateCluster(Doc, null, null).Data;
         Doc.DeselectAll();
 
-        // Imported: placed at the view's centre, opened (a plain pack takes an empty password) and solving.
+        // Imported: placed at the centre of what the canvas shows, opened (a plain pack takes an empty password) and solving.
+        _editor.Canvas.Viewport.MidPoint = new System.Drawing.PointF(500, 400);
         ToolStripMenuItem extensions = (ToolStripMenuItem)_editor.MainMenuStrip.Items["extensionsToolStripMenuItem"];
         Press("Open|确定|OK", () => extensions.DropDownItems[1].PerformClick(), File(bytes, ".gh"));
         UnlockableComponent imported = Doc.Objects.OfType<UnlockableComponent>().Last();
         Assert.True(imported.HasData);
         Assert.True(imported.Attributes.Selected);
-        Assert.Equal(_editor.Canvas.Viewport.VisibleRegion.X + _editor.Canvas.Viewport.VisibleRegion.Width / 2, imported.Attributes.Pivot.X);
+        Assert.Equal(new System.Drawing.PointF(500, 400), imported.Attributes.Pivot);
 
         // Dropped: one component each, at the drop point.
         string file = File(bytes, ".wbpack");
@@ -260,11 +274,19 @@ public class PackTests : IDisposable
         Mouse(_editor.Canvas, "Down", MouseButtons.Left, at.X, at.Y); // a press still starts the host's drag
         Assert.IsType<Grasshopper.GUI.Canvas.Interaction.GH_DragInteraction>(_editor.Canvas.ActiveInteraction);
         Mouse(_editor.Canvas, "Up", MouseButtons.Left, at.X, at.Y);
-        Mouse(_editor.Canvas, "DoubleClick", MouseButtons.Left, at.X, at.Y);
+        // A double click (press, release, second press, release) with the snapping hooked, as the host example starts it: each press starts a snapping drag.
+        norneVik.Rhino.SnappingGecko.SnappingGeckoMain.ToggleSnappingGecko(true);
+        Send(at.X, at.Y, 0x0201, 0x0202, 0x0203, 0x0202);
+        norneVik.Rhino.SnappingGecko.SnappingGeckoMain.ToggleSnappingGecko(false);
         GH_Document inner = Doc;
         Assert.NotSame(outer, inner);
         Assert.Same(pack, inner.Owner);
         LoopGen gen = inner.Objects.OfType<LoopGen>().Single();
+        // Each object stands where it stood, the hooks beside their parameters, and the view shows them all.
+        Assert.Equal(new System.Drawing.PointF(320, 120), inner.Objects.OfType<TimeBuffer>().Single().Attributes.Pivot);
+        Assert.Equal(new System.Drawing.PointF(450, 120), gen.Attributes.Pivot);
+        Assert.Equal(5, inner.Objects.Select(o => o.Attributes.Pivot).Distinct().Count());
+        Assert.True(_editor.Canvas.Viewport.VisibleRegion.Contains(Bounds(inner.Objects)));
         Assert.Equal(3, gen.Params.Input[1].VolatileData.DataCount); // the outer inputs reach the open copy
 
         // The wire into the generator is taken off; the host tells the owner the document changed.
@@ -281,6 +303,7 @@ public class PackTests : IDisposable
     {
         var (data, loop, sink) = Wired();
         UnlockableComponent pack = ClusterFactory.CreateCluster(Doc, null, null);
+        float left = pack.Attributes.Bounds.Left;
         System.Drawing.Point at = At(pack);
         RightClick(at.X, at.Y);
         ContextMenuStrip menu = OpenMenu();
@@ -289,9 +312,8 @@ public class PackTests : IDisposable
         menu.Close();
 
         Assert.Empty(Doc.Objects.OfType<UnlockableComponent>());
-        Assert.Single(Doc.Objects.OfType<TimeBuffer>());
+        Assert.Equal(left, Doc.Objects.OfType<TimeBuffer>().Single().Attributes.Bounds.Left); // from the pack's left edge
         Doc.NewSolution(true); // as the host's recompute
-        foreach (var o in Doc.Objects) { System.Console.WriteLine("OBJ " + o.GetType().Name + " " + o.InstanceGuid); if (o is IGH_Component c) foreach (var p in c.Params.Input.Concat(c.Params.Output)) System.Console.WriteLine("  P " + p.Name + " src=" + string.Join(",", p.Sources.Select(x => x.InstanceGuid)) + " rec=" + p.Recipients.Count + " data=" + p.VolatileData.DataCount); if (o is IGH_Param q) System.Console.WriteLine("  src=" + string.Join(",", q.Sources.Select(x => x.InstanceGuid))+ " data=" + q.VolatileData.DataCount); }
         Assert.Equal("{0}:a {2}:c", string.Join(" ", sink.VolatileData.Paths.Select(p => p + ":" + string.Join(",", sink.VolatileData.get_Branch(p).Cast<object>()))));
     }
 }

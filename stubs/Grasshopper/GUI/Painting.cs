@@ -26,8 +26,15 @@ namespace Grasshopper.GUI.Canvas
         public RectangleF ProjectRectangle(RectangleF canvas) =>
             new RectangleF(ProjectPoint(canvas.Location), new SizeF(canvas.Width * Zoom, canvas.Height * Zoom));
 
-        /// <summary>The canvas rectangle the control shows.</summary>
-        public RectangleF VisibleRegion { get; set; } = new RectangleF(-1e5f, -1e5f, 2e5f, 2e5f);
+        /// <summary>The canvas rectangle the control shows: its client area through the pan and zoom.</summary>
+        public RectangleF VisibleRegion
+        {
+            get
+            {
+                Rectangle port = ScreenPort;
+                return new RectangleF(UnprojectPoint(port.Location), new SizeF(port.Width / Zoom, port.Height / Zoom));
+            }
+        }
     }
 
     public class GH_Painter

@@ -54,11 +54,11 @@ namespace Grasshopper.Kernel
 
         public IGH_Param FindParameter(Guid id) => FindObject(id, false) as IGH_Param;
 
-        /// <summary>The union of the objects' boxes.</summary>
+        /// <summary>The union of the objects' laid-out boxes.</summary>
         public RectangleF BoundingBox(bool includeLimits)
         {
             if (_objects.Count == 0) return RectangleF.Empty;
-            return _objects.Select(o => o.Attributes.Bounds).Aggregate(RectangleF.Union);
+            return _objects.Select(o => { o.Attributes.PerformLayout(); return o.Attributes.Bounds; }).Aggregate(RectangleF.Union);
         }
 
         public void TranslateObjects(Size offset, bool selectionOnly)
@@ -168,6 +168,8 @@ namespace Grasshopper.Kernel.Special
             Name = recipient.Name;
             NickName = recipient.NickName;
             recipient.AddSource(this);
+            PointF grip = recipient.Attributes.InputGrip; // it stands left of the input it feeds
+            Attributes.Pivot = new PointF(grip.X - 150, grip.Y - 25);
         }
 
         public static Guid HookID => new Guid("5c7b1c59-4f1d-4b1e-8d67-3f2a7e0c9a11");
@@ -196,6 +198,8 @@ namespace Grasshopper.Kernel.Special
             Name = source.Name;
             NickName = source.NickName;
             AddSource(source);
+            PointF grip = source.Attributes.OutputGrip; // and this one right of the output it takes
+            Attributes.Pivot = new PointF(grip.X + 50, grip.Y - 25);
         }
 
         public static Guid HookID => new Guid("8a2d5e44-93c0-4f6a-b1e2-0d7c6b3f5e28");

@@ -194,6 +194,9 @@ namespace Grasshopper.Kernel
         private GH_ActiveObject _solvingNow;
         private bool _solving, _again;
 
+        /// <summary>Process while a solution runs.</summary>
+        public GH_ProcessStep SolutionState => _solving ? GH_ProcessStep.Process : GH_ProcessStep.PostProcess;
+
         /// <summary>
         /// Collects and computes the expired objects, each after the objects its inputs are wired
         /// to. Asked for while a solution runs, it runs again once the current one has ended.

@@ -15,6 +15,8 @@ namespace Grasshopper.Kernel
 
     public enum GH_LoadingInstruction { Proceed, Abort }
 
+    public enum GH_ProcessStep { PreProcess, Process, PostProcess }
+
     /// <summary>Where a component shows in its ribbon panel.</summary>
     public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16 }
 
@@ -99,11 +101,14 @@ namespace Grasshopper.Kernel
         /// <summary>Records an undo step of that name in the object's document.</summary>
         public void RecordUndoEvent(string name) => OnPingDocument()?.UndoServer.Push(name);
 
-        /// <summary>What the object keeps in a saved document.</summary>
+        /// <summary>What the object keeps in a saved document: its names and where it stands.</summary>
         public virtual bool Write(GH_IWriter writer)
         {
             writer.SetString("Name", Name ?? "");
             writer.SetString("NickName", NickName ?? "");
+            GH_IWriter place = writer.CreateChunk("Attributes", 0);
+            place.SetDouble("PivotX", Attributes.Pivot.X);
+            place.SetDouble("PivotY", Attributes.Pivot.Y);
             return true;
         }
 
@@ -111,6 +116,8 @@ namespace Grasshopper.Kernel
         {
             string text = null;
             if (reader.TryGetString("NickName", ref text)) NickName = text;
+            GH_IReader place = reader.FindChunk("Attributes", 0);
+            if (place != null) Attributes.Pivot = new PointF((float)place.GetDouble("PivotX"), (float)place.GetDouble("PivotY"));
             return true;
         }
 
