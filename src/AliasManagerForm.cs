@@ -27,7 +27,7 @@ public class AliasManagerForm : Form
             FlowDirection = FlowDirection.LeftToRight
         };
         componentsButton = CreateButton("Components", 90, (s, e) => ShowComponentsMenu(s, e));
-        deleteButton = CreateButton("Refresh", 55, (s, e) => DeleteSelectedAlias(s, e));
+        deleteButton = CreateButton("Delete", 55, (s, e) => DeleteSelectedAlias(s, e));
         exportButton = CreateButton("Export", 90, (s, e) => ExportClicked(s, e));
         importButton = CreateButton("Import", 90, (s, e) => ImportClicked(s, e));
         updateKeyButton = CreateButton("Update Key", 95, (s, e) => { try { Process.Start("https://github.com/example-author/WildBoar/releases/latest", AliasManager.AliasFilePath); } catch { } });
@@ -152,8 +152,8 @@ public class AliasManagerForm : Form
                 if (!string.IsNullOrEmpty(dlg.EnteredText))
                 {
                     AliasManager.SaveAlias(dlg.EnteredText, cg, cn);
-                    RefreshList();
                 }
+                RefreshList();
             }
         }
     }

@@ -133,7 +133,7 @@ public class EditorToolTests : IDisposable
         foreach (string alias in new[] { "gone1", "gone2" }) // each deletion rewrites the file
         {
             list.Items.Cast<ListViewItem>().First(i => i.Text == alias).Selected = true;
-            Answer("Yes", () => All(form).OfType<Button>().Single(b => b.Text == "Refresh").PerformClick());
+            Answer("Yes", () => All(form).OfType<Button>().Single(b => b.Text == "Delete").PerformClick());
         }
         Assert.Contains("keep = <Loop Start> {" + loop + "}", File.ReadAllLines(AliasManager.AliasFilePath));
         AliasManager.RemoveAlias("keep");
