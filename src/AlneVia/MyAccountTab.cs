@@ -138,8 +138,6 @@ namespace WildBoar
                 {
                     // Install the staged package, then close Rhino
                     UpdateInstaller.Apply();
-                    var rhinoDoc = RhinoDoc.ActiveDoc;
-                    if (rhinoDoc != null) rhinoDoc.Modified = false;
                     RhinoApp.RunScript("_Exit", false);
                     return;
                 }
