@@ -289,11 +289,15 @@ public class OptimizeBrep : WB_Component
         // attempted.
         if (patchedCount == 0) return brep;
 
-        // Only the first joined piece is returned. If the faces do not join into one brep, the
-        // other pieces are dropped.
+        // All joined pieces are appended into the first. If the faces do not join into one brep,
+        // the other pieces are kept as separate parts of the returned brep.
         var joined = Brep.JoinBreps(newFaces, tol);
         if (joined != null && joined.Length > 0)
+        {
+            for (int i = 1; i < joined.Length; i++)
+                joined[0].Append(joined[i]);
             return joined[0];
+        }
 
         return brep;
     }

@@ -701,6 +701,9 @@ namespace Rhino.Geometry
             return true;
         }
 
+        /// <summary>Adds the other brep's faces as further parts of this one, joined or not.</summary>
+        public void Append(Brep other) => _faces.AddRange(other._faces.Select(f => (Point3d[])f.Clone()));
+
         /// <summary>Turns every face over.</summary>
         public void Flip()
         {
