@@ -74,8 +74,8 @@ namespace AlneVia
             // 3. 剪枝悬挂边
             PruneDangling(edges, nodes);
 
-            // Fewer than two surviving edges cannot enclose a region.
-            if (edges.Count(e => e.Alive) < 2) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Not enough edges to form an outline"); return; }
+            // With no surviving edges there is no region to enclose.
+            if (edges.Count(e => e.Alive) < 1) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Not enough edges to form an outline"); return; }
             var aliveEdges = edges.Where(e => e.Alive).ToList();
 
             // 4. 用同一曲面上的交线组合成闭合轮廓
