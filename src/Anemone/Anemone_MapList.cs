@@ -187,7 +187,7 @@ namespace Anemone
         {
             // The single '&' evaluates both TryParse calls, so src and trg are always assigned, as
             // a struct constructor requires. A failed parse leaves that field at 0.
-            if (int.TryParse(MappingString.Split('>')[0], out src) & int.TryParse(MappingString.Split('>')[1], out trg))
+            if (int.TryParse(MappingString.Split('>')[0], out src) & int.TryParse(MappingString.Split('>').ElementAtOrDefault(1), out trg))
             {
                 val = true;
             } else
@@ -214,7 +214,7 @@ namespace Anemone
         {
             // Both fields are overwritten even when parsing fails, so a failed call leaves 0 in
             // whichever part did not parse.
-            if (int.TryParse(MappingString.Split('>')[0], out src) & int.TryParse(MappingString.Split('>')[1], out trg))
+            if (int.TryParse(MappingString.Split('>')[0], out src) & int.TryParse(MappingString.Split('>').ElementAtOrDefault(1), out trg))
             {
                 val = true;
             } else
