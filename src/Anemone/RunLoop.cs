@@ -267,23 +267,24 @@ namespace Anemone
                 }
             }
 
-            // Releases the body loaded earlier before it is replaced.
-            if (doc != null)
-            {
-                doc.Dispose();
-            }
-
-            doc = new GH_Document();
+            GH_Document ndoc = new GH_Document();
+            bool loaded = false;
             OutCount = 0;
-            doc.FilePath = filepath;
+            ndoc.FilePath = filepath;
 
             try
             {
                 a = new GH_IO.Serialization.GH_Archive();
-                if (a.ReadFromFile(filepath))
+                if (a.ReadFromFile(filepath) && a.ExtractObject(ndoc, "document"))
                 {
-                    a.ExtractObject(doc, "document");
-                    doc.DestroyProxySources();
+                    ndoc.DestroyProxySources();
+                    // Releases the body loaded earlier before it is replaced.
+                    if (doc != null)
+                    {
+                        doc.Dispose();
+                    }
+                    doc = ndoc;
+                    loaded = true;
                 }
             }
             catch (Exception ex)
@@ -295,7 +296,7 @@ namespace Anemone
                 ProjectData.ClearProjectError();
             }
 
-            if (doc != null)
+            if (loaded)
             {
                 a = new GH_IO.Serialization.GH_Archive();
                 // Clears the path before archiving, so the embedded copy is not tied to the file

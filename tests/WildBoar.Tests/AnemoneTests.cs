@@ -217,6 +217,12 @@ public class AnemoneTests
         run.ExpireSolution(true);
         Assert.Equal("2", Items(run.Params.Output[0]));
 
+        // An unreadable file leaves the body loaded before.
+        System.IO.File.WriteAllText(file, "not a document");
+        typeof(RunLoop).GetMethod("OpenFromFilepath", flags).Invoke(run, null);
+        menu.Items[0].PerformClick();
+        Assert.Equal(3, Grasshopper.Instances.ActiveCanvas.Document.ObjectCount);
+
         // A file without the loop's ends is refused with a warning.
         archive = new GH_IO.Serialization.GH_Archive();
         archive.AppendObject(new GH_Document(), "document");
