@@ -153,8 +153,8 @@ public class EntryDialog : Form
                 // only uppercase letters are produced.
                 char c = (char)(65 + (e.KeyCode - Keys.A));
                 if (!aliasTextBox.Focused) { aliasTextBox.Focus(); aliasTextBox.SelectionStart = aliasTextBox.Text.Length; }
-                // Assigning Text raises TextChanged, so every typed letter is validated at once.
-                aliasTextBox.Text += c;
+                // Replacing the selection raises TextChanged, so every typed letter is validated at once.
+                aliasTextBox.SelectedText = c.ToString();
                 // Suppressing the key press stops the text box from also inserting the character,
                 // which would double each letter.
                 e.SuppressKeyPress = true;
