@@ -30,18 +30,20 @@ namespace RichedWireTypes
       Grasshopper.GUI.Canvas.GH_Canvas sender,
       Grasshopper.GUI.Canvas.GH_CanvasDocumentChangedEventArgs e)
     {
-      // Detaching here limits this handler to the first document change, so the menu insert and
-      // the notice happen once.
+      // Detaching here limits this handler to the first document change.
       Grasshopper.Instances.ActiveCanvas.DocumentChanged -= new Grasshopper.GUI.Canvas.GH_Canvas.DocumentChangedEventHandler(this.ActiveCanvas_DocumentChanged);
       Grasshopper.GUI.GH_DocumentEditor documentEditor = Grasshopper.Instances.DocumentEditor;
-      // This is a second call to the setup, so the menu item is inserted again and the wire
-      // drawing re-initialised.
+      // The setup runs here only if it did not already run when the canvas was created.
       if (documentEditor != null)
         this.DoingSomethingFirst(documentEditor);
-      MessageBox.Show("We Aaaaree here");
     }
 
+    private bool setupDone;
+
     private void DoingSomethingFirst(Grasshopper.GUI.GH_DocumentEditor editor) {
+      if (this.setupDone)
+        return;
+      this.setupDone = true;
       ((ToolStripMenuItem) editor.MainMenuStrip.Items[3]).DropDownItems.Insert(3, MenuCreator.CreateMajorMenu());
 
       WireDrawReplacer.Init();

@@ -126,6 +126,9 @@ public class WireTests
         var display = (ToolStripMenuItem)editor.MainMenuStrip.Items[3];
         var types = (ToolStripMenuItem)display.DropDownItems[3];
         Assert.Equal("Wire Types", types.Text);
+        // The first document opened adds no second menu.
+        Answer("OK", () => Instances.ActiveCanvas.Document = new GH_Document());
+        Assert.Single(display.DropDownItems.OfType<ToolStripMenuItem>(), i => i.Text == "Wire Types");
         types.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Straight").PerformClick();
         using (var path = WireDrawReplacer.GetDrawConnection(new PointF(0, 0), new PointF(100, 50), GH_WireDirection.right, GH_WireDirection.left))
             Assert.Equal(2, path.PointCount);
