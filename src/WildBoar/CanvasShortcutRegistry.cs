@@ -335,6 +335,8 @@ namespace WildBoar
             if (!connected) return;
 
             // 현재 와이어를 슬롯에 저장 후 삭제
+            while (savedList.Count < comp.Params.Input.Count)
+                savedList.Add(new List<IGH_Param>());
             for (int i = 0; i < comp.Params.Input.Count; i++)
             {
                 var param = comp.Params.Input[i];
@@ -372,6 +374,8 @@ namespace WildBoar
             if (!connected) return;
 
             // 현재 리시버를 슬롯에 저장 후 연결 해제
+            while (savedList.Count < comp.Params.Output.Count)
+                savedList.Add(new List<IGH_Param>());
             for (int i = 0; i < comp.Params.Output.Count; i++)
             {
                 var param = comp.Params.Output[i];
