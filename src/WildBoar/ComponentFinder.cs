@@ -28,12 +28,15 @@ namespace WildBoar
             {
                 if (!_hooked)
                 {
-                    // The flag is set before attaching, so the handler is bound only to the canvas
-                    // active at this first call. Later calls never rebind it, even if another
+                    // The flag is set once attached, so the handler is bound only to the first
+                    // canvas found active. Later calls never rebind it, even if another
                     // canvas becomes active.
-                    _hooked = true;
                     var canvas = Instances.ActiveCanvas;
-                    if (canvas != null && !canvas.IsDisposed) canvas.KeyDown += OnKeyDown;
+                    if (canvas != null && !canvas.IsDisposed)
+                    {
+                        canvas.KeyDown += OnKeyDown;
+                        _hooked = true;
+                    }
                 }
                 _enabled = true;
             }
