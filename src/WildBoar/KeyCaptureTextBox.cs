@@ -248,7 +248,7 @@ namespace WildBoar
                 if (sibling != null && sibling.Key != Keys.None && sibling.Key != e.KeyCode)
                 {
                     DialogResult answer = ShowGhToggleConflict(sibling.DisplayText);
-                    if (answer == DialogResult.Cancel)
+                    if (answer != DialogResult.Yes)
                     {
                         e.SuppressKeyPress = true;
                         e.Handled = true;
