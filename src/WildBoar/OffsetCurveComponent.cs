@@ -143,9 +143,9 @@ namespace WildBoar
                 {
                     Curve blendCurve = Curve.CreateBlendCurve(crv, blendInCurve, cblendType);
                     Curve reBlendCurve = Curve.CreateBlendCurve(blendInCurve, crv, cblendType);
-                    // The original curve is not in the join list. The output is the reversed
-                    // offset with both end blends, not a closed loop through crv.
-                    Curve[] joined = Curve.JoinCurves(new Curve[] { reBlendCurve, blendInCurve, blendCurve }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                    // The original curve, both end blends and the reversed offset are joined
+                    // into a closed loop through crv.
+                    Curve[] joined = Curve.JoinCurves(new Curve[] { crv, blendCurve, blendInCurve, reBlendCurve }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                     if (joined == null || joined.Length == 0)
                     {
                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "偏移后的曲线发生合并失败！1");
@@ -160,7 +160,7 @@ namespace WildBoar
                     // original and the offset.
                     var yline = new LineCurve(offsetCurve.PointAtEnd, crv.PointAtEnd);
                     var yline2 = new LineCurve(crv.PointAtStart, offsetCurve.PointAtStart);
-                    Curve[] joined2 = Curve.JoinCurves(new Curve[] { yline2, blendInCurve, yline }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                    Curve[] joined2 = Curve.JoinCurves(new Curve[] { crv, yline, blendInCurve, yline2 }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                     if (joined2 == null || joined2.Length == 0)
                     {
                         DA.SetDataList(0, new[] { offsetCurve });
