@@ -47,8 +47,8 @@ namespace WildBoar
         public static void Install()
         {
             // Guards against a second call adding buttons and the session-cleared handler again;
-            // the flag is set before any lookup, so a failed or abandoned install still blocks
-            // later calls until ResetForGhRestart clears it.
+            // the flag is set before any lookup; a call that finds no document editor clears it again,
+            // while a failed install still blocks later calls until ResetForGhRestart clears it.
             if (_installed) return;
             _installed = true;
 
@@ -62,7 +62,13 @@ namespace WildBoar
                 var cb = GetDocumentEditor();
                 // With no document editor yet there is nothing to retry against, so installation
                 // stops here for this call.
-                if (cb == null) return;
+                if (cb == null)
+                {
+                    try { KeepAliveAnchor.OnSessionCleared -= OnSessionCleared; }
+                    catch { }
+                    _installed = false;
+                    return;
+                }
                 Log("toolbar not found on canvas, scheduling retry");
                 ScheduleRetry(cb, 0);
             }
