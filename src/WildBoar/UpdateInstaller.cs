@@ -47,18 +47,31 @@ namespace WildBoar
 
             // Rename every .gha aside so the target path is free for the staged copy.
             var others = Directory.GetFiles(libDir, "*.gha");
+            var renamed = new bool[others.Length];
             for (int i = 0; i < others.Length; i++)
             {
                string candidate = others[i];
                // A failed rename is ignored here. That file keeps its .gha name and is loaded
                // again on the next start.
-               try { File.Move(candidate, Concat(candidate, ".old")); } catch { }
+               try { File.Move(candidate, Concat(candidate, ".old")); renamed[i] = true; } catch { }
             }
 
             // File.Move throws if the target still exists, so this relies on the renames above. If
             // one failed silently on the target path, the exception is reported through the catch
             // below and the staged file stays in place.
-            File.Move(staged, TargetPath);
+            try
+            {
+               File.Move(staged, TargetPath);
+            }
+            catch
+            {
+               // Put the renamed libraries back so the current install keeps loading.
+               for (int i = 0; i < others.Length; i++)
+               {
+                  if (renamed[i]) { try { File.Move(Concat(others[i], ".old"), others[i]); } catch { } }
+               }
+               throw;
+            }
             // Reached only after the move succeeded, so the restart flag never points at a missing
             // library.
             UpdateState.SetReadyToApply();
