@@ -110,6 +110,7 @@ namespace WildBoar
             if (te != null)
             {
                 Value = te;
+                DisplayHeight = te.TextHeight > 0.000001 ? te.TextHeight : 1.0;
                 return true;
             }
             
@@ -344,7 +345,7 @@ namespace WildBoar
             else if (j == TextJustification.TopRight) { hAlign = TextHorizontalAlignment.Right; vAlign = TextVerticalAlignment.Top; }
 
             // Render the text inside the viewport preview
-            args.Pipeline.Draw3dText(Value.PlainText, DisplayColor, plane, h, fontName, bold, italic, hAlign, vAlign);
+            args.Pipeline.Draw3dText(Value.PlainText, DisplayColor.IsEmpty ? args.Color : DisplayColor, plane, h, fontName, bold, italic, hAlign, vAlign);
         }
 
         /// <summary>The text is drawn with the wires; it has no shaded mesh.</summary>
