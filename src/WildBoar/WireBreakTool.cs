@@ -97,9 +97,9 @@ namespace WildBoar
             // Width and height start at zero and the band only grows in OnMove, so a click with no
             // drag leaves a zero-size band that OnUp treats as too small.
             _band = new RectangleF(_start, SizeF.Empty);
-            // Releasing mouse capture stops the canvas from keeping the drag for its own
-            // interaction, so this tool's move and up handlers see the gesture.
-            canvas.Capture = false;
+            // Holding mouse capture on the canvas makes this tool's move and up handlers see the
+            // whole gesture, even when the button is released outside the canvas.
+            canvas.Capture = true;
         }
 
         static void OnMove(object sender, MouseEventArgs e)
