@@ -164,9 +164,9 @@ namespace WildBoar
                     if (value > MaxWidth) value = MaxWidth;
                     box.Text = value.ToString();
                     bool unchanged = value == ZoomBoxWidener.DesiredWidth();
-                    // Re-entering the same width while enabled does nothing, so leaving the box or
+                    // Re-entering the same width does nothing, so leaving the box or
                     // closing the form does not re-save.
-                    if (unchanged && ZoomBoxWidener.Enabled) return;
+                    if (unchanged) return;
                     Instances.Settings.SetValue(WidthKey, value);
                     // Any accepted width also switches the feature on and saves that state.
                     _enabled = true;
