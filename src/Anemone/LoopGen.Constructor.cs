@@ -6,10 +6,5 @@ namespace Anemone
             : base("Loop Generator", "LoopGen", "Culls the branches of the loop number and hands each input's branches to its output.", "Anemone", "Anemone Loops")
         {
         }
-
-        private static string obb(string a, string b)
-        {
-            return a + b;
-        }
     }
 }

@@ -235,13 +235,13 @@ namespace Anemone
             for (int i = 1; i <= lastInput; i++)
             {
                 IGH_Param param = Params.Input[i];
-                string text = obb(Module1.njq<string>(1762897542u ^ 569625221u), Conversions.ToString(Params.Input.Count - 2));
+                string text = Module1.njq<string>(1762897542u ^ 569625221u) + Conversions.ToString(Params.Input.Count - 2);
                 // Only empty nicknames are replaced, so a user-set nickname survives.
                 if (Operators.CompareString(param.NickName, string.Empty, false) == 0)
                 {
                     param.NickName = text;
                 }
-                param.Name = obb(Module1.nir<string>(unchecked(685026895u - 3718289589u) ^ 3916467479u ^ 1508464496u), Conversions.ToString(Params.Input.Count - 2));
+                param.Name = Module1.nir<string>(unchecked(685026895u - 3718289589u) ^ 3916467479u ^ 1508464496u) + Conversions.ToString(Params.Input.Count - 2);
                 param.Description = Module1.nkg<string>(840993901u ^ 4031726716u);
                 param.Access = GH_ParamAccess.tree;
                 param.Optional = true;

@@ -45,7 +45,7 @@ namespace WildBoar
             internal void OnFileSelected(object s, EventArgs e)
             {
                 object selected = GetSelectedItem(Owner._fileSelector);
-                string fileName = (selected == null) ? null : rfr(selected);
+                string fileName = (selected == null) ? null : selected.ToString();
                 if (fileName == null)
                 {
                     return;
@@ -63,14 +63,14 @@ namespace WildBoar
                 }
                 catch (Exception ex)
                 {
-                    ShowMessageBox(rft(Module1.GetInputTooltip<string>(3776934904u ^ 3319936883u ^ 2158538039u ^ 3964371856u ^ 3964371856u), rfs(ex)), Module1.ResolveLabel<string>(unchecked(3758600816u + 3728920898u + 1191802430u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    ShowMessageBox(Module1.GetInputTooltip<string>(3776934904u ^ 3319936883u ^ 2158538039u ^ 3964371856u ^ 3964371856u) + ex.Message, Module1.ResolveLabel<string>(unchecked(3758600816u + 3728920898u + 1191802430u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
 
             internal void OnSheetSelected(object s, EventArgs e)
             {
                 object selected = GetSelectedItem(Owner._sheetSelector);
-                string sheetName = (selected == null) ? null : rfr(selected);
+                string sheetName = (selected == null) ? null : selected.ToString();
                 if (sheetName == null)
                 {
                     return;
@@ -88,7 +88,7 @@ namespace WildBoar
                 }
                 catch (Exception ex)
                 {
-                    ShowMessageBox(rft(Module1.GetIdentifierText<string>(2883688770u ^ 2065260538u), rfs(ex)), Module1.ResolveLogPrefix<string>(unchecked((3194772670u + 3918204347u ^ 2169875165u) + 2474544838u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    ShowMessageBox(Module1.GetIdentifierText<string>(2883688770u ^ 2065260538u) + ex.Message, Module1.ResolveLogPrefix<string>(unchecked((3194772670u + 3918204347u ^ 2169875165u) + 2474544838u)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
 

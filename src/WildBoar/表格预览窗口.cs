@@ -69,12 +69,6 @@ namespace WildBoar
         /// <summary>Start-cell mode: its helpers and the start cell shown when the form loads.</summary>
         private sealed partial class PreviewCallbacks
         {
-            private static string rfr(object item) => item.ToString();
-
-            private static string rft(string a, string b) => a + b;
-
-            private static string rfs(Exception ex) => ex.Message;
-
             private static int GetColumnIndex(DataGridViewCellMouseEventArgs e) => e.ColumnIndex;
 
             private static int GetRowIndex(DataGridViewCellMouseEventArgs e) => e.RowIndex;
