@@ -16,7 +16,7 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
 	/// Opens this component's embedded definition in the editor and fills its input hooks from the
 	/// current input data.
 	/// </summary>
-	internal void SyncClusterInputs()
+	internal void OpenDefinition()
 	{
 		GH_Canvas canvas;
 		GH_Document ownerDocument;

@@ -108,9 +108,6 @@ public partial class UnlockableComponent : WB_Component, IGH_VariableParameterCo
         Menu_AppendItem(menu, "重置", OnResetClicked);
     }
 
-    /// <summary>What a double click on the component does: opens the inner definition for editing.</summary>
-    internal void vsl() => SyncClusterInputs();
-
     /// <summary>No battery art ships with the plug-in, so the drawn padlock serves as the icon.</summary>
     private Bitmap GetBatteryImage() => null;
 

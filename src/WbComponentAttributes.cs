@@ -19,6 +19,6 @@ public class WbComponentAttributes : GH_ComponentAttributes
 
     internal static void ActivateOwner(UnlockableComponent owner)
     {
-        owner.vsl();
+        owner.OpenDefinition();
     }
 }
