@@ -62,7 +62,7 @@ namespace norneVik.Rhino.SnappingGecko
                     if (distance <= (childGuide.ThresholdDistance / zoomFactor) && childGuide.InputWire == inputWire)
                     {
                         // The key is a ratio, 0 for an exact match, so the list sorts best first;
-                        // SortedList throws on an equal key.
+                        // the caller's comparer never ranks two keys equal, so equal ratios are all kept.
                         suitableGuides.Add(distance / 
                             childGuide.ThresholdDistance, 
                             new KeyValuePair<SnapGuide, SnapGuide>(anchorGuide, childGuide));
