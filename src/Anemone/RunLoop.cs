@@ -147,9 +147,7 @@ namespace Anemone
                         {
                             if (obj is GH_Component)
                             {
-                                IGH_DocumentObject iobj = obj;
-                                GH_Component comp;
-                                comp = (GH_Component)iobj;
+                                GH_Component comp = (GH_Component)obj;
                                 if (comp.ComponentGuid == GuidsBase.Anemone04.OutOfCoreInput & ls == null)
                                 {
                                     ls = (LoopInput)comp;
@@ -312,10 +310,7 @@ namespace Anemone
                 {
                     if (obj is GH_Component)
                     {
-                        IGH_DocumentObject iobj = obj;
-
-                        GH_Component comp;
-                        comp = (GH_Component)iobj;
+                        GH_Component comp = (GH_Component)obj;
 
                         if (comp.ComponentGuid == GuidsBase.Anemone04.OutOfCoreInput & ls == null)
                         {
@@ -421,9 +416,7 @@ namespace Anemone
             {
                 if (obj is GH_Component)
                 {
-                    IGH_DocumentObject iobj = obj;
-                    GH_Component comp;
-                    comp = (GH_Component)iobj;
+                    GH_Component comp = (GH_Component)obj;
                     if (comp.ComponentGuid == GuidsBase.Anemone04.OutOfCorePassword)
                     {
                         pass = comp as SetPassword;

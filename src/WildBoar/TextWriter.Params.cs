@@ -78,7 +78,7 @@ namespace WildBoar
             // Inputs 0 and 3 stay required; 1, 2 and the mode input at 4 may be left unconnected.
             pManager[1].Optional = true;
             pManager[2].Optional = true;
-            pManager[4].Optional = true;
+            pManager[modeIndex].Optional = true;
 
             // The calls below give the mode input one preset text item at path {0}, first clearing
             // whatever it holds.

@@ -71,11 +71,10 @@ namespace WildBoar
 
         static void HookCanvas(GH_Canvas canvas)
         {
-            var c = (Control)canvas;
-            c.MouseDown += OnDown;
-            c.MouseMove += OnMove;
-            c.MouseUp += OnUp;
-            c.Paint += OnCanvasPaint;
+            canvas.MouseDown += OnDown;
+            canvas.MouseMove += OnMove;
+            canvas.MouseUp += OnUp;
+            canvas.Paint += OnCanvasPaint;
         }
 
         static void OnDown(object sender, MouseEventArgs e)
