@@ -697,7 +697,7 @@ namespace Rhino.Geometry
         public bool Join(Brep other, double tolerance, bool compact)
         {
             if (other == null || !other._faces.Any(f => _faces.Any(g => SharesEdge(f, g, tolerance) || SharesEdge(f, g.Reverse().ToArray(), tolerance)))) return false;
-            _faces.AddRange(other._faces.Select(f => (Point3d[])f.Clone()));
+            Append(other);
             return true;
         }
 
