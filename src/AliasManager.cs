@@ -48,18 +48,18 @@ public static class AliasManager
 
             foreach (var entry in entries)
             {
-                // Try to find proxy by name first, fallback to GUID
+                // Try to find proxy by GUID first, fallback to name
                 IGH_ObjectProxy proxy = null;
-                // The name is tried first through a fuzzy search. This can pick a different
-                // component than the stored GUID, which is only used when no name match is found.
-                if (!string.IsNullOrEmpty(entry.ComponentName))
-                {
-                    proxy = FindComponentByName(entry.ComponentName);
-                }
-
-                if (proxy == null && entry.ComponentGuid != Guid.Empty)
+                // The stored GUID names the component exactly; the fuzzy name search is used only
+                // when no component has that GUID.
+                if (entry.ComponentGuid != Guid.Empty)
                 {
                     proxy = FindComponentByGuid(entry.ComponentGuid);
+                }
+
+                if (proxy == null && !string.IsNullOrEmpty(entry.ComponentName))
+                {
+                    proxy = FindComponentByName(entry.ComponentName);
                 }
 
                 // Entries whose component cannot be found are skipped without notice, as is any
@@ -235,9 +235,10 @@ public static class AliasManager
             if (!string.IsNullOrEmpty(dir))
                 Directory.CreateDirectory(dir);
 
-            // The line is appended without checking for duplicates. Since the reader keeps the
-            // first line for an alias, re-saving an existing alias changes the server but not the
-            // value read back from the file.
+            // The reader keeps the first line for an alias, so an existing line for it is dropped
+            // before the new one is appended.
+            if (File.Exists(AliasFilePath) && ReadAliasLinesFromFile(AliasFilePath).Any(e => string.Equals(e.Alias, alias, StringComparison.OrdinalIgnoreCase)))
+                ModifyPGPAliasList(src => src.Where(e => !string.Equals(e.Alias, alias, StringComparison.OrdinalIgnoreCase)));
             string line = alias + " = <" + sourceFile + ">{" + componentGuid.ToString() + "}" + Environment.NewLine;
             File.AppendAllText(AliasFilePath,line, Encoding.UTF8);
         }
@@ -390,8 +391,8 @@ public static class AliasManager
 
             // Lines with neither a name nor a guid are skipped
             if (string.IsNullOrEmpty(rest) && componentGuid == Guid.Empty) continue;
-            // The first line for an alias wins, compared case-insensitively. Because SaveAlias
-            // appends, a later save of an alias that already exists is never seen by this reader.
+            // The first line for an alias wins, compared case-insensitively. SaveAlias drops an
+            // alias's old line before it appends the new one.
             if (!seenAliases.Add(alias)) continue;
 
             list.Add(new AliasPGPLine

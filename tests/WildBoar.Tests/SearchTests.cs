@@ -87,14 +87,20 @@ public class SearchTests
     {
         Guid loop = new Anemone.ClassicLoopStart().ComponentGuid;
         AliasManager.SaveAlias("cls", loop, "Loop Start");
+        Guid speedy = new Anemone.LoopStart().ComponentGuid; // its nickname is "Loop Start" too
+        AliasManager.SaveAlias("sls", speedy, "Loop Start");
         Instances.ComponentServer.SetAlias("", loop);
+        Instances.ComponentServer.SetAlias("", speedy);
         AliasManager.RestoreAliases(); // as at load
         Assert.Equal("cls", Instances.ComponentServer.GetAlias(loop));
+        Assert.Equal("sls", Instances.ComponentServer.GetAlias(speedy));
+        AliasManager.RemoveAlias("sls");
 
         string file = Path.Combine(Path.GetTempPath(), "aliases-" + Guid.NewGuid() + ".cfg");
         AliasManager.ExportAliases(file);
         AliasManager.RemoveAlias("cls");
         Assert.Null(AliasManager.ResolveAliasGuid("cls"));
+        AliasManager.SaveAlias("cls", new Anemone.LoopGen().ComponentGuid, "LoopGen"); // the import gives it back to the loop start
         var form = new AliasManagerForm();
         string said = null;
         var timer = new Timer { Interval = 150 };
