@@ -415,8 +415,9 @@ namespace AlneVia
             // TryJoin scales this again by 2, 5 and 10, so the effective gaps are 10, 25 and 50
             // tol. With tol 0.01 they are 0.1, 0.25 and 0.5.
             var jj = TryJoin(paths, tol * 5d);
-            // Only the first joined piece is kept. Others, such as hole boundaries, are ignored.
-            Curve res = jj?.FirstOrDefault();
+            // Only the longest joined piece is kept, as in MatchAndJoin. Others, such as hole
+            // boundaries inside it, are ignored.
+            Curve res = jj?.Where(c => c != null).OrderByDescending(c => c.GetLength()).FirstOrDefault();
 
             if (res != null && res.IsValid)
             {
