@@ -58,10 +58,13 @@ namespace WildBoar
 
         /// <summary>
         /// Returns null for a curve whose length is at or below RhinoMath.ZeroTolerance, or when
-        /// offsetting yields no curve; format is the prefix written before the length.
+        /// offsetting yields no curve; format is the prefix written before the length, which is
+        /// shown multiplied by factor.
         /// </summary>
-        public static CurveLengthDimensionData Create(Curve curve, Plane plane, double offset, string format, double size)
+        public static CurveLengthDimensionData Create(Curve curve, Plane plane, double offset, string format, double factor)
         {
+            // The text height and the tick length, in model units.
+            double size = 1.0;
             double length = curve.GetLength();
             if (length <= RhinoMath.ZeroTolerance) return null;
 
@@ -92,7 +95,7 @@ namespace WildBoar
             var arrowEnd = new Line(offsetEnd, offsetEnd + v2 * size);
 
             // The prefix goes before the length, so the label always carries the length.
-            string text = format + length.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            string text = format + (length * factor).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
             // Width is measured on WorldXY at the same height, so it depends only on text and
             // size, not on the final plane.
             double textWidth = MeasureTextWidth(text, size);
