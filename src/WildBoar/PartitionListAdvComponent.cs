@@ -97,6 +97,6 @@ namespace WildBoar
 
         protected override System.Drawing.Bitmap Icon => Properties.Resources.定距等分列表;
 
-        public override System.Guid ComponentGuid => new System.Guid("00000000-0000-0000-0000-000000000000");
+        public override System.Guid ComponentGuid => new System.Guid("3273ca7a-f75c-42f4-9aad-fb295fb4aeec");
     }
 }

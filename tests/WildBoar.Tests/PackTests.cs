@@ -190,6 +190,17 @@ public class PackTests : IDisposable
         Assert.Equal("lgpack", Instances.ComponentServer.GetAlias(gen.ComponentGuid));
         Assert.Equal(gen.ComponentGuid, AliasManager.ResolveAliasGuid("lgpack"));
         AliasManager.RemoveAlias("lgpack");
+
+        // Every component has an id of its own, so the advanced partition can be renamed too.
+        gen.Attributes.Selected = false;
+        var partition = new PartitionListAdvComponent();
+        Doc.AddObject(partition, false);
+        partition.Attributes.Pivot = gen.Attributes.Pivot;
+        partition.Attributes.Selected = true;
+        RightClick(20, 20);
+        menu = OpenMenu();
+        Assert.True(menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "组件重命名").Enabled);
+        menu.Close();
     }
 
     [Fact]
