@@ -100,8 +100,7 @@ public static class AliasStore
     {
         string key = null;
 
-        // Removes only the first alias found for this component, even though it is named like a
-        // query; any further aliases that point to the same component stay in the store.
+        // A query: it only looks for an alias that points to this component and changes nothing.
         foreach (var pair in aliases)
         {
             if (pair.Value.ComponentGuid == componentGuid)
@@ -113,8 +112,6 @@ public static class AliasStore
 
         if (key != null)
         {
-            aliases.Remove(key);
-            Save();
             return true;
         }
         return false;
