@@ -27,12 +27,11 @@ namespace Anemone.GuidsBase
         }
 
         /// <summary>
-        /// The Guid strings are parsed when either property is first read; a string the parser
-        /// rejects makes the whole type unusable for the rest of the process.
+        /// The Guid strings are parsed when either property is first read.
         /// </summary>
         static Anemone01()
         {
-            ls01 = new global::System.Guid("1c9c353c-97cb-4b91-8a46-c051de2d9dc");
+            ls01 = new global::System.Guid("1c9c353c-97cb-4b91-8a46-0c051de2d9dc");
             le01 = new global::System.Guid("4adc02b0-b33b-4ca8-85ee-d40f72e9ee00");
         }
     }
