@@ -136,10 +136,6 @@ namespace WildBoar
             // 填充文件列表
             _fileSelector.Items.Clear();
             _fileSelector.Items.Add(filePath);
-            // The index is set before SelectedIndexChanged is subscribed below. Construction
-            // therefore does not call loadFile; the initial table is shown through VisibleChanged
-            // instead.
-            _fileSelector.SelectedIndex = 0;
 
             // 填 Sheet 列表并选中指定项
             void PopulateSheets(IReadOnlyList<string> names, string sel)
@@ -195,6 +191,10 @@ namespace WildBoar
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             };
+
+            // The index is set once both handlers are subscribed, so selecting the file calls
+            // loadFile and fills the sheet list; the initial table is shown through VisibleChanged.
+            _fileSelector.SelectedIndex = 0;
 
             // 直接展示已有数据
             VisibleChanged += (s, e) =>
